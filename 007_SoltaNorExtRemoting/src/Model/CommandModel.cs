@@ -1,0 +1,7 @@
+namespace SoltaNor.Ext.Remoting.Model
+{
+	internal class CommandModel
+	{
+		public string Command { get; private set; }
+	}
+}

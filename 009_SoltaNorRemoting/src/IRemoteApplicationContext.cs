@@ -1,0 +1,7 @@
+namespace SoltaNor.Remoting
+{
+    public interface IRemoteApplicationContext
+    {
+        string ExecuteScript(string script);
+    }
+}

@@ -1,0 +1,7 @@
+namespace SoltaNor.Remoting
+{
+    public interface IRemoteInPort : IRemotePort
+    {
+        bool HasQueue { get; }
+    }
+}

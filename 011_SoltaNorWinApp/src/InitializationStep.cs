@@ -1,0 +1,7 @@
+namespace SoltaNor.WinApp
+{
+    /// <summary>
+    /// Mögliche Initialisierungsschritte
+    /// </summary>
+    internal delegate void InitializationStep();
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SoltaNor.Core;
+using SoltaNor.Ext.Visual;
+using SoltaNor.Lib.Imaging.Properties;
+using SoltaNor.Types.Base;
+using SoltaNor.Types.Imaging;
+
+namespace SoltaNor.Lib.Imaging.ColorModel
+{
+    /// <summary>
+    /// Merges L, C and H float matrices into one LCH image; an absent channel, the hue included, is
+    /// filled with 0.5.
+    /// </summary>
+    [ResourceNodeInfo("Imaging_ColorModel")]
+    public class NLCHMerger : VisualNode
+    {
+        private readonly InPort[] colorIPs;
+        private readonly OutPort lchOP;
+
+        public NLCHMerger()
+            : base(true, false)
+        {
+            colorIPs = new InPort[3];
+            colorIPs[0] = new InPort(this, "L", typeof(Matrix<float>));
+            colorIPs[1] = new InPort(this, "C", typeof(Matrix<float>));
+            colorIPs[2] = new InPort(this, "H", typeof(Matrix<float>));
+            lchOP = new OutPort(this, "LCH", typeof(LCHImage32));
+            IsSynchronizationModeChangeable = true;
+            // Work runs with only some channels set; not-set inputs count as missing channels.
+            SynchronizationMode = SynchronizationMode.AllAvailable;
+        }
+
+        protected override void InitVisualization(NodeVisualization nVis)
+        {
+            CustomAreaPicture = Resources.NLCHMerger;
+            for (int i = 0; i < colorIPs.Length; i++)
+            {
+                colorIPs[i].AttachExtension(new PortVisualization(PortOrientation.West, i));
+            }
+            lchOP.AttachExtension(new PortVisualization(PortOrientation.East));
+        }
+
+        public override void Work(TokenSet ts)
+        {
+            var TOKens = new List<Token>();
+            var exclude = new List<string>();
+            foreach (InPort colorIP in colorIPs)
+            {
+                Token T = ts[colorIP];
+                TOKens.Add(T);
+                // Not-set channels are excluded so they do not pull down the state of the merged
+                // token.
+                if (T.State == TokenState.NotSet) exclude.Add(colorIP.Name);
+            }
+
+            ts.ExcludeFromMinMaxCalculation(exclude.ToArray());
+            TokenState state = ts.MinTokenState;
+
+            var channels = new Matrix<float>[colorIPs.Length];
+            // Stays true only when every channel is null; then no image is built and the output is
+            // not set.
+            bool b = true;
+            for (int i = 0; i < colorIPs.Length; i++)
+            {
+                channels[i] = TOKens[i].GetValue<Matrix<float>>(null);
+                if (channels[i] != null) b = false; // b == true - do not handle empty tokens!
+            }
+
+            // alle Token sind nicht gesetzt
+            if (!b)
+            {
+                // find maximum size and setup all empty tokens
+                int maxW;
+                int maxH;
+                // Fill channels get the largest width and the largest height among present ones,
+                // e.g. 640x480 and 800x400 give 800x480. Present channels keep their own size.
+                CalcMaxSize(channels, out maxW, out maxH);
+                for (int i = 0; i < channels.Length; i++)
+                {
+                    if (channels[i] == null)
+                    {
+                        // 0.5 is the neutral fill value for a missing channel.
+                        channels[i] = new Matrix<float>(maxW, maxH, 0.5f);
+                        channels[i].Fill(0.5f);
+                    }
+                }
+                lchOP.UpdateToken(new Token(new LCHImage32(channels[0], channels[1], channels[2]),
+                                            state, ts.StreamOfSet, ts.IndexOfSet));
+            }
+            else
+            {
+                lchOP.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);
+            }
+        }
+
+        /// <summary>
+        /// Null entries are skipped; if all are null, both sizes stay 0.
+        /// </summary>
+        private static void CalcMaxSize(IEnumerable<Matrix<float>> channels, out int w, out int h)
+        {
+            w = 0;
+            h = 0;
+            foreach (Matrix<float> m in channels.Where(b => b != null))
+            {
+                w = Math.Max(w, m.Width);
+                h = Math.Max(h, m.Height);
+            }
+        }
+    }
+}

@@ -1,0 +1,124 @@
+using System;
+using SoltaNor.Core;
+using SoltaNor.Ext.Objects;
+using System.CodeDom.Compiler;
+using System.Collections.Concurrent;
+using System.Linq;
+
+namespace SoltaNor.Lib.Objects
+{
+    [ResourceNodeInfo("CLR")]
+    public class NCSharpCode : NCode
+    {
+        /// <summary>
+        /// Keyed by the source's hash code only, so two sources with equal hashes share one entry.
+        /// Failed compilations are cached too.
+        /// </summary>
+        private static ConcurrentDictionary<int, CodeCompilerResult> cache = new ConcurrentDictionary<int, CodeCompilerResult>();
+
+        #region Cache
+
+        private static CodeCompilerResult GetCachedCompilation(string source)
+        {
+            CodeCompilerResult cr;
+            return cache.TryGetValue(source.GetHashCode(), out cr) ? cr : null;
+        }
+
+        private static void AddCompilationToCache(string source, CodeCompilerResult cr)
+        {
+            cache[source.GetHashCode()] = cr;
+        }
+
+        #endregion Cache
+
+        public NCSharpCode()
+        {
+            SetCodeSourceWithoutCompilation(
+                @"/* 
+ * {0}: {2}
+ * {1}: {3}
+ */
+
+using System;
+using System.Text;
+using System.Collections.Generic;
+using SoltaNor.Core;
+using SoltaNor.Types.Base;
+
+namespace SoltaNor.SoftNode
+{{
+    public static class SoftNode
+    {{
+        public static int Work(int a, int b)
+        {{
+            return a + b;
+        }}
+    }}
+}}
+".FormatString(
+                    Properties.Resources.Author,
+                    Properties.Resources.Date,
+                    Environment.UserName,
+                    DateTime.Now.ToShortDateString()));
+        }
+
+        public override string CodeLanguageCaption
+        {
+            get { return Properties.Resources.CodeLanguageCSharp; }
+        }
+
+        public override SoltaNor.Ext.Objects.CodeLanguage CodeLanguage
+        {
+            get { return SoltaNor.Ext.Objects.CodeLanguage.CSharp; }
+        }
+
+        /// <summary>
+        /// Returns the first public static method named CodeName in the compiled assembly, or a
+        /// result carrying the error text.
+        /// </summary>
+        protected override SoltaNor.Ext.Objects.CodeCompilerResult Compile()
+        {
+            string codeSource = this.CodeSource;
+
+            // look in cache
+            CodeCompilerResult cr = GetCachedCompilation(codeSource);
+            // A cached result is returned even when it holds errors, so identical failing source
+            // is not recompiled.
+            if (cr != null) return cr;
+
+            try
+            {
+                // compile run-time source
+                Microsoft.CSharp.CSharpCodeProvider cp = new Microsoft.CSharp.CSharpCodeProvider();
+                CompilerParameters compilerParams = this.CreateDefaultCompilerParameters();
+                CompilerResults results = cp.CompileAssemblyFromSource(compilerParams, codeSource);
+                // Any entry in Errors, warnings included, makes the result an error.
+                if (results.Errors.Count > 0)
+                {
+                    System.Text.StringBuilder sb = new System.Text.StringBuilder();
+                    foreach (CompilerError ce in results.Errors) sb.AppendLine(ce.ToString());
+                    cr = new CodeCompilerResult(sb.ToString());
+                }
+                else
+                {
+                    string mName = this.CodeName;
+                    
+                    var type = results.CompiledAssembly.GetTypes().SelectMany(t => t.GetMethods(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public)
+                        .Where(mi => mi.Name.Equals(mName))).FirstOrDefault();
+
+                    cr = type == null ? new CodeCompilerResult(Properties.Resources.Compile_StaticMethodNotFound.FormatString(mName)) : new CodeCompilerResult(type);
+                }
+            }
+            catch (Exception ex)
+            {
+                // Exceptions from the provider become an error result and are cached like compiler
+                // errors.
+                cr = new CodeCompilerResult(ex.ToString());
+            }
+
+            AddCompilationToCache(codeSource, cr);
+
+            return cr;
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using SoltaNor.Core;
+using Emgu.CV;
+using Emgu.CV.Structure;
+using Emgu.CV.CvEnum;
+using SoltaNor.Ext.Visual;
+using SoltaNor.Model;
+
+namespace SoltaNor.Lib.OpenCV{
+	/// <summary>
+	/// Berechnet die Differenz zu einem Skalar, pixelweise
+	/// </summary>
+	[NodeInfo("cvSubS", "OpenCV","Berechnet die Differenz je Pixel zu einem Skalar.")]
+	public class NcvSubS: VisualNode{
+		readonly InPort
+		imgIP, valueIP, //Eingangsbild, Wert
+		maskIP; 			//Maske, evtl null
+		readonly OutPort
+		oP;
+
+		static NcvSubS(){
+			ImageConverter.Initialize();
+		}
+
+		public NcvSubS():base(true,false){
+			var grayGroup = new InPortDataTypeGroup(ImageTypeHelper.allTypes);
+			imgIP = new InPort (this,"img",grayGroup);
+			maskIP = new InPort (this,"mask",typeof(Image<Gray,byte>));
+			valueIP = new InPort (this,"value",typeof(double));
+
+			oP = new OutPort (this,"result", grayGroup);
+		}
+
+		protected override void InitVisualization (NodeVisualization nVis)
+		{
+			base.InitVisualization (nVis);
+
+			valueIP.AttachExtension (new PortVisualization(PortOrientation.Left,0));
+		}
+		public override void Work(TokenSet ts){
+			// The mask is kept out of the minimum state so an optional mask never holds back the
+			// output state.
+			ts.ExcludeFromMinMaxCalculation (new[]{ "mask" });
+
+			Image<Gray,byte> mask = ts[maskIP].GetValue<Image<Gray,byte>>(null);
+
+			TokenState state = ts.MinTokenState;
+
+			IImage img = ts [imgIP].GetValue<IImage> (null);
+			// A missing value counts as 0, so the image passes through unchanged.
+			Gray value = new Gray(ts [valueIP].GetValue<double> (0));
+
+			if(img != null){
+				IImage r = ImageTypeHelper.CreateImage(img);
+				// cvSubS takes the pixel minus the scalar; a null mask becomes a zero pointer and
+				// the whole image is used.
+				CvInvoke.cvSubS (img.Ptr, value.MCvScalar, r.Ptr, mask == null ? IntPtr.Zero : mask.Ptr);
+				oP.UpdateToken (r,state, ts.StreamOfSet,ts.IndexOfSet);
+			}else{
+				oP.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);
+			}
+
+		}
+	}
+}

@@ -1,0 +1,80 @@
+using System.Drawing;
+using SoltaNor.Core;
+using SoltaNor.Ext.Visual;
+
+namespace SoltaNor.Lib.OpenCV {
+  [NodeInfo("cvInRangeS","OpenCV",
+    "Prüft für die Pixel eines Bildes, ob sie sich in einem Wertebereich befinden.")]
+  public class NcvInRangeS : VisualNode {
+    /// <summary>
+    /// Default range used both as the initial port tokens and as the fallback when a token carries
+    /// no value.
+    /// </summary>
+    private const double LOW_DEF = 96, HIGH_DEF = 160;
+
+    private readonly InPort iP;
+    private readonly InPort lowIP;
+    private readonly InPort highIP;
+    private readonly OutPort oP;
+
+    static NcvInRangeS() {
+      ImageConverter.Initialize();
+    }
+
+    public NcvInRangeS() : base(true, false) {
+      // Only single-channel images are accepted, because the bounds are built as one-channel Gray
+      // scalars below.
+      iP = new InPort(this, "img", ImageTypeHelper.grayTypes);
+      lowIP = new InPort(this, "lowThresh", typeof(double));
+      highIP = new InPort(this, "highThresh", typeof(double));
+      // The result port is tied to iP, so it reports the same image type as the input.
+      oP = new OutPort(this, "result", iP);
+
+      AttachExtension(new InPortPersistenceExt());
+    }
+
+    #region Visualisierung
+
+    protected override void InitVisualization(NodeVisualization nVis) {
+      base.InitVisualization(nVis);
+      lowIP.AttachExtension(new PortVisualization(PortOrientation.West, 0));
+      highIP.AttachExtension(new PortVisualization(PortOrientation.West, 1));
+    }
+
+    #endregion
+
+    #region Verarbeitung
+
+    public override void OnInitPortDefaults() {
+      base.OnInitPortDefaults();
+      lowIP.UpdateToken(new Token(LOW_DEF, TokenState.Set));
+      highIP.UpdateToken(new Token(HIGH_DEF, TokenState.Set));
+    }
+
+    public override void Work(TokenSet ts) {
+      TokenState tokenState = ts.MinTokenState;
+      Emgu.CV.IImage image = ts[iP].GetValue<Emgu.CV.IImage>(null);
+      // Despite the names, thresh holds the lower bound and threshLow holds the upper bound, and
+      // they are passed to cvInRangeS in that order.
+      double thresh = ts[lowIP].GetValue<double>(LOW_DEF);
+      double threshLow = ts[highIP].GetValue<double>(HIGH_DEF);
+      // Unlike the AddS and AndS nodes, this node also outputs NotSet when the combined token
+      // state is NotSet, even if an image is present.
+      if (tokenState != TokenState.NotSet && image != null) {
+        var l = new Emgu.CV.Structure.Gray(thresh);
+        var l2 = new Emgu.CV.Structure.Gray(threshLow);
+        // The result has the input's type, not necessarily 8-bit. For example, a Gray float input
+        // produces a Gray float result.
+        Emgu.CV.IImage imgResult = ImageTypeHelper.CreateImage(image);
+
+        Emgu.CV.CvInvoke.cvInRangeS(image.Ptr, l.MCvScalar, l2.MCvScalar, imgResult.Ptr);
+
+        oP.UpdateToken(imgResult, tokenState, ts.StreamOfSet, ts.IndexOfSet);
+      } else {
+        oP.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);
+      }
+    }
+
+    #endregion
+  }
+}
