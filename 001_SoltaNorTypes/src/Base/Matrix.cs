@@ -15,7 +15,7 @@ namespace SoltaNor.Types.Base
 	/// </remarks>
 	/// <typeparam name="T">Der Elementtyp der Matrix.</typeparam>
 	[Serializable]
-	public class Matrix<T> : IMatrix<T>
+	public class Matrix<T> : IMatrix<T>, IMDO<T>, IEnumerable<Vector<T>>
 	{
 		#region implict-conversion
 

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SoltaNor.Tools.Miscellaneous;
-using SoltaNor.Tools.Add_IEnumerable;
 using System.Collections;
-using SoltaNor.Tools.Miscellaneous.Events;
-using SoltaNor.Tools.Add_ExtendedByteType;
 using System.Drawing.Imaging;
 
 namespace SoltaNor.Types.Base
@@ -14,7 +10,7 @@ namespace SoltaNor.Types.Base
     /// defValue outside the bounds and ignore writes there.
     /// </summary>
     [Serializable]
-    public class Matrix3D<T> : IMatrix3D<T>
+    public class Matrix3D<T> : IMatrix3D<T>, IMDO<T>, IEnumerable<IMatrix<T>>
     {
         #region Felder / Property / Feldzugriff
 

@@ -1,5 +1,4 @@
 using System;
-using SoltaNor.Tools.Miscellaneous;
 
 namespace SoltaNor.Types.Base
 {
@@ -7,7 +6,7 @@ namespace SoltaNor.Types.Base
     /// A zero-dimensional IMDO holding one value; every address reads the same value.
     /// </summary>
     [Serializable]
-    public class Scalar<T> : IScalar<T>
+    public class Scalar<T> : IScalar<T>, IMDO<T>
     {
         #region Felder / Feldzugriff
         protected T value;

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SoltaNor.Tools.Miscellaneous;
-using SoltaNor.Tools.Add_IEnumerable;
 using System.Collections;
-using SoltaNor.Tools.Miscellaneous.Events;
-using SoltaNor.Tools.Add_ExtendedByteType;
 using System.Drawing.Imaging;
 using System.Threading.Tasks;
 
@@ -15,7 +11,7 @@ namespace SoltaNor.Types.Base
     /// length) and ignore out-of-range writes.
     /// </summary>
     [Serializable]
-    public class Vector<T> : IVector<T>
+    public class Vector<T> : IVector<T>, IMDO<T>, IEnumerable<T>
     {
         #region Felder / Property / Feldzugriff
 

@@ -283,7 +283,7 @@ namespace SoltaNor.Core
             outPort.Fire();
             if (outPort.ConnectionCount > 0)
             {
-              foreach (IInPort inPort in outPort.ConnectedPorts)
+              foreach (InPort inPort in outPort.ConnectedPorts)
               {
                 if (!needActivation.Contains(inPort.Parent) &&
                     (inPort.Parent != null) && (inPort.Parent != this))
@@ -327,7 +327,7 @@ namespace SoltaNor.Core
       {
         if (reactivate)
           return true;
-        foreach (IInPort port in InPorts)
+        foreach (InPort port in InPorts)
           if (port.HasWaitingToken)
             return true;
         return false;

@@ -255,7 +255,7 @@ namespace SoltaNor.Core
                 }
 
                 // check if extension has the same type
-                IExtension<T> extension = o.GetExtension(id);
+                IExtension<T> extension = o.IsExtensionSupported(id) ? o.GetExtension(id) : null;
                 // The entry is skipped when the loaded extension with this ID has a different
                 // type, so data is never fed to an extension of another class.
                 if (!extension.GetType().FullName.Equals(type))
@@ -287,7 +287,7 @@ namespace SoltaNor.Core
                 {
                     string id = extensionE.GetAttribute("extensionID");
                     
-                    IExtension<T> extension = o.GetExtension(id);
+                    IExtension<T> extension = o.IsExtensionSupported(id) ? o.GetExtension(id) : null;
                     if (extension == null)
                     {
                         continue;
@@ -313,7 +313,7 @@ namespace SoltaNor.Core
             foreach (string id in extensionIds)
             {
                 // IDs that are not loaded on the entity are skipped before the file is searched.
-                IExtension<T> extension = o.GetExtension(id);
+                IExtension<T> extension = o.IsExtensionSupported(id) ? o.GetExtension(id) : null;
                 if (extension == null)
                 {
                     continue;
@@ -687,7 +687,7 @@ namespace SoltaNor.Core
                 foreach (IPort port in node.Children)
                 {
                     // iterate over all nodes
-                    XmlElement nodeXml = Xml.SelectElement(source, "//dn:node[@nodeID='" + port.Parent.Id + "']");
+                    XmlElement nodeXml = Xml.SelectElement(source, "//dn:node[@nodeID='" + port.Parent.Id + "']/dn:*[@portId='" + port.Name + "']");
                     if (nodeXml != null)
                     {
                         IEnumerable<string> extensionIdsToStore = portExtensionIds;
@@ -712,7 +712,7 @@ namespace SoltaNor.Core
                 foreach (IPort port in node.Children)
                 {
                     // iterate over all nodes
-                    XmlElement nodeXml = Xml.SelectElement(source, "//dn:node[@nodeID='" + port.Parent.Id + "']");
+                    XmlElement nodeXml = Xml.SelectElement(source, "//dn:node[@nodeID='" + port.Parent.Id + "']/dn:*[@portId='" + port.Name + "']");
                     // When no element matches the parent node, that port is left unchanged.
                     if (nodeXml != null)
                     {

@@ -473,7 +473,7 @@ namespace SoltaNor.Model
     /// </summary>
     /// <typeparam name="TSelf">The type of the self (derived type).</typeparam>
     /// <typeparam name="TChild">The type of the children.</typeparam>
-    public interface IParent<TSelf, TChild> : IExtensible<TSelf>
+    public partial interface IParent<TSelf, TChild> : IExtensible<TSelf>
         where TSelf : class, IParent<TSelf, TChild>
         where TChild : class, IChild<TSelf, TChild>
     {

@@ -148,7 +148,7 @@ namespace SoltaNor.Persistence
         /// Only element matches are yielded; text and attribute matches are skipped. A null node
         /// list gives an empty sequence.
         /// </summary>
-        public static IEnumerable<XmlElement> SelectElements(XmlNode node, string path)
+        public static IEnumerable<XmlElement> SelectElements(this XmlNode node, string path)
         {
             var nodes = node.SelectNodes(path, NamespaceManager);
             if (nodes != null)
@@ -161,7 +161,7 @@ namespace SoltaNor.Persistence
         /// Elements give their InnerText, text nodes and attributes give their Value; any other
         /// node kind is skipped without a placeholder.
         /// </summary>
-        public static IEnumerable<string> SelectStrings(XmlNode node, string path)
+        public static IEnumerable<string> SelectStrings(this XmlNode node, string path)
         {
             var nodes = node.SelectNodes(path, NamespaceManager);
             if (nodes != null)
@@ -176,7 +176,7 @@ namespace SoltaNor.Persistence
                 }
         }
 
-        public static XmlElement SelectElement(XmlNode node, string path)
+        public static XmlElement SelectElement(this XmlNode node, string path)
         {
             var n = node.SelectSingleNode(path, NamespaceManager);
             // Returns null both when nothing matches and when the first match is not an element.
@@ -187,7 +187,7 @@ namespace SoltaNor.Persistence
         /// Returns null when nothing matches or the match is not an element, text node or
         /// attribute, so null cannot tell "missing" apart from "unsupported".
         /// </summary>
-        public static string SelectString(XmlNode node, string path)
+        public static string SelectString(this XmlNode node, string path)
         {
             var n = node.SelectSingleNode(path, NamespaceManager);
             if (n is XmlElement) return n.InnerText;
