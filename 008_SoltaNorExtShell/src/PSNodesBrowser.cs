@@ -6,7 +6,6 @@ using System.IO;
 using System.Management.Automation;
 using System.Windows.Forms;
 using SoltaNor.Ext.Shell.Properties;
-using SoltaNor.Shell;
 
 namespace SoltaNor.Ext.Shell
 {

@@ -6,9 +6,6 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Collections;
 using System.Management.Automation;
-using de.torriren.shell;
-using SoltaNor.Core.Management;
-using SoltaNor.WindowsForms;
 using System.Windows.Forms;
 
 namespace SoltaNor.Ext.Shell

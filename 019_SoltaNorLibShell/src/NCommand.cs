@@ -115,10 +115,10 @@ namespace SoltaNor.Lib.Shell
             nVis.ShowName = false;
             nVis.ClientHeight = 32;
             nVis.ClientWidth = 64;
-            triggerIP.AttachExtension(new PortVisualization(PortOrientation.Top, 0));
-            triggerOP.AttachExtension(new PortVisualization(PortOrientation.Top, 2));
-            inputIP.AttachExtension(new PortVisualization(PortOrientation.Bottom, -1));
-            outputOP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
+            triggerIP.AttachExtension(new PortVisualization(PortOrientation.TOP, 0));
+            triggerOP.AttachExtension(new PortVisualization(PortOrientation.TOP, 2));
+            inputIP.AttachExtension(new PortVisualization(PortOrientation.BOTTOM, -1));
+            outputOP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
             foreach (var parameter in parameters)
             {
                 if (parameter.InPort != null && !parameter.InPort.IsExtensionSupported("DNVisual:VisualPort"))
@@ -129,7 +129,7 @@ namespace SoltaNor.Lib.Shell
                     // parameter ports after the input port, which is placed at -1. Adding 10 to
                     // int.MaxValue overflows in an unchecked context.
                     var pos = pI.Position < 0 ? int.MaxValue : pI.Position;
-                    parameter.InPort.AttachExtension(new PortVisualization(PortOrientation.Bottom, 10 + pos));
+                    parameter.InPort.AttachExtension(new PortVisualization(PortOrientation.BOTTOM, 10 + pos));
                 }
             }
         }
@@ -147,7 +147,7 @@ namespace SoltaNor.Lib.Shell
                 // pixels, then the ports are arranged. The client width is then recomputed from
                 // the arranged rectangle minus 14, so the ports can widen the node past the
                 // caption width.
-                nv.ClientWidth = 10 + NodeVisualization.MeasureString(BuildCaption(), gv.PaintProperties.GetFont(ThemeFont.NodeName)).Width + 18;
+                nv.ClientWidth = 10 + NodeVisualization.MeasureString(BuildCaption(), gv.PaintProperties.GetFont(ThemeFont.NodeTitle)).Width + 18;
                 nv.ArrangePorts();
                 nv.ClientWidth = nv.Rectangle.Width - 14;
             }
@@ -169,7 +169,7 @@ namespace SoltaNor.Lib.Shell
             // Text starts 24 pixels in, after the 16-pixel symbol drawn 3 pixels from the left.
             var caRec = new RectangleF(area.Left + 24, area.Top, area.Width - 24, area.Height);
 
-            g.DrawString(caption, pp.GetFont(ThemeFont.NodeName), pp.GetBrush(ThemeColor.NodeNameForeground), caRec, format);
+            g.DrawString(caption, pp.GetFont(ThemeFont.NodeTitle), pp.GetBrush(ThemeColor.NodeForeground), caRec, format);
         }
 
         private Image GetSymbolImage()
@@ -371,11 +371,11 @@ namespace SoltaNor.Lib.Shell
                     // Unlike InitVisualization, this order omits the offset of 10, so ports
                     // created here sort relative to the input port differently from ports created
                     // during initial visualization.
-                    parameter.InPort.AttachExtension(new PortVisualization(PortOrientation.Bottom, pos));
+                    parameter.InPort.AttachExtension(new PortVisualization(PortOrientation.BOTTOM, pos));
                 }
             }
 
-            cV.ClientWidth = 10 + NodeVisualization.MeasureString(BuildCaption(), gV.PaintProperties.GetFont(ThemeFont.NodeName)).Width + 18;
+            cV.ClientWidth = 10 + NodeVisualization.MeasureString(BuildCaption(), gV.PaintProperties.GetFont(ThemeFont.NodeTitle)).Width + 18;
             cV.ArrangePorts();
             cV.ClientWidth = cV.Rectangle.Width - 14;
             SafeRepaintNode();
@@ -410,8 +410,8 @@ namespace SoltaNor.Lib.Shell
                 // so the state ends as the lowest relevant token state.
                 if (port.IsMandatory && token.State == TokenState.Invalid)
                     state = TokenState.Invalid;
-                else if (token.State == TokenState.Default && state > TokenState.Default)
-                    state = TokenState.Default;
+                else if (token.State == TokenState.Valid && state > TokenState.Valid)
+                    state = TokenState.Valid;
                 // Arguments are collected from every token above Invalid, including Default ones,
                 // and are keyed by the port name, which is the parameter name.
                 if (token.State > TokenState.Invalid)
