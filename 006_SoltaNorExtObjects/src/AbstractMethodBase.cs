@@ -204,7 +204,7 @@ namespace SoltaNor.Ext.Objects
             ts.ExcludeFromMinMaxCalculation(triggerIP.Name);
 
             // With zero or one token the set counts as Set, so the call still runs.
-            TokenState state = ts.Count > 1 ? ts.MinTokenState : TokenState.Set;
+            TokenState state = ts.Count > 1 ? ts.MinTokenState : TokenState.Valid;
             
             ParameterInfo[] pInfs = methodBase.GetParameters();
             object[] args = new object[pInfs.Length];

@@ -111,8 +111,8 @@ namespace SoltaNor.Ext.Objects
 
             // Trigger ports sit on top, data inputs on the left, outputs on the right.
             pVis.Orientation = iP.Name.Equals("trigger") || iP.Name.Equals("triggerIn")
-                                   ? PortOrientation.North
-                                   : PortOrientation.West;
+                                   ? PortOrientation.TOP
+                                   : PortOrientation.LEFT;
         }
 
         private static void ConfigPortVisualization(OutPort oP)
@@ -127,8 +127,8 @@ namespace SoltaNor.Ext.Objects
             }
 
             pVis.Orientation = oP.Name.Equals("trigger") || oP.Name.Equals("triggerOut")
-                                   ? PortOrientation.North
-                                   : PortOrientation.East;
+                                   ? PortOrientation.TOP
+                                   : PortOrientation.RIGHT;
         }
 
         protected virtual Image GetInteractionSymbol1()
@@ -150,7 +150,7 @@ namespace SoltaNor.Ext.Objects
             float y = area.Top + 2;
             
             // Alpha 160 draws the first line dimmed against the second.
-            using (SolidBrush brush1 = new SolidBrush(Color.FromArgb(160, pp.GetColor(ThemeColor.Text))))
+            using (SolidBrush brush1 = new SolidBrush(Color.FromArgb(160, pp.GetColor(ThemeColor.CustomAreaForeground))))
                 g.DrawString(GetTextLine1(), FontLine1, brush1, x, y);
             y += LineHeight1;
 
@@ -167,7 +167,7 @@ namespace SoltaNor.Ext.Objects
             }
 
             y += 1;
-            g.DrawString(GetTextLine2(), FontLine2, pp.GetBrush(ThemeColor.Text), x, y);
+            g.DrawString(GetTextLine2(), FontLine2, pp.GetBrush(ThemeColor.CustomAreaForeground), x, y);
         }
 
         protected float GetMaxClientWidth()

@@ -1124,7 +1124,7 @@ namespace SoltaNor.Ext.Objects
 			}
 			catch ( ReflectionTypeLoadException rtle )
 			{
-				CoreTrace.Warning(Interactor.Subject.ModelExtension, string.Format(Resources.ClrTools_GetTypes_TypeLoadException, a.GetName().Name), rtle);
+				CoreTrace.Warning(100200, string.Format(Resources.ClrTools_GetTypes_TypeLoadException, a.GetName().Name), rtle);
 				types = new Type[] {};
 			}
 			foreach( Type t in types )
@@ -1380,12 +1380,12 @@ namespace SoltaNor.Ext.Objects
 			if (boundType.IsSubclassOf(typeof(Control)))
 			{
 				node.SingleThreadContextId = "winforms";
-				node.Parallelizing = Parallelizing.IfNeeded;
+				node.Parallelizing = Parallelizing.SingleThreaded;
 			}
 			else if (boundType.IsSubclassOf(typeof(DispatcherObject)))
 			{
 				node.SingleThreadContextId = "wpf";
-				node.Parallelizing = Parallelizing.IfNeeded;
+				node.Parallelizing = Parallelizing.SingleThreaded;
 			}
 		}
 

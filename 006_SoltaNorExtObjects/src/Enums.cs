@@ -1,4 +1,3 @@
-using SoltaNor.Visual.Annotation;
 
 namespace SoltaNor.Ext.Objects
 {

@@ -7,7 +7,7 @@ using System.Reflection;
 namespace SoltaNor.Ext.Objects
 {
   [System.Drawing.ToolboxBitmap(typeof(TypeSelector), "TypeSelector")]
-  [SoltaNor.Visual.Annotation.DnDoc("A control to select a type from an AppDomain.", Topic = "TypeSelector", SeeAlso = typeof(MemberSelector))]
+  [DnDoc("A control to select a type from an AppDomain.", Topic = "TypeSelector", SeeAlso = typeof(MemberSelector))]
   public partial class TypeSelector : UserControl
   {
     /// <summary>

@@ -123,10 +123,6 @@ namespace SoltaNor.Lib.Objects {
             InitPorts();
         }
 
-        /// <summary>
-        /// Initializes the ports of a node.
-        /// </summary>
-        protected abstract void InitPorts();
 
         /// <see cref="AbstractWrapper.OnStore"/>
         public override void OnStore(IPropertyWriter pw) {

@@ -430,7 +430,7 @@ namespace SoltaNor.Lib.Objects
 				object value = Property.GetValue(null, EMPTY_OBJECT_ARRAY);
 				// The state is always Set because no data input exists whose minimum state could
 				// lower it.
-				valueOP.UpdateToken(value, TokenState.Set, ts.StreamOfSet, ts.IndexOfSet);
+				valueOP.UpdateToken(value, TokenState.Valid, ts.StreamOfSet, ts.IndexOfSet);
 				triggerOP.Trigger(ts);
 			}
 			catch (TargetInvocationException) { valueOP.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet); }

@@ -99,7 +99,7 @@ namespace SoltaNor.Lib.Objects {
             // whether a value is read.
             ts.ExcludeFromMinMaxCalculation(triggerIP.Name);
             TokenState minState = ts.MinTokenState;
-            if (minState != TokenState.Ignore) {
+            if (minState != TokenState.NotSet) {
                 Object instance, value;
                 // A null instance cannot be read from, so the output is marked not set instead of
                 // throwing.

@@ -78,7 +78,7 @@ namespace SoltaNor.Lib.Objects {
 
             Token value = ts[valueIP];
             // An ignored value token means nothing is written and the trigger does not fire.
-            if (value.State != TokenState.Ignore) {
+            if (value.State != TokenState.NotSet) {
                 try {
                     // The target is null because the field is static.
                     Field.SetValue(null, value.Value);

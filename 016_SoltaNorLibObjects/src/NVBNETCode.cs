@@ -68,7 +68,7 @@ End Namespace
 
         public override SoltaNor.Ext.Objects.CodeLanguage CodeLanguage
         {
-            get { return SoltaNor.Ext.Objects.CodeLanguage.VBNET; }
+            get { return SoltaNor.Ext.Objects.CodeLanguage.VBNet; }
         }
 
         /// <summary>

@@ -93,7 +93,7 @@ namespace SoltaNor.Lib.Objects {
             // the write happens.
             ts.ExcludeFromMinMaxCalculation(triggerIP.Name);
             TokenState minState = ts.MinTokenState;
-            if (minState != TokenState.Ignore) {
+            if (minState != TokenState.NotSet) {
                 Object instance, value;
                 // A null instance skips the write silently and nothing goes to the output, unlike
                 // NRead, which marks its output not set.

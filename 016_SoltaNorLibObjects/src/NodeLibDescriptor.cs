@@ -1,3 +1,6 @@
+[assembly: SoltaNor.Core.NodeInfoResourceClass(typeof(SoltaNor.Lib.Objects.Properties.Resources))]
+[assembly: SoltaNor.Core.NodeLibDescriptor(typeof(SoltaNor.Lib.Objects.NodeLibDescriptor), "InitializeNodeLib")]
+
 namespace SoltaNor.Lib.Objects {
     using SoltaNor.Core;
     using SoltaNor.Ext.Objects;
@@ -14,21 +17,21 @@ namespace SoltaNor.Lib.Objects {
         public static void InitializeNodeLib(NodeFactory factory) {
             // Each interaction kind maps to exactly one creator, so the factory builds the
             // matching node type when a member is dropped for that interaction.
-            ObjectNodeRegistry.RegisterCreator(Interactions.Construct, NConstructor.Creator);
-            ObjectNodeRegistry.RegisterCreator(Interactions.Read, NRead.Creator);
-            ObjectNodeRegistry.RegisterCreator(Interactions.Write, NWrite.Creator);
-            ObjectNodeRegistry.RegisterCreator(Interactions.Call, NMethod.Creator);
-            ObjectNodeRegistry.RegisterCreator(Interactions.Get, NGet.Creator);
-            ObjectNodeRegistry.RegisterCreator(Interactions.Set, NSet.Creator);
+            ObjectNodeRegistry.RegisterCreator(Interactions.Constructor, NConstructor.Creator);
+            ObjectNodeRegistry.RegisterCreator(Interactions.FieldRead, NRead.Creator);
+            ObjectNodeRegistry.RegisterCreator(Interactions.FieldWrite, NWrite.Creator);
+            ObjectNodeRegistry.RegisterCreator(Interactions.MethodCall, NMethod.Creator);
+            ObjectNodeRegistry.RegisterCreator(Interactions.PropertyGet, NGet.Creator);
+            ObjectNodeRegistry.RegisterCreator(Interactions.PropertySet, NSet.Creator);
             ObjectNodeRegistry.RegisterCreator(Interactions.Event, NEvent.Creator);
             // Static interactions get their own node types because those nodes carry no instance
             // port and validate that the member is static.
-            ObjectNodeRegistry.RegisterCreator(Interactions.ReadStatic, NStaticRead.Creator);
-            ObjectNodeRegistry.RegisterCreator(Interactions.WriteStatic, NStaticWrite.Creator);
-            ObjectNodeRegistry.RegisterCreator(Interactions.CallStatic, NStaticMethod.Creator);
-            ObjectNodeRegistry.RegisterCreator(Interactions.GetStatic, NStaticGet.Creator);
-            ObjectNodeRegistry.RegisterCreator(Interactions.SetStatic, NStaticSet.Creator);
-            ObjectNodeRegistry.RegisterCreator(Interactions.EventStatic, NStaticEvent.Creator);
+            ObjectNodeRegistry.RegisterCreator(Interactions.StaticFieldRead, NStaticRead.Creator);
+            ObjectNodeRegistry.RegisterCreator(Interactions.StaticFieldWrite, NStaticWrite.Creator);
+            ObjectNodeRegistry.RegisterCreator(Interactions.StaticMethodCall, NStaticMethod.Creator);
+            ObjectNodeRegistry.RegisterCreator(Interactions.StaticPropertyGet, NStaticGet.Creator);
+            ObjectNodeRegistry.RegisterCreator(Interactions.StaticPropertySet, NStaticSet.Creator);
+            ObjectNodeRegistry.RegisterCreator(Interactions.StaticEvent, NStaticEvent.Creator);
             /* TypeOperations */
             ObjectNodeRegistry.RegisterCreator(TypeOperations.Cast, NCast.Creator);
         }
