@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 
 using SoltaNor.Model;
-using SoltaNor.View;
 using SoltaNor.Core;
 
 using SoltaNor.Ext.Visual.Properties;

@@ -234,7 +234,7 @@ namespace SoltaNor.Ext.Visual
             if (selected || secondarySelected)
             {
                 r.Inflate(-3, -3);
-                using (Pen p = new Pen(PaintSettings.GetColor(selected ? ThemeColor.NodeSelection : ThemeColor.NodeSecondSelection), borderSelWidth))
+                using (Pen p = new Pen(PaintSettings.GetColor(selected ? ThemeColor.NodeSelection : ThemeColor.NodeSelection2), borderSelWidth))
                     g.DrawRectangle(p, r.X, r.Y, r.Width, r.Height);
                 r.Inflate(3, 3);
             }
@@ -543,7 +543,8 @@ namespace SoltaNor.Ext.Visual
                 case ConnectionStyle.Rectangular:
                     DrawPortDistLine(pVis, PaintSettings.GetDimension(ThemeDimension.PortDistance), g, p);
                     bP = GetDistPortPoint(pVis, new PointF(pVis.PosX, pVis.PosY), PaintSettings.GetDimension(ThemeDimension.PortDistance));
-                    BuildRectangularSegment(bP, new PointF(x, y), out PointF _, out PointF _, out PointF _);
+                    BuildRectangularSegment(bP, new PointF(x, y), out PointF s1, out PointF s2, out PointF s3);
+                    g.DrawLines(p, new[] { bP, s1, s2, s3 });
                     break;
 
                 case ConnectionStyle.BezierCurve:

@@ -76,10 +76,10 @@ namespace SoltaNor.Ext.Visual {
 
 		/// <summary>
 		/// Drains all queued messages in the range for this window; touching Handle would create
-		/// it, hence the IsDisposed guard.
+		/// it, hence the IsDisposed guard. Only on Windows: user32 PeekMessage is missing under Mono.
 		/// </summary>
 		private void RemovePendingMessages(int msgMin, int msgMax) {
-			if (!IsDisposed) {
+			if (!IsDisposed && Environment.OSVersion.Platform == PlatformID.Win32NT) {
 				MSG msg = new MSG();
 				IntPtr hwnd = Handle;
 				while (PeekMessage(ref msg, new HandleRef(this, hwnd), msgMin, msgMax, NativeMethodsWrapper.PM_REMOVE)) {

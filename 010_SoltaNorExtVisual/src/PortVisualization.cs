@@ -553,7 +553,7 @@ namespace SoltaNor.Ext.Visual
 		/// </summary>
 		/// <param name="orientation">The orientation of the port.</param>
 		/// <param name="sortIndex">Index for automatic sorting of the port in a list.</param>
-		public PortVisualization( PortOrientation orientation, int sortIndex )
+		public PortVisualization( PortOrientation orientation, int sortIndex = 0 )
 		{
 			this.orientation = orientation;
 			SortIndex = sortIndex;

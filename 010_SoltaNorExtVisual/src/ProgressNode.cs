@@ -1,10 +1,7 @@
 using SoltaNor.Core;
 using System;
-using SoltaNor.Ext.Data;
-using SoltaNor.Ext.Values;
 using SoltaNor.Model;
 using System.Drawing;
-using SoltaNor.Core.ExtensionLoading;
 
 namespace SoltaNor.Ext.Visual {
     public abstract class ProgressNode : StreamNode {
@@ -12,7 +9,7 @@ namespace SoltaNor.Ext.Visual {
         private float progress = 0;
 
         protected ProgressNode() : base() {
-            Parallelizing = Parallelizing.Allowed | Parallelizing.Preferred;
+            Parallelizing = Parallelizing.MultiThreaded;
         }
 
         protected override void BeforeUseExtension(string id) {

@@ -1,11 +1,6 @@
 using System;
 using SoltaNor.Core;
-using SoltaNor.Common.Resources;
 using SoltaNor.Core.Nodes;
-using SoltaNor.Core.ExtensionLoading;
-using SoltaNor.Core.Messages;
-using SoltaNor.Libs;
-using SoltaNor.Common.Debug;
 
 namespace SoltaNor.Ext.Visual {
     public class SubGraphNodeFactory : DefaultNodeFactory {

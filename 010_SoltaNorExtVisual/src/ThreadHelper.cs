@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace SoltaNor.Ext.Visual {
     public static class ThreadHelper {
-        public static void SaveInvoke(Control c, SimpleMethod d) {
+        public static void SaveInvoke(this Control c, SimpleMethod d) {
             if (c != null && c.InvokeRequired) {
                 // This posts the call and returns without waiting; with no control, or on the UI
                 // thread, it runs at once.
@@ -14,7 +14,7 @@ namespace SoltaNor.Ext.Visual {
             }
         }
 
-        public static void SaveInvoke<T>(Control c, GenericDelegate<T> d, T v) {
+        public static void SaveInvoke<T>(this Control c, GenericDelegate<T> d, T v) {
             if (c != null && !c.IsDisposed && c.InvokeRequired) {
                 try {
                     c.BeginInvoke(d, new object[] { v });
@@ -27,7 +27,7 @@ namespace SoltaNor.Ext.Visual {
             }
         }
 
-        public static void SaveInvoke<T>(Control c, MultiGenericDelegate<T> d, params T[] values) {
+        public static void SaveInvoke<T>(this Control c, MultiGenericDelegate<T> d, params T[] values) {
             if (c != null && c.InvokeRequired) {
                 // Unlike the other overloads, Invoke blocks until the UI thread has run the
                 // delegate.

@@ -28,7 +28,7 @@ namespace SoltaNor.Ext.Visual {
     /// </summary>
     /// <param name="useVisualization">Indicates whether this node have graphical visualization or not.</param>
     /// <param name="useControlPanel">Indicates whether this node have control panel or not.</param>
-    public VisualNode(bool useVisualization, bool useControlPanel)
+    public VisualNode(bool useVisualization, bool useControlPanel = false)
       : base() {
       this.useVisualization = useVisualization;
       this.useControlPanel = useControlPanel;
