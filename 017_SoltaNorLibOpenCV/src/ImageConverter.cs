@@ -386,7 +386,7 @@ namespace SoltaNor.Lib.OpenCV
                     to.IsGenericType && to.GetGenericTypeDefinition() == typeof(Image<,>))
                 {
                     Type[] fromT = from.GetGenericArguments();
-                    if (fromT[0].IsSubclassOf(typeof(COLOR_TYPE)) && fromT[1] == typeof(Byte))
+                    if (typeof(IColor).IsAssignableFrom(fromT[0]) && fromT[1] == typeof(Byte))
                     {
                         Type[] toT = to.GetGenericArguments();
                         if (toT[0] == fromT[0] && toT[1] == typeof(Single))
@@ -472,7 +472,7 @@ namespace SoltaNor.Lib.OpenCV
                     to.IsGenericType && to.GetGenericTypeDefinition() == typeof(Image<,>))
                 {
                     Type[] fromT = from.GetGenericArguments();
-                    if (fromT[0].IsSubclassOf(typeof(COLOR_TYPE)) && fromT[1] == typeof(Single))
+                    if (typeof(IColor).IsAssignableFrom(fromT[0]) && fromT[1] == typeof(Single))
                     {
                         Type[] toT = to.GetGenericArguments();
                         if (toT[0] == fromT[0] && toT[1] == typeof(Byte))

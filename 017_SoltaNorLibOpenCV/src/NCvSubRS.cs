@@ -35,7 +35,7 @@ namespace SoltaNor.Lib.OpenCV{
 		{
 			base.InitVisualization (nVis);
 
-			valueIP.AttachExtension (new PortVisualization(PortOrientation.Left,0));
+			valueIP.AttachExtension (new PortVisualization(PortOrientation.LEFT,0));
 		}
 		public override void Work(TokenSet ts){
 			// The mask is kept out of the minimum state so an optional mask never holds back the

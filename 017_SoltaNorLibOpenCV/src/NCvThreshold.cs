@@ -48,18 +48,18 @@ namespace SoltaNor.Lib.OpenCV{
 
 			// Seeding the ports as set keeps the minimum state from being NotSet when nothing is
 			// wired.
-			threshIP.UpdateToken (new Token(THRESH_DEF, TokenState.Set));
-			maxIP.UpdateToken (new Token(MAX_DEF, TokenState.Set));
-			methodIP.UpdateToken (new Token(METHOD_DEF, TokenState.Set));
+			threshIP.UpdateToken (new Token(THRESH_DEF, TokenState.Valid));
+			maxIP.UpdateToken (new Token(MAX_DEF, TokenState.Valid));
+			methodIP.UpdateToken (new Token(METHOD_DEF, TokenState.Valid));
 		}
 
 		protected override void InitVisualization (SoltaNor.Ext.Visual.NodeVisualization nVis)
 		{
 			base.InitVisualization (nVis);
 
-			threshIP.AttachExtension (new PortVisualization(PortOrientation.Left,0));
-			maxIP.AttachExtension (new PortVisualization(PortOrientation.Left,1));
-			methodIP.AttachExtension (new PortVisualization(PortOrientation.Left,2));
+			threshIP.AttachExtension (new PortVisualization(PortOrientation.LEFT,0));
+			maxIP.AttachExtension (new PortVisualization(PortOrientation.LEFT,1));
+			methodIP.AttachExtension (new PortVisualization(PortOrientation.LEFT,2));
 		}
 		public override void Work(TokenSet ts){
 			TokenState state = ts.MinTokenState;

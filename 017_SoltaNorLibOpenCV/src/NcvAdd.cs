@@ -2,7 +2,6 @@ using System;
 using SoltaNor.Core;
 using System.Drawing;
 using Emgu.CV;
-using Emgu.CV.UI;
 using Emgu.CV.Structure;
 
 namespace SoltaNor.Lib.OpenCV

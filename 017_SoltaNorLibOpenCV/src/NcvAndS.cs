@@ -35,7 +35,7 @@ namespace SoltaNor.Lib.OpenCV {
 
     protected override void InitVisualization(NodeVisualization nVis) {
       base.InitVisualization(nVis);
-      valueIP.AttachExtension(new PortVisualization(PortOrientation.West, 0));
+      valueIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
     }
 
     #endregion

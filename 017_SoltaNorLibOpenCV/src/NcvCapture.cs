@@ -59,7 +59,7 @@ namespace SoltaNor.Lib.OpenCV
         {
             // The timer is toggled only when a new, Set value arrives on "active", so repeated
             // Work calls do not reset it.
-            if(activeIP.IsCurrentTokenNew && activeIP.CurrentTokenState == TokenState.Set)
+            if(activeIP.IsCurrentTokenNew && activeIP.CurrentTokenState == TokenState.Valid)
             {
                 timer.Enabled = activeIP.GetCurrentValue(false);
             }

@@ -1,9 +1,7 @@
 using SoltaNor.Core;
 using System.Drawing;
 using Emgu.CV;
-using Emgu.CV.UI;
 using Emgu.CV.Structure;
-using Emgu.CV.Util;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Model;
 using Emgu.CV.CvEnum;
@@ -58,8 +56,8 @@ namespace SoltaNor.Lib.OpenCV
         protected override void InitVisualization(NodeVisualization nVis)
         {
             base.InitVisualization(nVis);
-            this.valueIP.AttachExtension(new PortVisualization(PortOrientation.Top, 0));
-            this.methodIP.AttachExtension(new PortVisualization(PortOrientation.Top, 1));
+            this.valueIP.AttachExtension(new PortVisualization(PortOrientation.TOP, 0));
+            this.methodIP.AttachExtension(new PortVisualization(PortOrientation.TOP, 1));
         }
 
         //Actual working procedure of the node.
@@ -76,9 +74,8 @@ namespace SoltaNor.Lib.OpenCV
             if (state != TokenState.Invalid && imgIn1 != null)
             {
 
-                // Builds the result from the input's type. The output port, however, declares a
-                // byte image.
-                IImage result = ImageTypeHelper.CreateImage(imgIn1);
+                // The result is a byte mask of the input's size, as the output port declares.
+                IImage result = new Image<Gray, byte>(imgIn1.Size.Width, imgIn1.Size.Height);
 
 
                 // With the default settings, a pixel equal to 0.5 becomes 255. A byte image can

@@ -44,7 +44,7 @@ namespace SoltaNor.Lib.OpenCV {
 
     public override void OnInitPortDefaults() {
       base.OnInitPortDefaults();
-      vIP.UpdateToken(new Token(V_DEF, TokenState.Set));
+      vIP.UpdateToken(new Token(V_DEF, TokenState.Valid));
     }
 
     #endregion

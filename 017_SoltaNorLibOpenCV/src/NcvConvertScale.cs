@@ -1,9 +1,7 @@
 using SoltaNor.Core;
 using System.Drawing;
 using Emgu.CV;
-using Emgu.CV.UI;
 using Emgu.CV.Structure;
-using Emgu.CV.Util;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Model;
 
@@ -50,8 +48,8 @@ namespace SoltaNor.Lib.OpenCV
         protected override void InitVisualization(NodeVisualization nVis)
         {
             base.InitVisualization(nVis);
-            this.scaleIP.AttachExtension(new PortVisualization(PortOrientation.Top, 0));
-            this.shiftIP.AttachExtension(new PortVisualization(PortOrientation.Top, 1));
+            this.scaleIP.AttachExtension(new PortVisualization(PortOrientation.TOP, 0));
+            this.shiftIP.AttachExtension(new PortVisualization(PortOrientation.TOP, 1));
         }
 
         //Actual working procedure of the node.

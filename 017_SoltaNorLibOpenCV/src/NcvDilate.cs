@@ -2,9 +2,7 @@ using System;
 using SoltaNor.Core;
 using System.Drawing;
 using Emgu.CV;
-using Emgu.CV.UI;
 using Emgu.CV.Structure;
-using Emgu.CV.Util;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Model;
 
@@ -51,7 +49,7 @@ namespace SoltaNor.Lib.OpenCV
         protected override void InitVisualization(NodeVisualization nVis)
         {
             base.InitVisualization(nVis);
-            this.iterationsIP.AttachExtension(new PortVisualization(PortOrientation.Top, 0));
+            this.iterationsIP.AttachExtension(new PortVisualization(PortOrientation.TOP, 0));
         }
 
         //Actual working procedure of the node.

@@ -39,7 +39,7 @@ namespace SoltaNor.Lib.OpenCV {
 					IImage output = ImageTypeHelper.CreateImage(img);
 					// The output buffer is created from the input, so the restored image has the
 					// spectrum's size.
-					CvInvoke.cvDCT( img.Ptr, output.Ptr, CV_DCT_TYPE.CV_DCT_INVERSE );
+					CvInvoke.cvDCT( img.Ptr, output.Ptr, CV_DCT_TYPE.CV_DXT_INVERSE );
 					oP.UpdateToken( output, ts.MinTokenState, ts.StreamOfSet, ts.IndexOfSet );
 				}
 				else

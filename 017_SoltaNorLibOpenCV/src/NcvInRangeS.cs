@@ -27,8 +27,8 @@ namespace SoltaNor.Lib.OpenCV {
       iP = new InPort(this, "img", ImageTypeHelper.grayTypes);
       lowIP = new InPort(this, "lowThresh", typeof(double));
       highIP = new InPort(this, "highThresh", typeof(double));
-      // The result port is tied to iP, so it reports the same image type as the input.
-      oP = new OutPort(this, "result", iP);
+      // The result is a byte mask, whatever the input's depth.
+      oP = new OutPort(this, "result", typeof(Emgu.CV.Image<Emgu.CV.Structure.Gray, byte>));
 
       AttachExtension(new InPortPersistenceExt());
     }
@@ -37,8 +37,8 @@ namespace SoltaNor.Lib.OpenCV {
 
     protected override void InitVisualization(NodeVisualization nVis) {
       base.InitVisualization(nVis);
-      lowIP.AttachExtension(new PortVisualization(PortOrientation.West, 0));
-      highIP.AttachExtension(new PortVisualization(PortOrientation.West, 1));
+      lowIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+      highIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
     }
 
     #endregion
@@ -47,8 +47,8 @@ namespace SoltaNor.Lib.OpenCV {
 
     public override void OnInitPortDefaults() {
       base.OnInitPortDefaults();
-      lowIP.UpdateToken(new Token(LOW_DEF, TokenState.Set));
-      highIP.UpdateToken(new Token(HIGH_DEF, TokenState.Set));
+      lowIP.UpdateToken(new Token(LOW_DEF, TokenState.Valid));
+      highIP.UpdateToken(new Token(HIGH_DEF, TokenState.Valid));
     }
 
     public override void Work(TokenSet ts) {
@@ -63,9 +63,8 @@ namespace SoltaNor.Lib.OpenCV {
       if (tokenState != TokenState.NotSet && image != null) {
         var l = new Emgu.CV.Structure.Gray(thresh);
         var l2 = new Emgu.CV.Structure.Gray(threshLow);
-        // The result has the input's type, not necessarily 8-bit. For example, a Gray float input
-        // produces a Gray float result.
-        Emgu.CV.IImage imgResult = ImageTypeHelper.CreateImage(image);
+        // The result is an 8-bit mask of the input's size.
+        Emgu.CV.IImage imgResult = new Emgu.CV.Image<Emgu.CV.Structure.Gray, byte>(image.Size.Width, image.Size.Height);
 
         Emgu.CV.CvInvoke.cvInRangeS(image.Ptr, l.MCvScalar, l2.MCvScalar, imgResult.Ptr);
 

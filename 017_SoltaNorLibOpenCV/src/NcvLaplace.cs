@@ -49,7 +49,7 @@ namespace SoltaNor.Lib.OpenCV {
 
 		protected override void InitVisualization( NodeVisualization nVis ) {
 			base.InitVisualization( nVis );
-			apertureSzIP.AttachExtension( new PortVisualization( PortOrientation.WEST, 0 ) );
+			apertureSzIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 0 ) );
 		}
 
 		/// <summary>

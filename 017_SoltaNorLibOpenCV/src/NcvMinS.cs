@@ -56,7 +56,7 @@ namespace SoltaNor.Lib.OpenCV {
 
 		protected override void InitVisualization( NodeVisualization nVis ) {
 			base.InitVisualization( nVis );
-			valueIP.AttachExtension( new PortVisualization( PortOrientation.WEST, 0 ) );
+			valueIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 0 ) );
 		}
 
 		/// <summary>

@@ -52,7 +52,7 @@ namespace SoltaNor.Lib.OpenCV
         protected override void InitVisualization(NodeVisualization nVis)
         {
             base.InitVisualization(nVis);
-            scaleIP.AttachExtension(new PortVisualization(PortOrientation.Horizontal, 0));
+            scaleIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
         }
 
         public override void Work(TokenSet ts)

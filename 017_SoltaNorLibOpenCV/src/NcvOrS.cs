@@ -2,7 +2,6 @@ using System;
 using SoltaNor.Core;
 using System.Drawing;
 using Emgu.CV;
-using Emgu.CV.UI;
 using Emgu.CV.Structure;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Model;
@@ -41,7 +40,7 @@ namespace SoltaNor.Lib.OpenCV
         protected override void InitVisualization(NodeVisualization nVis)
         {
             base.InitVisualization(nVis);
-            this.valueIP.AttachExtension(new PortVisualization(PortOrientation.Top, 0));
+            this.valueIP.AttachExtension(new PortVisualization(PortOrientation.TOP, 0));
         }
 
         //Actual working procedure of the node.

@@ -47,7 +47,7 @@ namespace SoltaNor.Lib.OpenCV
         protected override void InitVisualization(NodeVisualization nVis)
         {
             base.InitVisualization(nVis);
-            valueIP.AttachExtension(new PortVisualization(PortOrientation.Horizontal, 0));
+            valueIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
         }
 
         public override void Work(TokenSet ts)

@@ -64,9 +64,9 @@ namespace SoltaNor.Lib.OpenCV {
 
 		protected override void InitVisualization( NodeVisualization nVis ) {
 			base.InitVisualization( nVis );
-			widthIP.AttachExtension( new PortVisualization( PortOrientation.WEST, 0 ) );
-			heightIP.AttachExtension( new PortVisualization( PortOrientation.WEST, 1 ) );
-			methodIP.AttachExtension( new PortVisualization( PortOrientation.WEST, 2 ) );
+			widthIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 0 ) );
+			heightIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 1 ) );
+			methodIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 2 ) );
 		}
 
 		/// <summary>

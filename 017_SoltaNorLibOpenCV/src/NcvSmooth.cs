@@ -68,18 +68,19 @@ namespace SoltaNor.Lib.OpenCV {
 
 		protected override void InitVisualization( NodeVisualization nVis ) {
 			base.InitVisualization( nVis );
-			methodIP.AttachExtension( new PortVisualization( PortOrientation.WEST, 0 ) );
-			p1IP.AttachExtension( new PortVisualization( PortOrientation.WEST, 1 ) );
-			p2IP.AttachExtension( new PortVisualization( PortOrientation.WEST, 2 ) );
-			p3IP.AttachExtension( new PortVisualization( PortOrientation.WEST, 3 ) );
-			p4IP.AttachExtension( new PortVisualization( PortOrientation.WEST, 4 ) );
+			methodIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 0 ) );
+			p1IP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 1 ) );
+			p2IP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 2 ) );
+			p3IP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 3 ) );
+			p4IP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 4 ) );
 		}
 
 		/// <summary>
-		/// The minimum state over all inputs decides the output, so a NotSet parameter token
-		/// suppresses the result even though defaults exist.
+		/// p3 and p4 are left out of the minimum state, so their NotSet defaults do not suppress
+		/// the result.
 		/// </summary>
 		public override void Work( TokenSet ts ) {
+			ts.ExcludeFromMinMaxCalculation( "p3", "p4" );
 			TokenState state = ts.MinTokenState;
 			IImage img; SMOOTH_TYPE method; int p1; int p2;
 			double p3; double p4;

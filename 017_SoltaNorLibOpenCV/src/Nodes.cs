@@ -149,9 +149,9 @@ namespace SoltaNor.Lib.OpenCV
         protected override void InitVisualization(NodeVisualization nVis)
         {
             base.InitVisualization(nVis);
-            xOrderIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            yOrderIP.AttachExtension(new PortVisualization(PortOrientation.Left, 1));
-            apertureSzIP.AttachExtension(new PortVisualization(PortOrientation.Left, 2));
+            xOrderIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            yOrderIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            apertureSzIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
         }
 
         public override void Work(TokenSet ts)

@@ -13,7 +13,8 @@ namespace SoltaNor.Core
         private bool hasNewToken;
 
         /// <summary>
-        /// Takes the current tokens of all in ports of the node.
+        /// Takes the current tokens of all in ports of the node; the tokens of ports that are not
+        /// mandatory are left out of the min/max state and of the stream and index of the set.
         /// </summary>
         public TokenSet(Node node)
         {
@@ -21,6 +22,8 @@ namespace SoltaNor.Core
             foreach (InPort p in node.InPorts)
             {
                 tokens[p.Name] = p.CurrentToken;
+                if (!p.IsMandatory)
+                    excluded.Add(p.Name);
                 if (p.IsCurrentTokenNew)
                     hasNewToken = true;
             }
