@@ -107,7 +107,7 @@ namespace SoltaNor.Service
 			msgw.SuppressWarning = !ss.LogWarning;
 			msgw.SuppressInformation = !ss.LogInfo;
 			msgw.SuppressVerbose = !ss.LogVerbose;
-			msgw.DateFormat = Resources.DateFormat;
+			msgw.DateFormat = Resources.DateFormat.Substring(3).TrimEnd('}'); // "{0:fmt}" holds the DateTime format fmt
 
 			this.msgbus = SoltaNor.Core.MessageBus.DefaultInstance;
 			// The writer is subscribed before the runtime exists, so messages from runtime set-up

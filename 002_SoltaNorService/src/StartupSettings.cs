@@ -179,10 +179,10 @@ namespace SoltaNor.Service
                 next = Parse(settings, next);
             } while (next > lastNext && next < settings.Length);
 
-            // assume last parameter not parsed is filename
+            // assume the parameter where parsing stopped is the filename
             if (next < settings.Length)
             {
-                startupFile = settings[settings.Length - 1];
+                startupFile = settings[next];
                 // This strips every quote and whitespace character from both ends, not just one
                 // matching pair.
                 startupFile = startupFile.Trim("'\" \t\n\r".ToCharArray());
@@ -191,8 +191,8 @@ namespace SoltaNor.Service
                 if (startupFile.StartsWith("@"))
                 {
                     // This uses workspacePath as it stands after parsing, so -wsp also moves named
-                    // projects. For example "@demo" becomes "<workspace>\projects\demo".
-                    startupFile = Path.Combine(workspacePath, "projects\\" + startupFile.Substring(1));
+                    // projects. For example "@demo" becomes "<workspace>/projects/demo".
+                    startupFile = Path.Combine(workspacePath, "projects", startupFile.Substring(1));
                 }
             }
         }

@@ -92,9 +92,9 @@ namespace SoltaNor.Examples
             nodeVisualization.ClientHeight = 32;
             nodeVisualization.ClientWidth = 64;
             nodeVisualization.CustomAreaPaint += CustomAreaPaint;
-            this["a"].AttachExtension(new PortVisualization(PortOrientation.Left, 2));
-            this["b"].AttachExtension(new PortVisualization(PortOrientation.Left, 1));
-            this["c"].AttachExtension(new PortVisualization(PortOrientation.Right, 1));
+            this["a"].AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+            this["b"].AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            this["c"].AttachExtension(new PortVisualization(PortOrientation.RIGHT, 1));
 
             AttachExtension(nodeVisualization);
         }

@@ -27,7 +27,7 @@ namespace SoltaNor.Core
 		// system-depending paths, are not changeable at runtime
 		// settingsPath could be null when no workspace is present
 		private string settingsPath;
-		private readonly string systemNodeLibraryPath;
+		private string systemNodeLibraryPath;
 		private readonly string systemModuleLibraryPath;
 		private readonly string systemTemplateLibraryPath;
 		private string scriptsPath; // could be set to null if there is a failure when validating this directory
@@ -60,8 +60,8 @@ namespace SoltaNor.Core
 				this.settingsPath = Path.Combine(workspacePath, "settings");
 				this.workspaceNodeLibraryPath = this.defaultWorkspaceNodeLibraryPath = Path.Combine(workspacePath, "nodelibs");
 				this.projectsPath = this.defaultProjectsPath = Path.Combine(workspacePath, "projects");
-				this.workspaceModuleLibraryPath = this.defaultWorkspaceModuleLibraryPath = Path.Combine(workspacePath, @"projects\modules");
-				this.workspaceTemplateLibraryPath = this.defaultWorkspaceTemplateLibraryPath = Path.Combine(workspacePath, @"projects\templates");
+				this.workspaceModuleLibraryPath = this.defaultWorkspaceModuleLibraryPath = Path.Combine(workspacePath, "projects", "modules");
+				this.workspaceTemplateLibraryPath = this.defaultWorkspaceTemplateLibraryPath = Path.Combine(workspacePath, "projects", "templates");
 			}
 			else
 			{
@@ -106,13 +106,12 @@ namespace SoltaNor.Core
 				scriptsPath = null;
 			}
 
-			// validating the system node library directory - if not existent, the help path will be removed
+			// validating the system node library directory - if not existent, the node library path will be removed
 			dir = Dir(systemNodeLibraryPath);
 			if (dir == null || !dir.Exists)
 			{
 				CoreTrace.Error(206, Resources.Configuration_SysNodeLibPathNotFound, systemNodeLibraryPath);
-				// A missing system node library clears the help path, not a library path.
-				helpPath = null;
+				systemNodeLibraryPath = null;
 			}
 
 			// validating the system module library directory - a missing directory is only reported
@@ -395,7 +394,7 @@ namespace SoltaNor.Core
 				}
 				else if(cmdLine[i]!=' ')
 				{
-					if(preCh==' ' || preCh=='\0') b=i;
+					if(preCh==' ' || preCh=='\0' || b==-1) b=i;
 				}
 				preCh = cmdLine[i];
 			}

@@ -15,6 +15,8 @@ namespace SoltaNor.Core
 
 		private readonly FieldInfo field;
 
+		private INode node;
+
 		public DelegateOutPortExt(FieldInfo field)
 		{
 			this.field = field;
@@ -29,15 +31,18 @@ namespace SoltaNor.Core
 		{
 			if (p is OutPort)
 			{
+				node = p.Parent;
 				MethodInfo update = typeof(OutPort).GetMethod("UpdateToken", new[] { typeof(Token) });
-				field.SetValue(p.Parent, Delegate.CreateDelegate(field.FieldType, p, update));
+				field.SetValue(node, Delegate.CreateDelegate(field.FieldType, p, update));
 			}
 		}
 
 		public void AfterDetaching(IPort p)
 		{
-			if (p is OutPort)
-				field.SetValue(p.Parent, null);
+			// The port may have left its node already, so the node kept on attaching is cleared.
+			if (node != null)
+				field.SetValue(node, null);
+			node = null;
 		}
 
 		public void OnStore(IPropertyWriter pw) { }

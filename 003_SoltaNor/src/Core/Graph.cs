@@ -69,9 +69,13 @@ namespace SoltaNor.Core
             // do not change this loop.
             INode[] nodesToActivate = ToArray();
 
+            // The graph itself counts as active while it starts its nodes, so Death cannot fire
+            // before every node has been started, and fires here when no node needed activation.
+            Node_BeforeActivation(this, EventArgs.Empty);
             foreach (INode node in nodesToActivate)
                 if (node.IsActivationRequired)
                     node.Activate();
+            Node_AfterActivation(this, EventArgs.Empty);
         }
 
         public bool BlockActivations

@@ -79,7 +79,7 @@ namespace SoltaNor.Persistence
 
 		private void WriteSettingFile(string name, IDictionary<string,PropertyWrapper> props)
 		{
-			string filename = settingsDir.FullName+"\\"+name+SETTINGS_FILE_SUFFIX;
+			string filename = Path.Combine(settingsDir.FullName, name+SETTINGS_FILE_SUFFIX);
 			
 			var ws = new XmlWriterSettings() { IndentChars="  ", Indent=true };
 
@@ -110,7 +110,7 @@ namespace SoltaNor.Persistence
 		/// </summary>
 		private void ReadSettingFile(string name, IDictionary<string,PropertyWrapper> props)
 		{
-			string filename = settingsDir.FullName+"\\"+name+SETTINGS_FILE_SUFFIX;
+			string filename = Path.Combine(settingsDir.FullName, name+SETTINGS_FILE_SUFFIX);
 			if(!File.Exists(filename)) return;
 
 			XmlDocument xml = new XmlDocument();
