@@ -188,18 +188,20 @@ namespace SoltaNor.Core
       {
         canActivate = CheckPreventions();
         if (canActivate)
+        {
           active = true;
+          // BeforeActivation fires once per run of activations: a chained reactivation keeps
+          // activeForEvents set, so the event is not raised again until AfterActivation has fired.
+          // Both events change under the lock, so a run that starts while another ends is counted.
+          if (!activeForEvents)
+          {
+            OnBeforeActivation();
+            activeForEvents = true;
+          }
+        }
       }
       if (canActivate)
       {
-        // BeforeActivation fires once per run of activations: a chained reactivation keeps
-        // activeForEvents set, so the event is not raised again until AfterActivation has fired.
-        if (!activeForEvents)
-        {
-          OnBeforeActivation();
-          activeForEvents = true;
-        }
-
         switch (parallelizing)
         {
           case Parallelizing.Synchron:
@@ -297,21 +299,24 @@ namespace SoltaNor.Core
 
         // active is cleared before IsActivationRequired is checked; a token arriving after this
         // point can start a new activation directly instead of being lost.
-        wasReactivated = false;
-        active = false;
-        // Tokens waiting on in ports or a Reactivate request cause another run, scheduled as a new
-        // task rather than called recursively, which keeps the stack from growing with each round.
-        if (IsActivationRequired &&
-            this.Graph != null && this.Graph.Runtime != null)
+        lock (instanceLock)
         {
-          OnBeforeReactivation();
-          ThreadManager.RunTask(ThreadManager.GetNewTaskId(),
-                                 ActivationPhase1);
-        }
-        else
-        {
-          OnAfterActivation();
-          activeForEvents = false;
+          wasReactivated = false;
+          active = false;
+          // Tokens waiting on in ports or a Reactivate request cause another run, scheduled as a new
+          // task rather than called recursively, which keeps the stack from growing with each round.
+          if (IsActivationRequired &&
+              this.Graph != null && this.Graph.Runtime != null)
+          {
+            OnBeforeReactivation();
+            ThreadManager.RunTask(ThreadManager.GetNewTaskId(),
+                                   ActivationPhase1);
+          }
+          else
+          {
+            OnAfterActivation();
+            activeForEvents = false;
+          }
         }
       }
     }
