@@ -301,14 +301,14 @@ namespace de.torriren.nchannel
         {
             // Подсчитать соединения
             Health.TotalStreamCreationFailures++;
-            NCTrace.Info(TraceEventIds.ConnectionNoticeStreamCreationError, "Connection noticed stream creation failure {0} of {1}.", Health.TotalStreamCreationFailures, Name);
+            NCTrace.Info(TraceEventIds.ConnectionNoticeTemporaryUnavailability, "Connection noticed stream creation failure {0} of {1}.", Health.TotalStreamCreationFailures, Name);
 
             // Найти подходящий стратегический элемент
             ErrorHandlingProtocolState strategy = Health.StreamCreationErrorProtocolState;
             strategy.NotifyError();
             if (strategy.IsRetryAllowed)
             {   // Попробовать снова
-                NCTrace.Verbose(TraceEventIds.ConnectionStreamCreationErrorPhase, "Connection stream creation error phase is {0} with {1}/{2} retries and {3}ms wait interval.", 
+                NCTrace.Verbose(TraceEventIds.ConnectionHealthStreamCreationErrorPhase, "Connection stream creation error phase is {0} with {1}/{2} retries and {3}ms wait interval.", 
                     strategy.PhaseNumber, strategy.TryCount, strategy.CurrentMaxRetries, strategy.CurrentWaitInterval);
                 return StreamCreationErrorType.TemporaryUnavailability;
             }
@@ -410,11 +410,17 @@ namespace de.torriren.nchannel
             }
         }
 
+        private readonly object destructionLock = new object();
+
         private void ProcessDestruction()
         {
-            // Keeps a disposed connection from notifying the channel again.
-            if (IsDisposed) return;
-            Channel.NoticeDestruction(this);
+            // Keeps a disposed connection from notifying the channel again; a notice from another
+            // thread (reception error and closing announcement at once) waits and then sees it.
+            lock (destructionLock)
+            {
+                if (IsDisposed) return;
+                Channel.NoticeDestruction(this);
+            }
         }
 
         
@@ -432,13 +438,13 @@ namespace de.torriren.nchannel
                 // на это объявление. Так как локальные программы все 
                 // равно больше не хотят пользоваться каналом,
                 // то соединение нужно уничтожить.
-                NCTrace.Verbose(TraceEventIds.ConnectionInterruptionAfterClosingAnnouncement, "Connection invalid reception after closing announcement for {0}, which leads to connection destruction.", Name);
+                NCTrace.Verbose(TraceEventIds.ConnectionClosedByClosingAnnouncement, "Connection invalid reception after closing announcement for {0}, which leads to connection destruction.", Name);
                 Channel.NoticeDestruction(this);
             }
             else
             {
                 Health.InvalidReceptions++;
-                NCTrace.Info(TraceEventIds.ConnectionInvalidReceptionCausesInterruption, "Connection noticed invalid reception {0} causes interruption of {1}.", Health.InvalidReceptions, Name);
+                NCTrace.Info(TraceEventIds.ConnectionNoticeReceptionError, "Connection noticed invalid reception {0} causes interruption of {1}.", Health.InvalidReceptions, Name);
                 ProcessInterruption();
             }
         }
@@ -487,12 +493,12 @@ namespace de.torriren.nchannel
             // независимо от успешной трансмиссии.
             if (!Health.TimeoutProtocolState.IsClean)
             {
-                NCTrace.Verbose(TraceEventIds.ConnectionResettingTimeoutErrorProtocol, "Connection resetting the timeout error protocol of {0}", this);
+                NCTrace.Verbose(TraceEventIds.ConnectionTimeoutProtocolReset, "Connection resetting the timeout error protocol of {0}", this);
                 Health.TimeoutProtocolState.Reset();
             }
             if (!Health.InterruptionProtocolState.IsClean)
             {
-                NCTrace.Verbose(TraceEventIds.ConnectionResettingInterruptionErrorProtocol, "Connection resetting the interruption error protocol of {0}", this);
+                NCTrace.Verbose(TraceEventIds.ConnectionInterruptionProtocolReset, "Connection resetting the interruption error protocol of {0}", this);
                 Health.InterruptionProtocolState.Reset();
             }
         }
@@ -505,14 +511,14 @@ namespace de.torriren.nchannel
         {
             // Подсчитать соединения
             Health.TotalTimeouts++;
-            NCTrace.Verbose(TraceEventIds.ConnectionNoticedTimeout, "Connection noticed timeout {0} for {1}.", Health.TotalTimeouts, Name);
+            NCTrace.Verbose(TraceEventIds.ConnectionTimeout, "Connection noticed timeout {0} for {1}.", Health.TotalTimeouts, Name);
 
             // Найти подходящий стратегический элемент
             ErrorHandlingProtocolState phase = Health.TimeoutProtocolState;
             phase.NotifyError();
             if (phase.IsRetryAllowed)
             {   // Попробовать снова
-                NCTrace.Verbose(TraceEventIds.ConnectionTimeoutPhase, "Connection timeout phase is {0} with {1}/{2} retries and {3}ms wait interval.", 
+                NCTrace.Verbose(TraceEventIds.ConnectionHealthTimeoutPhase, "Connection timeout phase is {0} with {1}/{2} retries and {3}ms wait interval.", 
                     phase.PhaseNumber, phase.TryCount, phase.CurrentMaxRetries, phase.CurrentWaitInterval);
                 return StreamErrorType.Timeout;
             }
@@ -535,21 +541,21 @@ namespace de.torriren.nchannel
                 // ошибка связи. Вероятно механизм закрывающего объявления
                 // не сработал, так как удаленная програма больше не управляет
                 // соединением. Значит соединение следует уничтожить.
-                NCTrace.Verbose(TraceEventIds.ConnectionInterruptionAfterClosingAnnouncement, "Connection was interrupted after closing announcement for {0}, which leads to connection destruction.", Name);
+                NCTrace.Verbose(TraceEventIds.ConnectionClosedByClosingAnnouncement, "Connection was interrupted after closing announcement for {0}, which leads to connection destruction.", Name);
                 return StreamErrorType.Destruction;
             }
             else
             {
                 // Подсчитать соединения
                 Health.TotalInterruptions++;
-                NCTrace.Verbose(TraceEventIds.ConnectionNoticedTimeout, "Connection noticed interruption {0} for {1}.", Health.TotalInterruptions, Name);
+                NCTrace.Verbose(TraceEventIds.ConnectionTimeout, "Connection noticed interruption {0} for {1}.", Health.TotalInterruptions, Name);
 
                 // Найти подходящий стратегий
                 ErrorHandlingProtocolState phase = Health.InterruptionProtocolState;
                 phase.NotifyError();
                 if (phase.IsRetryAllowed)
                 {   // Попробовать снова
-                    NCTrace.Verbose(TraceEventIds.ConnectionInterruptionPhase, "Connection interruption phase is {0} with {1}/{2} retries and {3}ms wait interval.",
+                    NCTrace.Verbose(TraceEventIds.ConnectionHealthInterruptionPhase, "Connection interruption phase is {0} with {1}/{2} retries and {3}ms wait interval.",
                         phase.PhaseNumber, phase.TryCount, phase.CurrentMaxRetries, phase.CurrentWaitInterval);
                     return StreamErrorType.Interruption;
                 }
@@ -579,7 +585,7 @@ namespace de.torriren.nchannel
         
         private void RunAfterTimeoutWaitInterval(Action action)
         {
-            Debug.Assert(Health.StreamCreationErrorProtocolState.CurrentWaitInterval > 0, "Infinite wait interval after timeout.");
+            Debug.Assert(Health.TimeoutProtocolState.CurrentWaitInterval > 0, "Infinite wait interval after timeout.");
             RunDelayed(action, Health.TimeoutProtocolState.CurrentWaitInterval);
         }
 
@@ -588,7 +594,7 @@ namespace de.torriren.nchannel
         
         internal void RunAfterInterruptionWaitInterval(Action action)
         {
-            Debug.Assert(Health.StreamCreationErrorProtocolState.CurrentWaitInterval > 0, "Infinite wait interval after interruption.");
+            Debug.Assert(Health.InterruptionProtocolState.CurrentWaitInterval > 0, "Infinite wait interval after interruption.");
             RunDelayed(action, Health.InterruptionProtocolState.CurrentWaitInterval);
         }
 
@@ -620,9 +626,9 @@ namespace de.torriren.nchannel
             byte[] data;
             try
             {
-                NCTrace.Verbose(TraceEventIds.ConnectionStartEncodingObjectForTransmission, "Connection start encoding object for transmission {0}", transmissionHandle);
+                NCTrace.Verbose(TraceEventIds.ConnectionObjectEncoding, "Connection start encoding object for transmission {0}", transmissionHandle);
                 data = Channel.ObjectCodec.Encode(message);
-                NCTrace.Verbose(TraceEventIds.ConnectionObjectEncodedForTransmission, "Connection object encoded for transmission {0}", transmissionHandle);
+                NCTrace.Verbose(TraceEventIds.ConnectionObjectEncodingSucceeded, "Connection object encoded for transmission {0}", transmissionHandle);
             }
             catch (Exception ex)
             {
@@ -631,7 +637,7 @@ namespace de.torriren.nchannel
                 return;
             }
 
-            NCTrace.Verbose(TraceEventIds.ConnectionDoesPassDataForTransmission, "Connection passing data for transmission {0} to {1}.", transmissionHandle, Name);
+            NCTrace.Verbose(TraceEventIds.ConnectionTransmitterSend, "Connection passing data for transmission {0} to {1}.", transmissionHandle, Name);
             transmitter.Send(data, transmissionHandle, TransmissionSucceededCallback, TransmissionFailedCallback);
         }
 
@@ -717,7 +723,7 @@ namespace de.torriren.nchannel
         private void ClosingAnnouncementSucceededHandler(object transmissionHandle)
         {
             NCTrace.Verbose(TraceEventIds.ConnectionClosingAnnouncementSucceeded, "Connection closing anouncement for {0} succeeded.", Name);
-            Channel.NoticeDestruction(this);
+            ProcessDestruction();
         }
 
         
@@ -737,8 +743,9 @@ namespace de.torriren.nchannel
             NCTrace.Info(TraceEventIds.ConnectionClosingAnnouncementFailed, "Connection closing anouncement for {0} failed, connection will be destructed anyway.", Name);
             NCTrace.Verbose(TraceEventIds.ConnectionClosingAnnouncementFailedDetails, "Connection closing announcement for {0} failed with: {1}.\n{2}", Name, message, ex);
             // A failed announcement still destroys the connection, since closing was already
-            // requested.
-            Channel.NoticeDestruction(this);
+            // requested; when it failed because the connection is being disposed, the channel
+            // already knows.
+            ProcessDestruction();
         }
 
         // Вызывается consumer
@@ -750,13 +757,13 @@ namespace de.torriren.nchannel
             // decoded as null, raises no event and the data is dropped.
             try
             {
-                NCTrace.Verbose(TraceEventIds.ConnectionStartDecodingObject, "Connection start decoding object from {0}.", Name);
+                NCTrace.Verbose(TraceEventIds.ConnectionObjectDecoding, "Connection start decoding object from {0}.", Name);
                 message = Channel.ObjectCodec.Decode(data);
-                NCTrace.Verbose(TraceEventIds.ConnectionDidDecodeObject, "Connection decoded object from {0}.", Name);
+                NCTrace.Verbose(TraceEventIds.ConnectionObjectDecodingSucceeded, "Connection decoded object from {0}.", Name);
             }
             catch (Exception ex)
             {
-                NCTrace.Error(TraceEventIds.ConnectionDecodingFailed, "Connection decoding object from {0} with {1} failed.\n{2}", Name, Channel.ObjectCodec.GetType().FullName, ex);
+                NCTrace.Error(TraceEventIds.ConnectionObjectDecodingFailed, "Connection decoding object from {0} with {1} failed.\n{2}", Name, Channel.ObjectCodec.GetType().FullName, ex);
             }
 
             // Проверка результата

@@ -84,8 +84,8 @@ namespace de.torriren.nchannel
 
         private void WaitingForStreamFailedHandler(String message, Exception ex)
         {
-            NCTrace.Info(TraceEventIds.ServerChannelWaitingForStreamFail, "ServerChannel waiting for stream failed with {0}", message);
-            NCTrace.Verbose(TraceEventIds.ServerChannelWaitingForStreamFailException, "ServerChannel waiting for stream failed with exception\n{0}", ex);
+            NCTrace.Info(TraceEventIds.ServerChannelStreamCreationFailed, "ServerChannel waiting for stream failed with {0}", message);
+            NCTrace.Verbose(TraceEventIds.ServerChannelStreamCreationFailedDetails, "ServerChannel waiting for stream failed with exception\n{0}", ex);
             isStarted = false;
             RaiseStartingFailed("Waiting for streams failed with: " + message, ex);
         }
@@ -138,7 +138,7 @@ namespace de.torriren.nchannel
             Connection cConnection = (Connection)connection;
             if (!connections.Contains(cConnection))
             {
-                NCTrace.Warning(TraceEventIds.ServerChannelSendUnknownConnection, "ServerChannel attempt to send over unknown channel {0}.", connection);
+                NCTrace.Warning(TraceEventIds.ServerChannelInvalidSendAttempt, "ServerChannel attempt to send over unknown channel {0}.", connection);
                 RaiseTransmissionResult(connection, transmissionHandle, new TransmissionException("The connection is not active in the used channel.", null));
             }
             else
@@ -165,7 +165,9 @@ namespace de.torriren.nchannel
             var conns = connections.ToArray();
             foreach (Connection c in conns)
             {
-                c.SendCloseCommand();
+                // A connection destroyed meanwhile (on another thread) is still listed until its
+                // destruction completes.
+                if (!c.IsDisposed) c.SendCloseCommand();
             }
         }
 

@@ -146,21 +146,21 @@ namespace de.torriren.nchannel
                     HostName, Port,
                     new AsyncCallback(ConnectCallback),
                     new CreationHandle(client, creationHandler, creationErrorHandler));
-                NCTrace.Verbose(TraceEventIds.TcpClientConnectionProviderBeginningConnect, "TcpClientConnectionProvider connecting to {0}:{1}.", HostName, Port);
+                NCTrace.Verbose(TraceEventIds.TcpClientConnectionProviderBeginConnectSucceeded, "TcpClientConnectionProvider connecting to {0}:{1}.", HostName, Port);
             }
             catch (ArgumentOutOfRangeException e)
             {
-                NCTrace.Info(TraceEventIds.TcpClientConnectionProviderInvalidPortException, "TcpClientConnectionProvider invalid host port number {0}.\n{1}", Port, e);
+                NCTrace.Info(TraceEventIds.TcpClientConnectionProviderInvalidPortNumber, "TcpClientConnectionProvider invalid host port number {0}.\n{1}", Port, e);
                 creationErrorHandler.Invoke(StreamCreationErrorType.PermanentUnavailability, "The port number is invalid.", e);
             }
             catch (ArgumentException e)
             {
-                NCTrace.Info(TraceEventIds.TcpClientConnectionProviderInvalidHostException, "TcpClientConnectionProvider invalid host {0}.\n{1}", HostName, e);
+                NCTrace.Info(TraceEventIds.TcpClientConnectionProviderInvalidHost, "TcpClientConnectionProvider invalid host {0}.\n{1}", HostName, e);
                 creationErrorHandler.Invoke(StreamCreationErrorType.PermanentUnavailability, "The host is invalid.", e);
             }
             catch (SecurityException e)
             {
-                NCTrace.Warning(TraceEventIds.TcpClientConnectionProviderConnectSecurityException, "TcpClientConnectionProvider failed connecting to {0}:{1} with a SecurityException.\n{2}", HostName, Port, e);
+                NCTrace.Warning(TraceEventIds.TcpClientConnectionProviderSecurityException, "TcpClientConnectionProvider failed connecting to {0}:{1} with a SecurityException.\n{2}", HostName, Port, e);
                 creationErrorHandler.Invoke(StreamCreationErrorType.PermanentUnavailability, "Missing priviledge to begin network connection.", e);
             }
             catch (SocketException e)
@@ -188,13 +188,13 @@ namespace de.torriren.nchannel
 
             try
             {
-                NCTrace.Verbose(TraceEventIds.TcpClientConnectionProviderEndConnect, "TcpClientConnectionProvider finishing connecting to {0}:{1}.", HostName, Port);                
+                NCTrace.Verbose(TraceEventIds.TcpClientConnectionProviderConnectCallback, "TcpClientConnectionProvider finishing connecting to {0}:{1}.", HostName, Port);                
                 client.EndConnect(result);
-                NCTrace.Verbose(TraceEventIds.TcpClientConnectionProviderConnectSuccess, "TcpClientConnectionProvider connecting to {0}:{1} succeeded.", HostName, Port);
+                NCTrace.Verbose(TraceEventIds.TcpClientConnectionProviderConnectSuceeded, "TcpClientConnectionProvider connecting to {0}:{1} succeeded.", HostName, Port);
             }
             catch (SocketException e)
             {
-                NCTrace.Info(TraceEventIds.TcpClientConnectionProviderConnectAsyncFailed, "TcpClientConnectionProvider failed connecting to {0}:{1} with {2}.", HostName, Port, e.SocketErrorCode);
+                NCTrace.Info(TraceEventIds.TcpClientConnectionProviderConnectFailed, "TcpClientConnectionProvider failed connecting to {0}:{1} with {2}.", HostName, Port, e.SocketErrorCode);
                 // The failed client is closed here because the caller never receives it.
                 // connectAsyncResult is cleared before the handler so the handler can start a new
                 // attempt without tripping the assert.

@@ -57,14 +57,14 @@ namespace de.torriren.nchannel
             }
             catch (ArgumentOutOfRangeException ex)
             {
-                NCTrace.Info(TraceEventIds.TcpServerConnectionProviderListenerCreateFailedWithInvalidPort,
+                NCTrace.Info(TraceEventIds.TcpServerConnectionProviderInvalidPortNumber,
                     "TcpServerConnectionProvider invalid local port number {0}", LocalPort);
                 FailedHandler("Invalid port number.", ex);
                 return;
             }
             catch (ArgumentException ex)
             {
-                NCTrace.Info(TraceEventIds.TcpServerConnectionProviderListenerCreateFailedWithInvalidPort,
+                NCTrace.Info(TraceEventIds.TcpServerConnectionProviderInvalidPortNumber,
                     "TcpServerConnectionProvider invalid local port number {0}.", LocalPort);
                 FailedHandler("Invalid local interface address.", ex);
                 return;
@@ -72,16 +72,16 @@ namespace de.torriren.nchannel
             bool listenerStarted = false;
             try
             {
-                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderListenerStart,
+                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderStartingListener,
                     "TcpServerConnectionProvider starts listening to {0}:{1}.", LocalInterfaceAddress, LocalPort);
                 listener.Start();
                 listenerStarted = true;
-                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderListening,
+                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderStartingListenerSucceeded,
                     "TcpServerConnectionProvider listening to {0}:{1}.", LocalInterfaceAddress, LocalPort);
             }
             catch (SocketException ex)
             {
-                NCTrace.Info(TraceEventIds.TcpServerConnectionProviderListenerFailed,
+                NCTrace.Info(TraceEventIds.TcpServerConnectionProviderStartingListenerFailed,
                     "TcpServerConnectionProvider failed listening to {0}:{1} with {2}.",
                     LocalInterfaceAddress, LocalPort, ex.SocketErrorCode);
                 FailedHandler("Failed to listen for new connections.", ex);
@@ -108,15 +108,15 @@ namespace de.torriren.nchannel
                     NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderStoppingListener,
                         "TcpServerConnectionProvider stops listening to {0}:{1}.", LocalInterfaceAddress, LocalPort);
                     listener.Stop();
-                    NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderStoppedListener,
+                    NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderStoppingListenerSucceeded,
                         "TcpServerConnectionProvider stopped listening to {0}:{1}.", LocalInterfaceAddress, LocalPort);
                 }
                 catch (SocketException ex)
                 {
-                    NCTrace.Warning(TraceEventIds.TcpServerConnectionProviderErrorWhileStopping,
+                    NCTrace.Warning(TraceEventIds.TcpServerConnectionProviderStoppingListenerFailed,
                         "TcpServerConnectionProvider error while stopping listener on {0}:{1} with {2}.",
                         LocalInterfaceAddress, LocalPort, ex.SocketErrorCode);
-                    NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderErrorWhileStoppingException,
+                    NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderStoppingListenerFailedDetails,
                         "TcpServerConnectionProvider error while stopping listener on {0}:{1} with SocketException:\n{2}",
                         LocalInterfaceAddress, LocalPort, ex);
                 }
@@ -128,22 +128,22 @@ namespace de.torriren.nchannel
         {
             try
             {
-                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderBeginningAcceptConnection,
+                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderBeginAcceptConnection,
                     "TcpServerConnectionProvider begin accepting connection at {0}:{1}.", LocalInterfaceAddress, LocalPort);
                 listener.BeginAcceptTcpClient(new AsyncCallback(AcceptConnectionCallback), listener);
-                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderBeganAcceptConnection,
+                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderBeginAcceptConnectionSuceeded,
                     "TcpServerConnectionProvider begin accept connection succeeded at {0}:{1}.", LocalInterfaceAddress, LocalPort);
             }
             catch (SocketException ex)
             {
-                NCTrace.Info(TraceEventIds.TcpServerConnectionProviderFailedBeginningAcceptConnection,
+                NCTrace.Info(TraceEventIds.TcpServerConnectionProviderBeginAcceptConnectionFailed,
                     "TcpServerConnectionProvider begin accept connection at {0}:{1} failed with {2}.",
                     LocalInterfaceAddress, LocalPort, ex.SocketErrorCode);
                 FailedHandler("Failed to listen for next connection.", ex);
             }
             catch (ObjectDisposedException)
             {
-                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderWasDisposedBeforeBeginAcceptConnection,
+                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderListenerDisposed,
                     "TcpServerConnectionProvider tried begin accept connection on disposed listener at {0}:{1}.",
                     LocalInterfaceAddress, LocalPort);
             }
@@ -157,26 +157,26 @@ namespace de.torriren.nchannel
             TcpClient client;
             try
             {
-                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderFinishingAcceptConnection,
+                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderAcceptConnectionCallback,
                     "TcpServerConnectionProvider finishing accept connection at {0}:{1}.", LocalInterfaceAddress, LocalPort);
                 client = listener.EndAcceptTcpClient(result);
-                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderAccpedtConnection,
+                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderAcceptConnectionSucceeded,
                     "TcpServerConnectionProvider connection accepted at {0}:{1} from {2}.",
                     LocalInterfaceAddress, LocalPort, client.Client.RemoteEndPoint.ToString());
             }
             catch (ObjectDisposedException)
             {
-                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderWasDisposedBeforeBeginAcceptConnection,
+                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderListenerDisposed,
                     "TcpServerConnectionProvider tried finishing accept connection on disposed listener at {0}:{1}.",
                     LocalInterfaceAddress, LocalPort);
                 return;
             }
             catch (SocketException ex)
             {
-                NCTrace.Warning(TraceEventIds.TcpServerConnectionProviderFailedFinishingAcceptConnection,
+                NCTrace.Warning(TraceEventIds.TcpServerConnectionProviderAcceptConnectionFailed,
                     "TcpServerConnectionProvider accept connection at {0}:{1} failed({2}).",
                     LocalInterfaceAddress, LocalPort, ex.SocketErrorCode);
-                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderFailedFinishingAcceptConnection,
+                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderAcceptConnectionFailed,
                     "TcpServerConnectionProvider accept connection at {0}:{1} failed with socket exception.\n{2}",
                     LocalInterfaceAddress, LocalPort, ex);
                 if (active)
@@ -192,7 +192,7 @@ namespace de.torriren.nchannel
             }
             else
             {
-                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderClosingClient,
+                NCTrace.Verbose(TraceEventIds.TcpServerConnectionProviderClosingLastMinuteConnection,
                     "TcpServerConnectionProvider closing last minute client connection at {0}:{1} after connection provider was stopped.",
                     LocalInterfaceAddress, LocalPort);
                 client.Close();

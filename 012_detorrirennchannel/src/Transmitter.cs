@@ -118,7 +118,7 @@ namespace de.torriren.nchannel
       if (IsDisposed) throw new ObjectDisposedException("Transmitter is disposed.");
       lock (queueLock)
       {
-        queue.Enqueue(new Transmission(BlockType.Closing, transmissionHandle, succeededCallback, failedCallback));
+        queue.Enqueue(new Transmission(BlockType.ClosingAnnouncement, transmissionHandle, succeededCallback, failedCallback));
       }
       workerEvent.Set();
     }
@@ -169,10 +169,10 @@ namespace de.torriren.nchannel
       {
         try
         {
-          NCTrace.Verbose(TraceEventIds.WRITEHEADERBEGIN, "Transmitter writing header to {0}.", Connection.Name);
+          NCTrace.Verbose(TraceEventIds.TransmitterWriteHeader, "Transmitter writing header to {0}.", Connection.Name);
           Debug.Assert(stream != null, "The stream was expected to be not null.");
           t.TransmittingStream.Write(h.Buffer, 0, h.Buffer.Length);
-          NCTrace.Verbose(TraceEventIds.WRITEHEADERSUCCEEDED, "Transmitter writing header to {0} succeeded.", Connection.Name);
+          NCTrace.Verbose(TraceEventIds.TransmitterWriteHeaderSucceeded, "Transmitter writing header to {0} succeeded.", Connection.Name);
         }
         catch (ArgumentNullException ex)
         {
@@ -184,7 +184,7 @@ namespace de.torriren.nchannel
         }
         catch (ObjectDisposedException)
         {
-          NCTrace.Verbose(TraceEventIds.WRITESTREAMDISPOSED, "Transmitter tried writing header on disposed stream for {0}.", Connection);
+          NCTrace.Verbose(TraceEventIds.TransmitterStreamDisposedWhileTransmission, "Transmitter tried writing header on disposed stream for {0}.", Connection);
           t.TransmittingStream = null;
           lock (queueLock)
           {
@@ -196,8 +196,8 @@ namespace de.torriren.nchannel
         }
         catch (IOException ex)
         {
-          NCTrace.Info(TraceEventIds.WRITEHEADERFAILED, "Transmitter writing header to {0} failed.", Connection);
-          NCTrace.Verbose(TraceEventIds.WRITEHEADERFAILEDIOEXCEPTION, "Transmitter writing header to {0} failed with IOException.\n{1}", Connection, ex);
+          NCTrace.Info(TraceEventIds.TransmitterWriteHeaderFailed, "Transmitter writing header to {0} failed.", Connection);
+          NCTrace.Verbose(TraceEventIds.TransmitterWriteHeaderFailedDetails, "Transmitter writing header to {0} failed with IOException.\n{1}", Connection, ex);
           t.TransmittingStream = null;
           lock (queueLock)
           {
@@ -224,15 +224,15 @@ namespace de.torriren.nchannel
         {
           try
           {
-            NCTrace.Verbose(TraceEventIds.WRITEPAYLOADBEGIN, "Transmitter starts writing payload to {0}.", Connection);
+            NCTrace.Verbose(TraceEventIds.TransmitterBeginWrite, "Transmitter starts writing payload to {0}.", Connection);
             var payload = t.Payload;
             // Completes in WriteCallback, which dequeues on success.
             t.TransmittingStream.BeginWrite(payload, 0, payload.Length, WriteCallback, t);
-            NCTrace.Verbose(TraceEventIds.WRITEPAYLOADSUCCEEDED, "Transmitter writing payload to {0}.", Connection);
+            NCTrace.Verbose(TraceEventIds.TransmitterBeginWriteSucceeded, "Transmitter writing payload to {0}.", Connection);
           }
           catch (ObjectDisposedException)
           {
-            NCTrace.Verbose(TraceEventIds.WRITESTREAMDISPOSED, "Transmitter tried start writing payload to disposed stream for {0}.", Connection);
+            NCTrace.Verbose(TraceEventIds.TransmitterStreamDisposedWhileTransmission, "Transmitter tried start writing payload to disposed stream for {0}.", Connection);
             t.TransmittingStream = null;
             lock (queueLock)
             {
@@ -246,8 +246,8 @@ namespace de.torriren.nchannel
           }
           catch (IOException ex)
           {
-            NCTrace.Info(TraceEventIds.WRITEPAYLOADFAILED, "Transmitter begin writing payload to {0} failed.", Connection, ex);
-            NCTrace.Verbose(TraceEventIds.WRITEPAYLOADFAILEDIOEXCEPTION, "Transmitter begin writing payload to {0} failed with IOException.\n{1}", Connection, ex);
+            NCTrace.Info(TraceEventIds.TransmitterBeginWriteFailed, "Transmitter begin writing payload to {0} failed.", Connection, ex);
+            NCTrace.Verbose(TraceEventIds.TransmitterBeginWriteFailedDetails, "Transmitter begin writing payload to {0} failed with IOException.\n{1}", Connection, ex);
             t.TransmittingStream = null;
             lock (queueLock)
             {
@@ -265,13 +265,13 @@ namespace de.torriren.nchannel
       var t = (Transmission)result.AsyncState;
       try
       {
-        NCTrace.Verbose(TraceEventIds.WRITEPAYLOADEND, "Transmitter finishing write playload to {0}.", Connection.Name);
+        NCTrace.Verbose(TraceEventIds.TransmitterWriteCallback, "Transmitter finishing write playload to {0}.", Connection.Name);
         t.TransmittingStream.EndWrite(result);
-        NCTrace.Verbose(TraceEventIds.WRITEPAYLOADEENDSUCCEEDED, "Transmitter finished writing playload to {0}.", Connection.Name);
+        NCTrace.Verbose(TraceEventIds.TransmitterWriteSucceeded, "Transmitter finished writing playload to {0}.", Connection.Name);
       }
       catch (ObjectDisposedException)
       {
-        NCTrace.Verbose(TraceEventIds.WRITESTREAMDISPOSED, "Transmitter tried finish writing payload to disposed stream for {0}.", Connection);
+        NCTrace.Verbose(TraceEventIds.TransmitterStreamDisposedWhileTransmission, "Transmitter tried finish writing payload to disposed stream for {0}.", Connection);
         t.TransmittingStream = null;
         lock (queueLock)
         {
@@ -286,8 +286,8 @@ namespace de.torriren.nchannel
       }
       catch (IOException ex)
       {
-        NCTrace.Info(TraceEventIds.WRITEPAYLOADEENDFAILED, "Transmitter writing to {0} failed.", Connection.Name);
-        NCTrace.Verbose(TraceEventIds.WRITEPAYLOADEENDFAILEDIOEXCEPTION, "Transmitter writing to {0} failed with IOException.\n{1}", Connection.Name, ex);
+        NCTrace.Info(TraceEventIds.TransmitterWriteFailed, "Transmitter writing to {0} failed.", Connection.Name);
+        NCTrace.Verbose(TraceEventIds.TransmitterWriteFailedDetails, "Transmitter writing to {0} failed with IOException.\n{1}", Connection.Name, ex);
         t.TransmittingStream = null;
         lock (queueLock)
         {

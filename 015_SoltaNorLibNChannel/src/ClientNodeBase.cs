@@ -6,6 +6,7 @@ using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Lib.NChannel.Properties;
 using de.torriren.nchannel;
+using ConnectionEventArgs = de.torriren.nchannel.ConnectionEventArgs;
 
 namespace SoltaNor.Lib.NChannel {
 	public abstract class ClientNodeBase : VisualNode {
@@ -59,12 +60,12 @@ namespace SoltaNor.Lib.NChannel {
 		protected override void PaintCustomArea(Graphics g, RectangleF area, IPaintProperties pp) {
 			g.SmoothingMode = SmoothingMode.HighQuality;
 			var ca = NodeVisualization.ClientRectangle;
-			var drawFont = pp.GetFont(ThemeFont.Normal);
+			var drawFont = pp.GetFont(ThemeFont.CustomArea);
 			ca.Inflate(-2, -2);
-			var drawBrush = pp.GetBrush(ThemeColor.Normal);
+			var drawBrush = pp.GetBrush(ThemeColor.CustomAreaForeground);
 			g.DrawString(
 				Online ? RemoteAddress.Trim() + ":" + RemotePort : "offline",
-				pp.GetFont(ThemeFont.Normal),
+				pp.GetFont(ThemeFont.CustomArea),
 				ConnectionFailed ? Brushes.Red : drawBrush,
 				ca,
 				new StringFormat {

@@ -35,6 +35,7 @@ namespace SoltaNor.Lib.NChannel
             // null.
             Type t = (count == 0) ? null : oP.ConnectedPorts[0].SupportedDataType;
             SupportedDataType = t;
+            OnSupportedDataTypeChanged(EventArgs.Empty);
         }
 
         public Type SupportedDataType

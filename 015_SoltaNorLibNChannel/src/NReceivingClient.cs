@@ -34,7 +34,7 @@ namespace SoltaNor.Lib.NChannel {
 			lock (queueLock) {
 				if (dataQueue.Count > 0) {
 					dataOP.UpdateToken(dataQueue.Dequeue(),
-						TokenState.New, stream, streamIndex++);
+						TokenState.Valid, stream, streamIndex++);
 				}
 				if (dataQueue.Count > 0) Reactivate = true;
 			}
@@ -55,14 +55,14 @@ namespace SoltaNor.Lib.NChannel {
 					TraceWarning(0, Resources.Client_IncompatibleServer, sId);
 					NotifyWrongServerTyp();
 				}
-			} else if (dataOP.SupportedType.IsAssignableFrom((e.Message).GetType())) {
-				TraceVerbose(0, Resources.Receiver_MessageReceived, e.Connection.Channel, (e.Message).GetType());
+			} else if (dataOP.SupportedType != null && dataOP.SupportedType.IsAssignableFrom((e.Message).GetType())) {
+				TraceVerbose(0, Resources.Receiver_MessageReceived, Name, (e.Message).GetType(), e.Connection.Channel);
 				lock (queueLock) {
 					dataQueue.Enqueue(e.Message);
 				}
 				Activate();
 			} else {
-				TraceWarning(0, Resources.Receiver_IncompatibleMessageRejected, (e.Message).GetType());
+				TraceWarning(0, Resources.Receiver_IncompatibleMessageRejected, Name, (e.Message).GetType());
 			}
 		}
 	}

@@ -1,6 +1,5 @@
 using de.torriren.nchannel;
 using SoltaNor.Core;
-using SoltaNor.Core.Trace;
 
 namespace SoltaNor.Lib.NChannel
 {
@@ -24,10 +23,10 @@ namespace SoltaNor.Lib.NChannel
             Token data = ts[dataIP];
             // Stale, empty or null tokens are skipped. A value that arrives while there is no
             // connection is not queued and is lost.
-            if (dataIP.IsCurrentTokenNew && data.State == TokenState.Token && data.Value != null)
+            if (dataIP.IsCurrentTokenNew && data.State == TokenState.Valid && data.Value != null)
             {
                 TraceVerbose(0,
-                    Properties.Resources.Transmitter_SendingMessage, data.Value);
+                    Properties.Resources.Transmitter_SendingMessage, Name, data.Value);
                 if (Channel.Connection != null) Channel.Send(Channel.Connection, data.Value, data.Value);
             }
         }

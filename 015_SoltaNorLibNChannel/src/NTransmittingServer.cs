@@ -1,7 +1,5 @@
 using de.torriren.nchannel;
 using SoltaNor.Core;
-using SoltaNor.Core.Trace;
-using SoltaNor.Visual;
 
 namespace SoltaNor.Lib.NChannel
 {
@@ -35,10 +33,10 @@ namespace SoltaNor.Lib.NChannel
             if (Channel == null) return;
 
             Token data = ts[dataIP];
-            if (dataIP.IsCurrentTokenNew && data.State == TokenState.Token && data.Value != null)
+            if (dataIP.IsCurrentTokenNew && data.State == TokenState.Valid && data.Value != null)
             {
                 TraceVerbose(0,
-                    Properties.Resources.Transmitter_SendingMessage, data.Value);
+                    Properties.Resources.Transmitter_SendingMessage, Name, data.Value);
                 // The same value goes to every open connection. With no connections nothing is
                 // sent, and the value is not kept.
                 foreach (var c in Channel.Connections)

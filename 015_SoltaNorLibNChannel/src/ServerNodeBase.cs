@@ -8,6 +8,7 @@ using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Lib.NChannel.Properties;
 using de.torriren.nchannel;
+using ConnectionEventArgs = de.torriren.nchannel.ConnectionEventArgs;
 
 namespace SoltaNor.Lib.NChannel {
 
@@ -55,13 +56,13 @@ namespace SoltaNor.Lib.NChannel {
 		protected override void PaintCustomArea(Graphics g, RectangleF area, IPaintProperties pp) {
 			g.SmoothingMode = SmoothingMode.HighQuality;
 			var ca = NodeVisualization.ClientRectangle;
-			var drawFont = pp.GetFont(ThemeFont.Normal);
-			var drawBrush = pp.GetBrush(ThemeColor.Normal);
+			var drawFont = pp.GetFont(ThemeFont.CustomArea);
+			var drawBrush = pp.GetBrush(ThemeColor.CustomAreaForeground);
 			ca.Inflate(-2, -2);
 			g.DrawString(
 				Online ? LocalInterface.Trim() + ":" + LocalPort : "offline",
 				drawFont,
-				(ListeningFailed ? Brushes.Red : pp.GetBrush(ThemeColor.Normal)),
+				(ListeningFailed ? Brushes.Red : pp.GetBrush(ThemeColor.CustomAreaForeground)),
 				ca,
 				new StringFormat {
 					Alignment = StringAlignment.Center,
@@ -187,7 +188,7 @@ namespace SoltaNor.Lib.NChannel {
 
 		private void ChannelTransmissionResultHandler(object sender, TransmissionResultEventArgs e) {
 			if (e.Successful) return;
-			TraceWarning(0, e.TransmissionHandle == ServerId ? Resources.ServerNodeBase_SendingServerIdentificationFailed : Resources.ServerNodeBase_SendingMessageFailed, Name, e.Exception.Message);
+			TraceWarning(0, e.TransmissionHandle == ServerId ? Resources.ServerNodeBase_SendingServerIdentificationFailed : Resources.ServerNodeBase_SendingMessageFailed, Name, e.TransmissionHandle, e.Connection);
 		}
 
 		protected override void OnDisposing() {

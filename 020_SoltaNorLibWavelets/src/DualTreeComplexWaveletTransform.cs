@@ -356,9 +356,8 @@ namespace SoltaNor.Lib.Wavelets
             int rows2 = rows / 2;
             int l = filterA.Length, lHalf = l / 2;
             BuildHalfFilter(filterA, filterB, out var fAe, out var fAo, out var fBe, out var fBo);
-            // This sets the phase of the first tap in the reflected input, depending on whether
-            // the half-filter length is even or odd.
-            int coff = lHalf % 2 == 0 ? 3 : 5;
+            // This sets the phase of the first tap in the reflected input.
+            int coff = 5;
             // The sign of the product of the two trees' taps decides which tree lands in the even
             // output slot and which in the odd one.
             int s1 = FilterSum(filterA, filterB) > 0 ? 0 : 1;
@@ -407,7 +406,7 @@ namespace SoltaNor.Lib.Wavelets
 
             int l = filterA.Length, lHalf = l / 2;
             BuildHalfFilter(filterA, filterB, out var fAe, out var fAo, out var fBe, out var fBo);
-            int roff = lHalf % 2 == 0 ? 3 : 5;
+            int roff = 5;
             int s1 = FilterSum(filterA, filterB) > 0 ? 0 : 1;
             int s2 = 1 - s1;
 
@@ -456,6 +455,10 @@ namespace SoltaNor.Lib.Wavelets
             int l = filterA.Length, lHalf = l / 2;
             BuildHalfFilter(filterA, filterB, out var fAe, out var fAo, out var fBe, out var fBo);
             int coff = lHalf % 2 == 0 ? 3 : 2;
+            // With an even half-filter length the first two outputs of each group of four read two
+            // samples earlier with the e taps, and the last two read with the o taps.
+            int d = lHalf % 2 == 0 ? 2 : 0;
+            if (d > 0) { (fAo, fAe) = (fAe, fAo); (fBo, fBe) = (fBe, fBo); }
             int s1 = FilterSum(filterA, filterB) > 0 ? 0 : 1;
             // The two offsets swap which input phase feeds which tree, mirroring the s1/s2
             // interleave of the forward filter.
@@ -475,8 +478,8 @@ namespace SoltaNor.Lib.Wavelets
                         int l1 = off11 + ((y0 + k) * 2);
                         int l2 = off12 + ((y0 + k) * 2);
 
-                        hi += m[x, ext[l2]] * fAo[k];
-                        lo += m[x, ext[l1]] * fBo[k];
+                        hi += m[x, ext[l2 - d]] * fAo[k];
+                        lo += m[x, ext[l1 - d]] * fBo[k];
                         lo1 += m[x, ext[l2]] * fAe[k];
                         hi1 += m[x, ext[l1]] * fBe[k];
                     }
@@ -499,6 +502,10 @@ namespace SoltaNor.Lib.Wavelets
             int l = filterA.Length, lHalf = l / 2;
             BuildHalfFilter(filterA, filterB, out var fAe, out var fAo, out var fBe, out var fBo);
             int coff = lHalf % 2 == 0 ? 3 : 2;
+            // With an even half-filter length the first two outputs of each group of four read two
+            // samples earlier with the e taps, and the last two read with the o taps.
+            int d = lHalf % 2 == 0 ? 2 : 0;
+            if (d > 0) { (fAo, fAe) = (fAe, fAo); (fBo, fBe) = (fBe, fBo); }
             int s1 = FilterSum(filterA, filterB) > 0 ? 0 : 1;
             int off11 = coff - s1, off12 = coff - (1 - s1);
 
@@ -516,8 +523,8 @@ namespace SoltaNor.Lib.Wavelets
                         int l1 = off11 + ((x0 + k) * 2);
                         int l2 = off12 + ((x0 + k) * 2);
 
-                        hi += m[ext[l2], y] * fAo[k];
-                        lo += m[ext[l1], y] * fBo[k];
+                        hi += m[ext[l2 - d], y] * fAo[k];
+                        lo += m[ext[l1 - d], y] * fBo[k];
                         lo1 += m[ext[l2], y] * fAe[k];
                         hi1 += m[ext[l1], y] * fBe[k];
                     }

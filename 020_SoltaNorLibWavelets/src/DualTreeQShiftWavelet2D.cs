@@ -10,7 +10,7 @@ namespace SoltaNor.Lib.Wavelets
     /// magnitude/phase high-band pairs.
     /// </summary>
     [ResourceNodeInfo("Imaging_Wavelets")]
-    public class DualTreeQShiftWavelet2D : VisualNode
+    public class NDTCWTQShift2D : VisualNode
     {
         private const CommonQShiftWaveletNames DEF_WAVELET = CommonQShiftWaveletNames.QShift6;
 
@@ -20,7 +20,7 @@ namespace SoltaNor.Lib.Wavelets
         private readonly OutPort lowOP;
         private readonly OutPort[] highOP;
 
-        public DualTreeQShiftWavelet2D()
+        public NDTCWTQShift2D()
             : base(true, false)
         {
             sourceIP = new InPort(this, "source", typeof(Matrix<float>));
@@ -44,19 +44,19 @@ namespace SoltaNor.Lib.Wavelets
         public override void OnInitPortDefaults()
         {
             base.OnInitPortDefaults();
-            waveletIP.UpdateToken(new Token(DEF_WAVELET, TokenState.DEFAULT));
+            waveletIP.UpdateToken(new Token(DEF_WAVELET, TokenState.Valid));
         }
 
         protected override void InitVisualization(NodeVisualization nVis)
         {
             base.InitVisualization(nVis);
-            sourceIP.AttachExtension(new PortVisualization(PortOrientation.INPUT, 0));
+            sourceIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
 
-            waveletIP.AttachExtension(new PortVisualization(PortOrientation.INPUT, 10));
+            waveletIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 10));
 
-            lowOP.AttachExtension(new PortVisualization(PortOrientation.OUTPUT, 0));
+            lowOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
             for (int i = 0; i < this.highOP.Length; i++)
-                highOP[i].AttachExtension(new PortVisualization(PortOrientation.OUTPUT, i + 1));
+                highOP[i].AttachExtension(new PortVisualization(PortOrientation.RIGHT, i + 1));
         }
 
         public override void Work(TokenSet ts)
@@ -67,7 +67,7 @@ namespace SoltaNor.Lib.Wavelets
 
             // When the source exists but is not a float matrix, no output is updated, not even to
             // not set.
-            if (ts.MaxTokenState > TokenState.NOT_SET)
+            if (ts.MaxTokenState > TokenState.NotSet)
             {
                 if (sourceIP.SupportedDataType == typeof(Matrix<float>)
                     && src.Value is Matrix<float>)

@@ -8,11 +8,11 @@ namespace SoltaNor.Lib.Wavelets
         /// This looks up the wavelet by the enum name's string and returns null when the name is
         /// not registered.
         /// </summary>
-        public static Wavelet.MotherWavelet? ToMotherWavelet(this CommonMotherWaveletNames name)
+        public static WaveletStudio.Wavelet.MotherWavelet? ToMotherWavelet(this CommonMotherWaveletNames name)
         {
-            if (Wavelet.CommonMotherWavelets.Wavelets.TryGetValue(name.ToString(), out object[] parts))
+            if (WaveletStudio.Wavelet.CommonMotherWavelets.Wavelets.TryGetValue(name.ToString(), out object[] parts))
             {
-                return new Wavelet.MotherWavelet((string)parts[0], (double[])parts[1]);
+                return new WaveletStudio.Wavelet.MotherWavelet((string)parts[0], (double[])parts[1]);
             }
             return null;
         }

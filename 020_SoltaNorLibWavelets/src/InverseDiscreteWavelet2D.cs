@@ -15,7 +15,7 @@ namespace SoltaNor.Lib.Wavelets
     /// 2D DWT inverse transform
     /// </summary>
     [ResourceNodeInfo("Imaging_Wavelets")]
-    public class InverseDiscreteWavelet2D : VisualNode
+    public class NIDWT2D : VisualNode
     {
         private const CommonMotherWaveletNames DEF_WAVELET = CommonMotherWaveletNames.haar;
         private const ConvolutionModeEnum DEF_CONVOLUTION = ConvolutionModeEnum.ManagedFFT;
@@ -29,7 +29,7 @@ namespace SoltaNor.Lib.Wavelets
 
         private readonly OutPort resultOP;
 
-        public InverseDiscreteWavelet2D()
+        public NIDWT2D()
             : base(true, false)
         {
             waveletIP = new InPort(this, "wavelet", typeof(CommonMotherWaveletNames));
@@ -46,29 +46,29 @@ namespace SoltaNor.Lib.Wavelets
 
             // The four sub-band ports are synchronized across all streams, so Work sees matching
             // sets.
-            SynchronizationMode = SynchronizationMode.ALL_STREAMS;
+            SynchronizationMode = SynchronizationMode.IndexGroup;
             RegisterStreamInPorts(hhIP, hgIP, ghIP, ggIP);
         }
 
         public override void OnInitPortDefaults()
         {
             base.OnInitPortDefaults();
-            waveletIP.UpdateToken(new Token(DEF_WAVELET, TokenState.DEFAULT));
-            convolutionIP.UpdateToken(new Token(DEF_CONVOLUTION, TokenState.DEFAULT));
+            waveletIP.UpdateToken(new Token(DEF_WAVELET, TokenState.Valid));
+            convolutionIP.UpdateToken(new Token(DEF_CONVOLUTION, TokenState.Valid));
         }
 
         protected override void InitVisualization(NodeVisualization nVis)
         {
             base.InitVisualization(nVis);
 
-            hhIP.AttachExtension(new PortVisualization(PortOrientation.INPUT, 0));
-            hgIP.AttachExtension(new PortVisualization(PortOrientation.INPUT, 1));
-            ghIP.AttachExtension(new PortVisualization(PortOrientation.INPUT, 2));
-            ggIP.AttachExtension(new PortVisualization(PortOrientation.INPUT, 3));
-            waveletIP.AttachExtension(new PortVisualization(PortOrientation.INPUT, 10));
-            convolutionIP.AttachExtension(new PortVisualization(PortOrientation.INPUT, 11));
+            hhIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            hgIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            ghIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+            ggIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
+            waveletIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 10));
+            convolutionIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 11));
 
-            resultOP.AttachExtension(new PortVisualization(PortOrientation.OUTPUT, 0));
+            resultOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
         }
 
         public override void Work(TokenSet ts)
@@ -94,7 +94,7 @@ namespace SoltaNor.Lib.Wavelets
             #endregion
 
             // Test whether any token is set.
-            if (ts.MaxTokenState > TokenState.NOT_SET
+            if (ts.MaxTokenState > TokenState.NotSet
                 && hhIP.SupportedDataType == typeof(Matrix<float>))
             {
                 #region 

@@ -10,7 +10,7 @@ namespace SoltaNor.Lib.Wavelets
     /// high-band pairs, using a biorthogonal wavelet.
     /// </summary>
     [ResourceNodeInfo("Imaging_Wavelets")]
-    public class InverseDualTreeWavelet2D : VisualNode
+    public class NIDTCWT2D : VisualNode
     {
         private const CommonBiorthonormalWaveletNames DEF_WAVELET = CommonBiorthonormalWaveletNames.Antonini;
 
@@ -20,7 +20,7 @@ namespace SoltaNor.Lib.Wavelets
 
         private readonly OutPort resultOP;
 
-        public InverseDualTreeWavelet2D()
+        public NIDTCWT2D()
             : base(true, false)
         {
             lowIP = new InPort(this, "low", typeof(Matrix<float>));
@@ -44,21 +44,21 @@ namespace SoltaNor.Lib.Wavelets
         public override void OnInitPortDefaults()
         {
             base.OnInitPortDefaults();
-            waveletIP.UpdateToken(new Token(DEF_WAVELET, TokenState.DEFAULT));
+            waveletIP.UpdateToken(new Token(DEF_WAVELET, TokenState.Valid));
         }
 
         protected override void InitVisualization(NodeVisualization nVis)
         {
             base.InitVisualization(nVis);
-            lowIP.AttachExtension(new PortVisualization(PortOrientation.INPUT, 0));
+            lowIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
             for (int i = 0; i < this.highIP.Length; i++)
-                highIP[i].AttachExtension(new PortVisualization(PortOrientation.INPUT, i + 1));
+                highIP[i].AttachExtension(new PortVisualization(PortOrientation.LEFT, i + 1));
 
             // Order 100 keeps the wavelet selector below the low port and all twelve high ports,
             // which use orders 0 to 12.
-            waveletIP.AttachExtension(new PortVisualization(PortOrientation.INPUT, 100));
+            waveletIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 100));
 
-            resultOP.AttachExtension(new PortVisualization(PortOrientation.OUTPUT, 0));
+            resultOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
 
         }
 
@@ -82,7 +82,7 @@ namespace SoltaNor.Lib.Wavelets
 
             // Output is produced only when every input holds a token and all thirteen matrices are
             // present; otherwise the result is marked not set for this stream index.
-            if (ts.MinTokenState > TokenState.NOT_SET && l != null
+            if (ts.MinTokenState > TokenState.NotSet && l != null
                 && hs.All(h => h != null))
             {
                 #region Work

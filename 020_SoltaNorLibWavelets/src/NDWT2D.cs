@@ -77,13 +77,13 @@ namespace SoltaNor.Lib.Wavelets
             // first call base to handle constraints
             base.InitVisualization(nVis);
 
-            sourceIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            waveletIP.AttachExtension(new PortVisualization(PortOrientation.Left, 10));
-            extensionIP.AttachExtension(new PortVisualization(PortOrientation.Left, 11));
-            hhOP.AttachExtension(new PortVisualization(PortOrientation.Right, 0));
-            hgOP.AttachExtension(new PortVisualization(PortOrientation.Right, 1));
-            ghOP.AttachExtension(new PortVisualization(PortOrientation.Right, 2));
-            ggOP.AttachExtension(new PortVisualization(PortOrientation.Right, 3));
+            sourceIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            waveletIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 10));
+            extensionIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 11));
+            hhOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
+            hgOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 1));
+            ghOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 2));
+            ggOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 3));
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace SoltaNor.Lib.Wavelets
 
             // When no input token carries a set state, every output is marked not set for this
             // stream and index so downstream nodes waiting on this activation can proceed.
-            if ((int)ts.MaxTokenState <= (int)TokenState.UnSet)
+            if ((int)ts.MaxTokenState <= (int)TokenState.NotSet)
             {
                 // any network is waiting on this idle node so update all output tokens
                 hhOP.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);

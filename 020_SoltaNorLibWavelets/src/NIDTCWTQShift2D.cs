@@ -38,7 +38,7 @@ namespace SoltaNor.Lib.Wavelets
         public override void OnInitPortDefaults()
         {
             base.OnInitPortDefaults();
-            waveletIP.UpdateToken(new Token(DEF_WAVELET, TokenState.INIT));
+            waveletIP.UpdateToken(new Token(DEF_WAVELET, TokenState.Valid));
         }
 
         #region Visualization
@@ -46,13 +46,13 @@ namespace SoltaNor.Lib.Wavelets
         protected override void InitVisualization(NodeVisualization nVis)
         {
             base.InitVisualization(nVis);
-            lowIP.AttachExtension(new PortVisualization(PortOrientation.Top, 0));
+            lowIP.AttachExtension(new PortVisualization(PortOrientation.TOP, 0));
             for (int i = 0; i < highIP.Length; i++)
             {
-                highIP[i].AttachExtension(new PortVisualization(PortOrientation.Top, i + 1));
+                highIP[i].AttachExtension(new PortVisualization(PortOrientation.TOP, i + 1));
             }
-            waveletIP.AttachExtension(new PortVisualization(PortOrientation.Top, 100));
-            resultOP.AttachExtension(new PortVisualization(PortOrientation.Bottom, 0));
+            waveletIP.AttachExtension(new PortVisualization(PortOrientation.TOP, 100));
+            resultOP.AttachExtension(new PortVisualization(PortOrientation.BOTTOM, 0));
         }
 
         #endregion
@@ -77,7 +77,7 @@ namespace SoltaNor.Lib.Wavelets
 
             // A result is produced only when every input is set and all twelve high matrices are
             // present; otherwise a not-set token is forwarded on the same stream and index.
-            if (ts.MinTokenState > TokenState.UNSET && low is not null)
+            if (ts.MinTokenState > TokenState.NotSet && low is not null)
             {
                 if (high.All(h => h is not null))
                 {

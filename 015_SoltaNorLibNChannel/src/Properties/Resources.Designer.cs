@@ -53,6 +53,15 @@ namespace SoltaNor.Lib.NChannel.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The {0} failed to transmit a message: {1}.
+        /// </summary>
+        internal static string Client_SendingMessageFailed {
+            get {
+                return ResourceManager.GetString("Client_SendingMessageFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The NChannel {0} received a server identification {1}..
         /// </summary>
         internal static string Client_ServerIdentificationReceived {
