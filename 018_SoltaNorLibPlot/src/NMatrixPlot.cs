@@ -55,9 +55,9 @@ namespace SoltaNor.Lib.Plot
             else
             {
                 plot.Data = new DataInfoMatrix(data,
-                    MatrixOrder.Rows, ScanDirection.Right, ScanDirection.Down,
-                    data != null ? data.GetLength(0) : 1,
-                    (double)(data != null ? data.GetLength(1) : 1), 1.0);
+                    MatrixOrder.RowColumn, ScanDirection.NearFar, ScanDirection.NearFar,
+                    data != null ? data.GetLength(1) : 1,
+                    (double)(data != null ? data.GetLength(0) : 1), 1.0, null, null, null, null);
             }
         }
     }

@@ -61,10 +61,10 @@ namespace SoltaNor.Lib.Plot
             else
             {
                 plot.Data = new DataInfoSurface(data, color,
-                    MatrixOrder.Rows, ScanDirection.Right, ScanDirection.Down,
-                    data != null ? data.GetLength(0) : 1,
+                    MatrixOrder.RowColumn, ScanDirection.NearFar, ScanDirection.NearFar,
                     data != null ? data.GetLength(1) : 1,
-                    data != null ? Math.Max(data.GetLength(0), data.GetLength(1)) / 4.0 : 1.0);
+                    data != null ? data.GetLength(0) : 1,
+                    data != null ? Math.Max(data.GetLength(0), data.GetLength(1)) / 4.0 : 1.0, null, null, null, null, null);
             }
         }
     }

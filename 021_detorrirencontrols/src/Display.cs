@@ -95,6 +95,9 @@ namespace de.torriren.controls
             stopwatch = new Stopwatch();
             stopwatch.Start();
 
+            // Mono creates no handle for a control whose parent has none, and the GL context
+            // comes with the handle.
+            if (!IsHandleCreated) CreateHandle();
             MakeCurrent();
             GL.ClearColor(BackColor);
 

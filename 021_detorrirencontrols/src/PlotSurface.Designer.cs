@@ -17,6 +17,10 @@ namespace de.torriren.controls
             {
                 components.Dispose();
             }
+            // The GL buffers are freed while the display's context is current; once its handle is
+            // gone they have gone with the context.
+            Disposed -= Plot3D_Disposed;
+            if (disposing && display.IsHandleCreated) { display.MakeCurrent(); Plot3D_Disposed(this, System.EventArgs.Empty); }
             base.Dispose(disposing);
         }
 

@@ -69,8 +69,9 @@ namespace de.torriren.controls.OpenGL
             // B, A.
             GL.ColorPointer(4, ColorPointerType.UnsignedByte, stride, new IntPtr(24));
 
-            // numElements counts indices, not triangles, so it should be a multiple of 3.
-            GL.DrawElements(BeginMode.Triangles, handle.numElements, DrawElementsType.UnsignedInt, IntPtr.Zero);
+            // numElements counts indices, not triangles; SurfaceGraph builds them as one triangle
+            // strip.
+            GL.DrawElements(BeginMode.TriangleStrip, handle.numElements, DrawElementsType.UnsignedInt, IntPtr.Zero);
 
             // Disabled again so later fixed-function draws do not read these arrays.
             GL.DisableClientState(ArrayCap.VertexArray);
