@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using SoltaNor.Ext.Standard;
 using SoltaNor.Types.Base;
 using SoltaNor.Types.Imaging;
-using SoltaNor.Types.Imaging.Mask;
 using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
-using SoltaNor.Types.Base.Vector;
 
 namespace SoltaNor.Lib.Imaging
 {

@@ -54,18 +54,18 @@ namespace SoltaNor.Lib.Imaging
 		{
 			base.OnInitPortDefaults();
 
-			autoMinIP.UpdateToken( new Token( AUTO_MIN_DEF, TokenState.Default ) );
-			autoMaxIP.UpdateToken( new Token( AUTO_MAX_DEF, TokenState.Default ) );
-			inMinIP.UpdateToken( new Token( IN_MIN_DEF, TokenState.Default ) );
-			inMaxIP.UpdateToken( new Token( IN_MAX_DEF, TokenState.Default ) );
+			autoMinIP.UpdateToken( new Token( AUTO_MIN_DEF, TokenState.Valid ) );
+			autoMaxIP.UpdateToken( new Token( AUTO_MAX_DEF, TokenState.Valid ) );
+			inMinIP.UpdateToken( new Token( IN_MIN_DEF, TokenState.Valid ) );
+			inMaxIP.UpdateToken( new Token( IN_MAX_DEF, TokenState.Valid ) );
 		}
 
 		protected override void InitVisualization( NodeVisualization nVis )
 		{
-			autoMinIP.AttachExtension( new PortVisualization( PortOrientation.Left, 1 ) );
-			autoMaxIP.AttachExtension( new PortVisualization( PortOrientation.Left, 2 ) );
-			inMinIP.AttachExtension( new PortVisualization( PortOrientation.Left, 3 ) );
-			inMaxIP.AttachExtension( new PortVisualization( PortOrientation.Left, 4 ) );
+			autoMinIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 1 ) );
+			autoMaxIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 2 ) );
+			inMinIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 3 ) );
+			inMaxIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 4 ) );
 		}
 
 		void GrabInput( TokenSet ts )
@@ -84,7 +84,7 @@ namespace SoltaNor.Lib.Imaging
 
 			// A token with no state is passed on unchanged, so downstream nodes see the same empty
 			// state.
-			if( srcT.State == TokenState.None )
+			if( srcT.State == TokenState.NotSet )
 			{
 				resOP.UpdateToken( srcT );
 				return;

@@ -35,7 +35,7 @@ namespace SoltaNor.Lib.Imaging
 			Token srcT = ts[ srcIP ];
 
 			// A stateless input is handed on unchanged.
-			if( srcT.State == TokenState.None )
+			if( srcT.State == TokenState.NotSet )
 			{
 				resOP.UpdateToken( srcT );
 				return;

@@ -34,7 +34,7 @@ namespace SoltaNor.Lib.Imaging
 			Token srcT = ts[ srcIP ];
 
 			// A stateless input is passed on unchanged.
-			if( srcT.State == TokenState.None )
+			if( srcT.State == TokenState.NotSet )
 			{
 				resOP.UpdateToken( srcT );
 				return;

@@ -32,7 +32,7 @@ namespace SoltaNor.Lib.Imaging
 		{
 			for( int i = 0; i < planesOP.Length; i++ )
 			{
-				planesOP[ i ].AttachExtension( new PortVisualization( PortOrientation.Right, i ) );
+				planesOP[ i ].AttachExtension( new PortVisualization( PortOrientation.RIGHT, i ) );
 			}
 		}
 
@@ -44,7 +44,7 @@ namespace SoltaNor.Lib.Imaging
 
 			// With no state or no matrix, every plane is marked not set instead of receiving a
 			// value.
-			if( bitmapT.State > TokenState.None && bitmap != null )
+			if( bitmapT.State > TokenState.NotSet && bitmap != null )
 			{
 				int width = bitmap.Width;
 				int height = bitmap.Height;

@@ -5,7 +5,6 @@ using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
 
 using SoltaNor.Types.Base;
-using SoltaNor.Core.Param;
 
 namespace SoltaNor.Lib.Imaging
 {
@@ -32,7 +31,7 @@ namespace SoltaNor.Lib.Imaging
         protected override void InitVisualization(NodeVisualization nVis)
         {
             for (int i = 0; i < planesOP.Length; i++)
-                planesOP[i].AttachExtension(new PortVisualization(PortOrientation.Right, i));
+                planesOP[i].AttachExtension(new PortVisualization(PortOrientation.RIGHT, i));
         }
 
         public override void Work(TokenSet ts)

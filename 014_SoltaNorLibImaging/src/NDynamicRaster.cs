@@ -5,8 +5,6 @@ using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
 
 using SoltaNor.Types.Base;
-using SoltaNor.Core.Param;
-using SoltaNor.Types.TimeSeries;
 
 namespace SoltaNor.Lib.Imaging
 {
@@ -75,15 +73,15 @@ namespace SoltaNor.Lib.Imaging
 
         protected override void InitVisualization(NodeVisualization nVis)
         {
-            sourceIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            densityIP.AttachExtension(new PortVisualization(PortOrientation.Left, 1));
+            sourceIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            densityIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
 
-            centerIP.AttachExtension(new PortVisualization(PortOrientation.Left, 10));
-            densityFactorIP.AttachExtension(new PortVisualization(PortOrientation.Left, 11));
-            densityFunctionIP.AttachExtension(new PortVisualization(PortOrientation.Left, 12));
+            centerIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 10));
+            densityFactorIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 11));
+            densityFunctionIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 12));
 
-            resultOP.AttachExtension(new PortVisualization(PortOrientation.Right, 1));
-            densityFunctionOP.AttachExtension(new PortVisualization(PortOrientation.Right, 2));
+            resultOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 1));
+            densityFunctionOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 2));
         }
 
         public override void Work(TokenSet ts)

@@ -47,8 +47,8 @@ namespace SoltaNor.Lib.Imaging
 
         protected override void InitVisualization(NodeVisualization nVis)
         {
-            srcIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            rectIP.AttachExtension(new PortVisualization(PortOrientation.Left, 10));
+            srcIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            rectIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 10));
         }
 
         public override void Work(TokenSet ts)

@@ -105,11 +105,11 @@ namespace SoltaNor.Lib.Imaging
 
         protected override void InitVisualization(NodeVisualization nVis)
         {
-            srcIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            p1IP.AttachExtension(new PortVisualization(PortOrientation.Left, 10));
-            p2IP.AttachExtension(new PortVisualization(PortOrientation.Left, 11));
+            srcIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            p1IP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 10));
+            p2IP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 11));
 
-            cutOP.AttachExtension(new PortVisualization(PortOrientation.Right, 1));
+            cutOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 1));
         }
 
         public override void Work(TokenSet ts)

@@ -42,8 +42,8 @@ namespace SoltaNor.Lib.Imaging
 
         protected override void InitVisualization(NodeVisualization nVis)
         {
-            methodIP.AttachExtension(new PortVisualization(PortOrientation.Left, 1));
-            radiusIP.AttachExtension(new PortVisualization(PortOrientation.Left, 2));
+            methodIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            radiusIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
         }
 
         public override void Work(TokenSet ts)

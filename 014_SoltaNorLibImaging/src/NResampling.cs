@@ -7,7 +7,6 @@ namespace SoltaNor.Lib.Imaging
     using SoltaNor.Lib.Imaging.Filter;
     using SoltaNor.Model;
     using SoltaNor.Types.Base;
-    using SoltaNor.WinForms.DesignerSupplement;
 
     /// <summary>
     /// Resizes a greyscale matrix to width x height. The 8-bit, 16-bit and float paths repeat the

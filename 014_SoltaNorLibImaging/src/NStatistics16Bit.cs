@@ -43,18 +43,18 @@ namespace SoltaNor.Lib.Imaging
 
         protected override void InitVisualization(NodeVisualization nVis)
         {
-            countOP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            minOP.AttachExtension(new PortVisualization(PortOrientation.Left, 1));
-            maxOP.AttachExtension(new PortVisualization(PortOrientation.Left, 2));
-            spanOP.AttachExtension(new PortVisualization(PortOrientation.Left, 3));
-            meanOP.AttachExtension(new PortVisualization(PortOrientation.Left, 4));
-            sumOP.AttachExtension(new PortVisualization(PortOrientation.Left, 5));
-            varianceOP.AttachExtension(new PortVisualization(PortOrientation.Left, 6));
-            stdDevOP.AttachExtension(new PortVisualization(PortOrientation.Left, 7));
-            obliquityOP.AttachExtension(new PortVisualization(PortOrientation.Left, 8));
-            excessOP.AttachExtension(new PortVisualization(PortOrientation.Left, 9));
-            entropyOP.AttachExtension(new PortVisualization(PortOrientation.Left, 10));
-            distOP.AttachExtension(new PortVisualization(PortOrientation.Left, 100));
+            countOP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            minOP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            maxOP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+            spanOP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
+            meanOP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 4));
+            sumOP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 5));
+            varianceOP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 6));
+            stdDevOP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 7));
+            obliquityOP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 8));
+            excessOP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 9));
+            entropyOP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 10));
+            distOP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 100));
         }
 
         public override void Work(TokenSet ts)

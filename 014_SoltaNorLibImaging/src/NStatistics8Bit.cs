@@ -39,21 +39,21 @@ namespace SoltaNor.Lib.Imaging {
 		/// and the three histogram vectors after the scalar outputs.
 		/// </summary>
 		protected override void InitVisualization ( NodeVisualization nVis ) {
-			this.countOP.AttachExtension( new PortVisualization( PortOrientation.Right, 0 ) );
-			this.minOP.AttachExtension( new PortVisualization( PortOrientation.Right, 1 ) );
-			this.maxOP.AttachExtension( new PortVisualization( PortOrientation.Right, 2 ) );
-			this.spanOP.AttachExtension( new PortVisualization( PortOrientation.Right, 3 ) );
-			this.meanOP.AttachExtension( new PortVisualization( PortOrientation.Right, 4 ) );
-			this.sumOP.AttachExtension( new PortVisualization( PortOrientation.Right, 5 ) );
-			this.varianceOP.AttachExtension( new PortVisualization( PortOrientation.Right, 6 ) );
-			this.stdDevOP.AttachExtension( new PortVisualization( PortOrientation.Right, 7 ) );
-			this.obliquityOP.AttachExtension( new PortVisualization( PortOrientation.Right, 8 ) );
-			this.excessOP.AttachExtension( new PortVisualization( PortOrientation.Right, 9 ) );
-			this.entropyOP.AttachExtension( new PortVisualization( PortOrientation.Right, 10 ) );
-			this.modiOP.AttachExtension( new PortVisualization( PortOrientation.Right, 50 ) );
-			this.distOP.AttachExtension( new PortVisualization( PortOrientation.Right, 100 ) );
-			this.akkuDistOP.AttachExtension( new PortVisualization( PortOrientation.Right, 101 ) );
-			this.akkuDistTransferOP.AttachExtension( new PortVisualization( PortOrientation.Right, 102 ) );
+			this.countOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 0 ) );
+			this.minOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 1 ) );
+			this.maxOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 2 ) );
+			this.spanOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 3 ) );
+			this.meanOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 4 ) );
+			this.sumOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 5 ) );
+			this.varianceOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 6 ) );
+			this.stdDevOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 7 ) );
+			this.obliquityOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 8 ) );
+			this.excessOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 9 ) );
+			this.entropyOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 10 ) );
+			this.modiOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 50 ) );
+			this.distOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 100 ) );
+			this.akkuDistOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 101 ) );
+			this.akkuDistTransferOP.AttachExtension( new PortVisualization( PortOrientation.RIGHT, 102 ) );
 		}
 		#endregion
 
@@ -186,7 +186,7 @@ namespace SoltaNor.Lib.Imaging {
 			Stream stream = t.Stream;
 			long index = t.Index;
 
-			if ( t.State != TokenState.Null ) {
+			if ( t.State != TokenState.NotSet ) {
 				this.distOP.UpdateToken( new Token( this.dist, state, stream, index ) );
 				this.akkuDistOP.UpdateToken( new Token( this.akkuDist, state, stream, index ) );
 				this.akkuDistTransferOP.UpdateToken( new Token( this.akkuDistTransfer, state, stream, index ) );

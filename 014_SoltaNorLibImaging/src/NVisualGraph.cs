@@ -64,11 +64,11 @@ namespace SoltaNor.Lib.Imaging {
 			nVis.ClientWidth = 128;
 			nVis.ClientHeight = 64;
 			nVis.ShowName = false;
-			this.distIP.AttachExtension( new PortVisualization( PortOrientation.Left, 0 ) );
-			this.captionIP.AttachExtension( new PortVisualization( PortOrientation.Left, 10 ) );
-			this.heightIP.AttachExtension( new PortVisualization( PortOrientation.Left, 11 ) );
-			this.mminIP.AttachExtension( new PortVisualization( PortOrientation.Left, 12 ) );
-            this.drawModeIP.AttachExtension(new PortVisualization(PortOrientation.Left, 13));
+			this.distIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 0 ) );
+			this.captionIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 10 ) );
+			this.heightIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 11 ) );
+			this.mminIP.AttachExtension( new PortVisualization( PortOrientation.LEFT, 12 ) );
+            this.drawModeIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 13));
 		}
 		#endregion
 
@@ -115,7 +115,7 @@ namespace SoltaNor.Lib.Imaging {
 			TokenState filterState = ts.MinTokenState;
 			Token distT = ts[this.distIP];
 
-			if ( filterState == TokenState.Null )
+			if ( filterState == TokenState.NotSet )
 				this.bitmapOP.UpdateTokenNotSet( distT.Stream, distT.Index );
 			else
 			{

@@ -13,7 +13,7 @@ namespace SoltaNor.Lib.Imaging
 		{
 			{ Types.Imaging.BitDepth.Low8Bit, Resources.BitDepth_Low8Bit },
 			{ Types.Imaging.BitDepth.Mid16Bit, Resources.BitDepth_Mid16Bit },
-			{ Types.Imaging.BitDepth.Float32Bit, Resources.BitDepth_32BitFloat },
+			{ Types.Imaging.BitDepth.High32BitFloat, Resources.BitDepth_32BitFloat },
 		};
 
 		private static readonly Dictionary<string, BitDepth> lookupInv = new Dictionary<string, BitDepth>();

@@ -22,7 +22,7 @@ namespace SoltaNor.Lib.Imaging
 
         public PrecisionARGBInPortDataTypeProvider()
         {
-            precision = BitDepth.U8;
+            precision = BitDepth.Low8Bit;
 
             SupportedDataTypes = new Type[] { ColorTools.GetARGBType(precision) };
         }
@@ -80,7 +80,7 @@ namespace SoltaNor.Lib.Imaging
 
         public PrecisionRGBInPortDataTypeProvider()
         {
-            precision = BitDepth.U8;
+            precision = BitDepth.Low8Bit;
 
             SupportedDataTypes = new Type[] { ColorTools.GetRGBType(precision) };
         }
@@ -133,7 +133,7 @@ namespace SoltaNor.Lib.Imaging
 
         public PrecisionMatrixInPortDataTypeProvider()
         {
-            precision = BitDepth.U8;
+            precision = BitDepth.Low8Bit;
 
             SupportedDataTypes = new Type[] { ColorTools.GetMatrixType(precision) };
         }

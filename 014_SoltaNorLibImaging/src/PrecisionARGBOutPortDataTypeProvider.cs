@@ -13,7 +13,7 @@ namespace SoltaNor.Lib.Imaging
 
         public PrecisionARGBOutPortDataTypeProvider()
         {
-            precision = BitDepth.U8;
+            precision = BitDepth.Low8Bit;
 
             SupportedDataType = ColorTools.GetARGBType(precision);
         }
@@ -60,7 +60,7 @@ namespace SoltaNor.Lib.Imaging
 
         public PrecisionRGBOutPortDataTypeProvider()
         {
-            precision = BitDepth.U8;
+            precision = BitDepth.Low8Bit;
 
             SupportedDataType = ColorTools.GetRGBType(precision);
         }

@@ -11,7 +11,7 @@ namespace SoltaNor.Lib.Imaging
         private SoltaNor.Types.Imaging.BitDepth precision;
         public PrecisionMatrixOutPortDataTypeProvider()
         {
-            precision = SoltaNor.Types.Imaging.BitDepth.UINT8;
+            precision = SoltaNor.Types.Imaging.BitDepth.Low8Bit;
 
             // Computed here since the setter ignores an unchanged UINT8.
             SupportedDataType = SoltaNor.Types.Imaging.ColorTools.GetMatrixType(precision);

@@ -54,7 +54,7 @@ namespace SoltaNor.Lib.Imaging {
         private PrecisionMatrixOutPortDataTypeProvider mOpProv;
         #endregion
 
-        public const BitDepth DEF_PRECISION = BitDepth.Byte;
+        public const BitDepth DEF_PRECISION = BitDepth.Low8Bit;
 
         #region VariablePrecision persistence handling
         /// <summary>

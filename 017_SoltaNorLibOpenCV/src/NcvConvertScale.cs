@@ -42,7 +42,7 @@ namespace SoltaNor.Lib.OpenCV
         {
             base.OnInitPortDefaults();
             this.scaleIP.UpdateToken(new Token(SCALE_DEF));
-            this.shiftIP.UpdateToken(new Token(SHIFT_DEF));
+            this.shiftIP.UpdateToken(new Token((object)SHIFT_DEF));
         }
 
         protected override void InitVisualization(NodeVisualization nVis)

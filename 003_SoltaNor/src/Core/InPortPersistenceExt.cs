@@ -1,5 +1,5 @@
 using System;
-using System.Globalization;
+using System.ComponentModel;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
@@ -11,8 +11,8 @@ namespace SoltaNor.Core
     /// <summary>
     /// Stores the values that the user gave to the unconnected in ports of a node, and gives
     /// them back to the ports with <see cref="InPort.UpdateToken"/> on restore.
-    /// Values of primitive types, strings, enums and <see cref="IXmlSerializable"/> objects
-    /// of a type the port supports are stored.
+    /// Values that a type converter writes as text (numbers, strings, points, rectangles ...),
+    /// enums and <see cref="IXmlSerializable"/> objects of a type the port supports are stored.
     /// </summary>
     public class InPortPersistenceExt : IExtension<INode>
     {
@@ -56,8 +56,8 @@ namespace SoltaNor.Core
                     pw.WritePropertyObject(p.Name, (IXmlSerializable)v);
                 else if (v is Enum)
                     pw.WritePropertyEnum(p.Name, v);
-                else if (v is IConvertible)
-                    pw.WriteProperty(p.Name, Convert.ToString(v, CultureInfo.InvariantCulture));
+                else if (Converts(v.GetType()))
+                    pw.WriteProperty(p.Name, TypeDescriptor.GetConverter(v).ConvertToInvariantString(v));
                 else
                     continue;
                 pw.WriteProperty(p.Name + TYPE_SUFFIX, v.GetType().FullName);
@@ -84,10 +84,21 @@ namespace SoltaNor.Core
                 }
                 else if (type.IsEnum)
                     value = pr.ReadPropertyAsEnum(p.Name, (Enum)Enum.ToObject(type, 0), type);
+                else if (Converts(type))
+                    value = TypeDescriptor.GetConverter(type).ConvertFromInvariantString(pr.ReadPropertyAsString(p.Name, null));
                 else
-                    value = Convert.ChangeType(pr.ReadPropertyAsString(p.Name, null), type, CultureInfo.InvariantCulture);
+                    continue;
                 p.UpdateToken(new Token(value, pr.ReadPropertyAsEnum(p.Name + STATE_SUFFIX, TokenState.Valid)));
             }
+        }
+
+        /// <summary>
+        /// True for types whose values a type converter writes as text and reads back.
+        /// </summary>
+        private static bool Converts(Type t)
+        {
+            TypeConverter c = TypeDescriptor.GetConverter(t);
+            return c.CanConvertTo(typeof(string)) && c.CanConvertFrom(typeof(string));
         }
 
         /// <summary>

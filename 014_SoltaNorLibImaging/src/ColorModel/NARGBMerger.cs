@@ -32,7 +32,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
             argbOP = new OutPort(this, "ARGB", vpm.ARGBOutPortProvider);
 
             IsSynchronizationModeChangeable = true;
-            SynchronizationMode = SynchronizationMode.Coordinated;
+            SynchronizationMode = SynchronizationMode.IndexGroup;
         }
 
         #endregion
@@ -61,9 +61,9 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
 
             //Portbeschriftung
             for (int i = 0; i < colorIPs.Length; i++) {
-                colorIPs[i].AttachExtension(new PortVisualization(PortOrientation.Input, i));
+                colorIPs[i].AttachExtension(new PortVisualization(PortOrientation.LEFT, i));
             }
-            argbOP.AttachExtension(new PortVisualization(PortOrientation.Output, 0));
+            argbOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
         }
 
         public override void Work(TokenSet ts) {
@@ -86,7 +86,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
 
 
 
-            if (vpm.Precision == BitDepth.BPP024_8Bit) {
+            if (vpm.Precision == BitDepth.Low8Bit) {
                 Matrix<byte>[] colorMs = new Matrix<byte>[colorIPs.Length];
                 // Stays true only when no input yields a matrix of the current precision. In that
                 // case the node falls through and emits NotSet.
@@ -118,7 +118,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
                     return;
                 }
             }
-            else if (vpm.Precision == BitDepth.BPP048_16Bit) {
+            else if (vpm.Precision == BitDepth.Mid16Bit) {
                 Matrix<ushort>[] colorMs = new Matrix<ushort>[colorIPs.Length];
                 bool allMNull = true;
                 for (int i = 0; i < colorIPs.Length; i++) {
@@ -145,7 +145,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
                     return;
                 }
             }
-            else if (vpm.Precision == BitDepth.BPP0128_32Bit) {
+            else if (vpm.Precision == BitDepth.High32BitFloat) {
                 Matrix<float>[] colorMs = new Matrix<float>[colorIPs.Length];
                 bool allMNull = true;
                 for (int i = 0; i < colorIPs.Length; i++) {

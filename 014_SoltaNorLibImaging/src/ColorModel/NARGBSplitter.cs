@@ -50,9 +50,9 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
             CustomAreaPicture = Resources.NARGBSplitter;
 
             //Portbeschriftung
-            argbIP.AttachExtension(new PortVisualization(PortOrientation.Input, 0));
+            argbIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
             for (int i = 0; i < colorOPs.Length; i++) {
-                colorOPs[i].AttachExtension(new PortVisualization(PortOrientation.Output, i));
+                colorOPs[i].AttachExtension(new PortVisualization(PortOrientation.RIGHT, i));
             }
         }
 

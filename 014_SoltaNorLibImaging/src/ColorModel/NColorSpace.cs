@@ -94,11 +94,11 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
             nVis.ClientHeight = 18;
 
             // port captions
-            spaceOp.AttachExtension(new PortVisualization(PortOrientation.Output, 0));
-            whitepointOp.AttachExtension(new PortVisualization(PortOrientation.Output, 1));
-            gammaOp.AttachExtension(new PortVisualization(PortOrientation.Output, 2));
-            captionOp.AttachExtension(new PortVisualization(PortOrientation.Output, 3));
-            descriptionOp.AttachExtension(new PortVisualization(PortOrientation.Output, 4));
+            spaceOp.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
+            whitepointOp.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 1));
+            gammaOp.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 2));
+            captionOp.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 3));
+            descriptionOp.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 4));
         }
 
 
@@ -106,7 +106,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
             if (space != null) {
                 // The name is drawn on one centred line and cut with an ellipsis when it is wider
                 // than the area.
-                g.DrawString(space.Name, pp.GetFont(ThemeFont.TextBox), pp.GetBrush(ThemeColor.NodeCaption), area, new StringFormat {
+                g.DrawString(space.Name, pp.GetFont(ThemeFont.CustomArea), pp.GetBrush(ThemeColor.CustomAreaForeground), area, new StringFormat {
                     FormatFlags = StringFormatFlags.NoWrap,
                     Alignment = StringAlignment.Center,
                     LineAlignment = StringAlignment.Center,

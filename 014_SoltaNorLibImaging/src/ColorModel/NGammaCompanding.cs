@@ -86,9 +86,9 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
             nVis.ClientHeight = 18;
 
             // port captions
-            gammaOp.AttachExtension(new PortVisualization(PortOrientation.Output, 0));
-            captionOp.AttachExtension(new PortVisualization(PortOrientation.Output, 1));
-            descriptionOp.AttachExtension(new PortVisualization(PortOrientation.Output, 2));
+            gammaOp.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
+            captionOp.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 1));
+            descriptionOp.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 2));
         }
 
 
@@ -96,7 +96,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
             if (gamma != null) {
                 // The name is drawn on one centred line and cut with an ellipsis when it exceeds
                 // the 64-pixel-wide area.
-                g.DrawString(gamma.Name, pp.GetFont(ThemeFont.TextBox), pp.GetBrush(ThemeColor.NodeCaption), area, new StringFormat {
+                g.DrawString(gamma.Name, pp.GetFont(ThemeFont.CustomArea), pp.GetBrush(ThemeColor.CustomAreaForeground), area, new StringFormat {
                     FormatFlags = StringFormatFlags.NoWrap,
                     Alignment = StringAlignment.Center,
                     LineAlignment = StringAlignment.Center,

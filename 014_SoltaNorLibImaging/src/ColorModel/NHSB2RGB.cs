@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
-using SoltaNor.Ext.Visual.Drawing;
 using SoltaNor.Types.Base;
 using SoltaNor.Types.Imaging;
 
@@ -43,7 +42,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
       rgbOP = new OutPort(this, "RGB", oPDTP);
 
       IsSynchronizationModeChangeable = true;
-      SynchronizationMode = SynchronizationMode.LowSpeed;
+      SynchronizationMode = SynchronizationMode.No;
     }
 
     #endregion constructor
@@ -55,7 +54,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
       CustomAreaPicture = Properties.Resources.NHSB2RGB;
 
       for (var i = 0; i < colorIPs.Length; i++)
-        colorIPs[i].AttachExtension(new PortVisualization(PortOrientation.Left, i));
+        colorIPs[i].AttachExtension(new PortVisualization(PortOrientation.LEFT, i));
       rgbOP.AttachExtension(new PortVisualization());
     }
 

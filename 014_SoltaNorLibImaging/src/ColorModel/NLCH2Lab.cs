@@ -25,8 +25,8 @@ namespace SoltaNor.Lib.Imaging.ColorModel
         protected override void InitVisualization(NodeVisualization nVis)
         {
             CustomAreaPicture = Resources.NLCH2Lab;
-            srcIP.AttachExtension(new PortVisualization(PortOrientation.West));
-            resOP.AttachExtension(new PortVisualization(PortOrientation.East));
+            srcIP.AttachExtension(new PortVisualization(PortOrientation.LEFT));
+            resOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT));
         }
 
         public override void Work(TokenSet ts)

@@ -47,11 +47,11 @@ namespace SoltaNor.Lib.Imaging.ColorModel
         protected override void InitVisualization(NodeVisualization nVis)
         {
             CustomAreaPicture = Resources.NLCH2RGB;
-            lchIP.AttachExtension(new PortVisualization(PortOrientation.West));
-            colorSpaceIP.AttachExtension(new PortVisualization(PortOrientation.West, 1));
-            whitePointIP.AttachExtension(new PortVisualization(PortOrientation.West, 2));
-            gammaIP.AttachExtension(new PortVisualization(PortOrientation.West, 3));
-            rgbOP.AttachExtension(new PortVisualization(PortOrientation.East));
+            lchIP.AttachExtension(new PortVisualization(PortOrientation.LEFT));
+            colorSpaceIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            whitePointIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+            gammaIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
+            rgbOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT));
         }
 
         protected override void InitControlPanel(NodeControlPanelExtension ctrlPanelExt)

@@ -29,7 +29,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
             lchOP = new OutPort(this, "LCH", typeof(LCHImage32));
             IsSynchronizationModeChangeable = true;
             // Work runs with only some channels set; not-set inputs count as missing channels.
-            SynchronizationMode = SynchronizationMode.AllAvailable;
+            SynchronizationMode = SynchronizationMode.No;
         }
 
         protected override void InitVisualization(NodeVisualization nVis)
@@ -37,9 +37,9 @@ namespace SoltaNor.Lib.Imaging.ColorModel
             CustomAreaPicture = Resources.NLCHMerger;
             for (int i = 0; i < colorIPs.Length; i++)
             {
-                colorIPs[i].AttachExtension(new PortVisualization(PortOrientation.West, i));
+                colorIPs[i].AttachExtension(new PortVisualization(PortOrientation.LEFT, i));
             }
-            lchOP.AttachExtension(new PortVisualization(PortOrientation.East));
+            lchOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT));
         }
 
         public override void Work(TokenSet ts)

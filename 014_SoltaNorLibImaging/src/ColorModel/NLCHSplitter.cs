@@ -30,10 +30,10 @@ namespace SoltaNor.Lib.Imaging.ColorModel
             // set area picture to node
             CustomAreaPicture = Resources.NLCHSplitter;
             // attach portvisualization to ports
-            lchIP.AttachExtension(new PortVisualization(PortOrientation.West));
+            lchIP.AttachExtension(new PortVisualization(PortOrientation.LEFT));
             for (int i = 0; i < colorOPs.Length; i++)
             {
-                colorOPs[i].AttachExtension(new PortVisualization(PortOrientation.East, i));
+                colorOPs[i].AttachExtension(new PortVisualization(PortOrientation.RIGHT, i));
             }
         }
 

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
-using SoltaNor.Ext.Visual.Drawing;
 using SoltaNor.Types.Imaging;
 
 namespace SoltaNor.Lib.Imaging.ColorModel
@@ -30,7 +29,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
     {
       CustomAreaPicture = Properties.Resources.NLab2LCH;
 
-      srcIP.AttachExtension(new PortVisualization(PortOrientation.Left));
+      srcIP.AttachExtension(new PortVisualization(PortOrientation.LEFT));
       resOP.AttachExtension(new PortVisualization());
     }
 

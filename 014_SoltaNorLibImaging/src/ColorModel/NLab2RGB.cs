@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
-using SoltaNor.Ext.Visual.Drawing;
 using SoltaNor.Persistence;
 using SoltaNor.Types.Imaging;
 
@@ -16,7 +15,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
   {
     #region constants
 
-    private static readonly RgbColorSpace DEF_COLORSPACE = RgbColorSpace.ByName[RgbColorSpaceName.ByteProPhotoRGB];
+    private static readonly RgbColorSpace DEF_COLORSPACE = RgbColorSpace.ByName[RgbColorSpaceName.ProPhoto];
 
     #endregion constants
 
@@ -56,10 +55,10 @@ namespace SoltaNor.Lib.Imaging.ColorModel
     {
       CustomAreaPicture = Properties.Resources.NLab2RGB;
 
-      labIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-      colorSpaceIP.AttachExtension(new PortVisualization(PortOrientation.Left, 1));
-      whitePointIP.AttachExtension(new PortVisualization(PortOrientation.Left, 2));
-      gammaIP.AttachExtension(new PortVisualization(PortOrientation.Left, 3));
+      labIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+      colorSpaceIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+      whitePointIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+      gammaIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
 
       rgbOP.AttachExtension(new PortVisualization());
     }

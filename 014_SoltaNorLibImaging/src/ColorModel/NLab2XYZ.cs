@@ -15,7 +15,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
         /// <summary>
         /// Used when the whitePoint port delivers no value.
         /// </summary>
-        private static readonly Whitepoint DEF_WHITEPOINT = Whitepoint.ByName[WhitePointName.D65_2deg];
+        private static readonly Whitepoint DEF_WHITEPOINT = Whitepoint.ByName[WhitePointName.D65];
 
         private readonly InPort srcIP;
         private readonly InPort whitePointIP;
@@ -39,9 +39,9 @@ namespace SoltaNor.Lib.Imaging.ColorModel
         protected override void InitVisualization(NodeVisualization nVis)
         {
             CustomAreaPicture = Resources.NLab2XYZ;
-            srcIP.AttachExtension(new PortVisualization(PortOrientation.West));
-            whitePointIP.AttachExtension(new PortVisualization(PortOrientation.West, 1));
-            resOP.AttachExtension(new PortVisualization(PortOrientation.East));
+            srcIP.AttachExtension(new PortVisualization(PortOrientation.LEFT));
+            whitePointIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            resOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT));
         }
 
         public override void Work(TokenSet ts)

@@ -28,7 +28,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
             labOP = new OutPort(this, "Lab", typeof(LabImage32));
             IsSynchronizationModeChangeable = true;
             // Work runs with only some channels set; not-set inputs count as missing channels.
-            SynchronizationMode = SynchronizationMode.AllAvailable;
+            SynchronizationMode = SynchronizationMode.No;
         }
 
         protected override void InitVisualization(NodeVisualization nVis)
@@ -36,9 +36,9 @@ namespace SoltaNor.Lib.Imaging.ColorModel
             CustomAreaPicture = Resources.NLabMerger;
             for (int i = 0; i < colorIPs.Length; i++)
             {
-                colorIPs[i].AttachExtension(new PortVisualization(PortOrientation.West, i));
+                colorIPs[i].AttachExtension(new PortVisualization(PortOrientation.LEFT, i));
             }
-            labOP.AttachExtension(new PortVisualization(PortOrientation.East));
+            labOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT));
         }
 
         public override void Work(TokenSet ts)

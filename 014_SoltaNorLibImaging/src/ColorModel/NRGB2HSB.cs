@@ -55,9 +55,9 @@ namespace SoltaNor.Lib.Imaging.ColorModel
 		{
 			this.CustomAreaPicture = Properties.Resources.NRGB2HSB;
 
-			this.rgbIP.AttachExtension(new PortVisualization(PortOrientation.Input, 0));
+			this.rgbIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
 			for (int i = 0; i < this.colorOPs.Length; i++)
-				this.colorOPs[i].AttachExtension(new PortVisualization(PortOrientation.Output, i));
+				this.colorOPs[i].AttachExtension(new PortVisualization(PortOrientation.RIGHT, i));
 		}
 
 		public override void Work(TokenSet ts)

@@ -51,11 +51,11 @@ namespace SoltaNor.Lib.Imaging.ColorModel
 		{
 			this.CustomAreaPicture = Properties.Resources.NRGB2Lab;
 
-			this.rgbIP.AttachExtension(new PortVisualization(PortOrientation.Input, 0));
-			this.colorSpaceIP.AttachExtension(new PortVisualization(PortOrientation.Input, 1));
-			this.whitePointIP.AttachExtension(new PortVisualization(PortOrientation.Input, 2));
-			this.gammaIP.AttachExtension(new PortVisualization(PortOrientation.Input, 3));
-			this.labOP.AttachExtension(new PortVisualization(PortOrientation.Output, 0));
+			this.rgbIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+			this.colorSpaceIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+			this.whitePointIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+			this.gammaIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
+			this.labOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
 		}
 			
 		public override void OnInitPortDefaults()

@@ -15,7 +15,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
 
         #region Constants
 
-        private static readonly RgbColorSpace DEF_COLORSPACE = RgbColorSpace.ByName[RgbColorSpaceName.ITU_R_NewEBU_2000];
+        private static readonly RgbColorSpace DEF_COLORSPACE = RgbColorSpace.ByName[RgbColorSpaceName.PAL_SECAM];
 
         #endregion
 
@@ -45,11 +45,11 @@ namespace SoltaNor.Lib.Imaging.ColorModel
 
             #region Port visualization
 
-            rgbIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            colorSpaceIP.AttachExtension(new PortVisualization(PortOrientation.Left, 1));
-            whitePointIP.AttachExtension(new PortVisualization(PortOrientation.Left, 2));
-            gammaIP.AttachExtension(new PortVisualization(PortOrientation.Left, 3));
-            xyzOP.AttachExtension(new PortVisualization(PortOrientation.Right, 0));
+            rgbIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            colorSpaceIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            whitePointIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+            gammaIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
+            xyzOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
 
             #endregion
         }

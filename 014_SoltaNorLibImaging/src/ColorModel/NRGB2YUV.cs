@@ -51,10 +51,10 @@ namespace SoltaNor.Lib.Imaging.ColorModel
 
             #region Port visualization
 
-            rgbIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
+            rgbIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
             for (int i = 0; i < colorOPs.Length; i++)
             {
-                colorOPs[i].AttachExtension(new PortVisualization(PortOrientation.Right, i));
+                colorOPs[i].AttachExtension(new PortVisualization(PortOrientation.RIGHT, i));
             }
 
             #endregion

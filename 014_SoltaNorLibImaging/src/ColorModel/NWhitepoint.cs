@@ -78,9 +78,9 @@ namespace SoltaNor.Lib.Imaging.ColorModel
             nVis.ClientWidth = 64;
             nVis.ClientHeight = 18;
 
-            whitepointOp.AttachExtension(new PortVisualization(PortOrientation.Right, 0));
-            captionOp.AttachExtension(new PortVisualization(PortOrientation.Right, 1));
-            descriptionOp.AttachExtension(new PortVisualization(PortOrientation.Right, 2));
+            whitepointOp.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
+            captionOp.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 1));
+            descriptionOp.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 2));
         }
 
         protected override void PaintCustomArea(Graphics g, RectangleF area, IPaintProperties pp)
@@ -89,7 +89,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
             if (whitePoint != null)
             {
                 // NoWrap with ellipsis trimming keeps a long name on the single line.
-                g.DrawString(whitePoint.Name, pp.GetFont(ThemeFont.GeneralNodeFont), pp.GetBrush(ThemeColor.GeneralNodeCustomArea), area,
+                g.DrawString(whitePoint.Name, pp.GetFont(ThemeFont.CustomArea), pp.GetBrush(ThemeColor.CustomAreaForeground), area,
                         new StringFormat() { FormatFlags = StringFormatFlags.NoWrap, Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter });
             }
         }

@@ -46,9 +46,9 @@ namespace SoltaNor.Lib.Imaging.ColorModel
 
             #region Port visualization
 
-            srcIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            whitePointIP.AttachExtension(new PortVisualization(PortOrientation.Left, 1));
-            resOP.AttachExtension(new PortVisualization(PortOrientation.Right, 0));
+            srcIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            whitePointIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            resOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
 
             #endregion
         }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 
 using SoltaNor.Core;
-using SoltaNor.Utils;
 
 using SoltaNor.Ext.Visual;
 using SoltaNor.Types.Base;
@@ -49,12 +48,12 @@ namespace SoltaNor.Lib.Imaging.ColorModel
     {
       CustomAreaPicture = global::SoltaNor.Lib.Imaging.Properties.Resources.NXYZ2RGB;
 
-      xyzIP.AttachExtension(new PortVisualization(PortOrientation.West, 0));
-      colorSpaceIP.AttachExtension(new PortVisualization(PortOrientation.West, 1));
-      whitePointIP.AttachExtension(new PortVisualization(PortOrientation.West, 2));
-      gammaIP.AttachExtension(new PortVisualization(PortOrientation.West, 3));
+      xyzIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+      colorSpaceIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+      whitePointIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+      gammaIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
 
-      rgbOP.AttachExtension(new PortVisualization(PortOrientation.East, 0));
+      rgbOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
     }
 
     protected override void InitControlPanel(NodeControlPanelExtension ctrlPanelExt)

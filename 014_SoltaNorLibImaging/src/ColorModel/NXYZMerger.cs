@@ -29,7 +29,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
 
       // Starts by waiting for all inputs, but the user may change the synchronization mode.
       IsSynchronizationModeChangeable = true;
-      SynchronizationMode = SynchronizationMode.All;
+      SynchronizationMode = SynchronizationMode.IndexGroup;
     }
 
     protected override void InitVisualization(NodeVisualization nVis)
@@ -38,9 +38,9 @@ namespace SoltaNor.Lib.Imaging.ColorModel
 
       foreach (var p in colorIPs.IndexEnumerator())
       {
-        p.Item.AttachExtension(new PortVisualization(PortOrientation.West, p.Index));
+        p.Item.AttachExtension(new PortVisualization(PortOrientation.LEFT, p.Index));
       }
-      xyzOP.AttachExtension(new PortVisualization(PortOrientation.East, 0));
+      xyzOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
     }
 
     public override void Work(TokenSet ts)

@@ -30,11 +30,11 @@ namespace SoltaNor.Lib.Imaging.ColorModel
     {
       CustomAreaPicture = global::SoltaNor.Lib.Imaging.Properties.Resources.NXYZSplitter;
 
-      xyzIP.AttachExtension(new PortVisualization(PortOrientation.West, 0));
+      xyzIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
 
       foreach (var p in colorOPs.IndexEnumerator())
       {
-        p.Item.AttachExtension(new PortVisualization(PortOrientation.East, p.Index));
+        p.Item.AttachExtension(new PortVisualization(PortOrientation.RIGHT, p.Index));
       }
     }
 

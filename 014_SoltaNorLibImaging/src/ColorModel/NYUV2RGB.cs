@@ -49,9 +49,9 @@ namespace SoltaNor.Lib.Imaging.ColorModel
 
             rgbOP = new OutPort(this, "RGB", mapp);
 
-            // Starts in manual synchronization, but the user may switch the mode.
+            // Starts without synchronization, but the user may switch the mode.
             IsSynchronizationModeChangeable = true;
-            SynchronizationMode = SynchronizationMode.Manual;
+            SynchronizationMode = SynchronizationMode.No;
         }
 
         #endregion Ctor
@@ -66,10 +66,10 @@ namespace SoltaNor.Lib.Imaging.ColorModel
             for (int i = 0; i < colorIPs.Length; i++)
             {
                 colorIPs[i].AttachExtension(
-                    new PortVisualization(PortOrientation.Left, i));
+                    new PortVisualization(PortOrientation.LEFT, i));
             }
             rgbOP.AttachExtension(
-                new PortVisualization(PortOrientation.Right, 0));
+                new PortVisualization(PortOrientation.RIGHT, 0));
         }
 
         /// <summary>

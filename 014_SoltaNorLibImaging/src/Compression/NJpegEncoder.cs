@@ -45,13 +45,13 @@ namespace SoltaNor.Lib.Imaging.Compression
         public override void OnInitPortDefaults()
         {
             // Quality is optional. This candidate default of 75 fills it until a value arrives.
-            ipQuality.UpdateToken(new Token(DEF_QUALITY, TokenState.Canditate));
+            ipQuality.UpdateToken(new Token(DEF_QUALITY, TokenState.Valid));
         }
 
         protected override void InitVisualization(NodeVisualization nVis)
         {
-            ipBmp.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            ipQuality.AttachExtension(new PortVisualization(PortOrientation.Left, 1));
+            ipBmp.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            ipQuality.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
         }
 
         public override void Work(TokenSet ts)
@@ -90,7 +90,7 @@ namespace SoltaNor.Lib.Imaging.Compression
 
         private static ImageCodecInfo GetEncoder(ImageFormat format)
         {
-            ImageCodecInfo[] codecs = ImageCodecInfo.GetImageDecoders();
+            ImageCodecInfo[] codecs = ImageCodecInfo.GetImageEncoders();
             foreach (ImageCodecInfo codec in codecs)
             {
                 if (codec.FormatID == format.Guid)

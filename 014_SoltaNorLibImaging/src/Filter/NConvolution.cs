@@ -71,8 +71,8 @@ namespace SoltaNor.Lib.Imaging.Filter
         {
             base.OnInitPortDefaults();
 
-            autoNormIP.UpdateToken(new Token(DEF_AUTONORM, TokenState.INIT));
-            zeroShiftIP.UpdateToken(new Token(DEF_ZEROSHIFT, TokenState.INIT));
+            autoNormIP.UpdateToken(new Token(DEF_AUTONORM, TokenState.Valid));
+            zeroShiftIP.UpdateToken(new Token(DEF_ZEROSHIFT, TokenState.Valid));
         }
 
         /// <see cref="SoltaNor.Core.Node.Node.Work(TokenSet)"/>
@@ -736,7 +736,7 @@ namespace SoltaNor.Lib.Imaging.Filter
         {
             // The kernel is taken unnormalised because it is normalised below over only the taps
             // that lie inside the image.
-            float[,] krn = pyramid.GetKernel(s, KernelNormalization.NONE);
+            float[,] krn = pyramid.GetKernel(s, KernelNormalization.None);
 
             int krnW = krn.GetLength(0);
             int krnXm = krnW / 2;
@@ -845,7 +845,7 @@ namespace SoltaNor.Lib.Imaging.Filter
         /// </summary>
         private float CalcPixel(ushort[,] src, float s, int srcW, int srcH, int px, int py)
         {
-            float[,] krn = pyramid.GetKernel(s, KernelNormalization.NONE);
+            float[,] krn = pyramid.GetKernel(s, KernelNormalization.None);
 
             int krnW = krn.GetLength(0);
             int krnXm = krnW / 2;
@@ -942,7 +942,7 @@ namespace SoltaNor.Lib.Imaging.Filter
         /// </summary>
         private float CalcPixel(float[,] src, float s, int srcW, int srcH, int px, int py)
         {
-            float[,] krn = pyramid.GetKernel(s, KernelNormalization.NONE);
+            float[,] krn = pyramid.GetKernel(s, KernelNormalization.None);
 
             int krnW = krn.GetLength(0);
             int krnXm = krnW / 2;

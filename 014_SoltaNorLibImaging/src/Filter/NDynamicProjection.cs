@@ -3,10 +3,7 @@ using System.Linq;
 using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Types.Base;
-using SoltaNor.Types.Validation;
-using SoltaNor.Types.Parameters;
 using SoltaNor.Tools.Mathematics;
-using SoltaNor.Types.Documentation;
 using SoltaNor.Types.Imaging;
 
 namespace SoltaNor.Lib.Imaging.Filter
@@ -110,17 +107,17 @@ namespace SoltaNor.Lib.Imaging.Filter
         protected override void InitVisualization(NodeVisualization nVis)
         {
             sourceIP.AttachExtension(
-                    new PortVisualization(PortOrientation.Left, 0));
+                    new PortVisualization(PortOrientation.LEFT, 0));
             kernelIP.AttachExtension(
-                    new PortVisualization(PortOrientation.Left, 1));
+                    new PortVisualization(PortOrientation.LEFT, 1));
             scaleIP.AttachExtension(
-                    new PortVisualization(PortOrientation.Left, 2));
+                    new PortVisualization(PortOrientation.LEFT, 2));
             cacheSizeIP.AttachExtension(
-                    new PortVisualization(PortOrientation.Left, 3));
+                    new PortVisualization(PortOrientation.LEFT, 3));
             normIP.AttachExtension(
-                    new PortVisualization(PortOrientation.Left, 4));
+                    new PortVisualization(PortOrientation.LEFT, 4));
             exposureIP.AttachExtension(
-                    new PortVisualization(PortOrientation.Left, 5));
+                    new PortVisualization(PortOrientation.LEFT, 5));
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Linq;
 using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Types.Base;
-using SoltaNor.Types.Documentation;
 using SoltaNor.Tools.Mathematics;
 
 namespace SoltaNor.Lib.Imaging.Filter

@@ -4,10 +4,6 @@ using System.Threading.Tasks;
 using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Types.Base;
-using SoltaNor.Types.Parameters;
-using SoltaNor.Types.Validation;
-using SoltaNor.Types.Documentation;
-using SoltaNor.Tools.Parameters.Validation;
 
 namespace SoltaNor.Lib.Imaging.Filter
 {
@@ -67,11 +63,11 @@ namespace SoltaNor.Lib.Imaging.Filter
 		protected override void InitVisualization(NodeVisualization nVis)
 		{
 			srcIP.AttachExtension(
-				new PortVisualization(PortOrientation.Left, 0));
+				new PortVisualization(PortOrientation.LEFT, 0));
 			radiusIP.AttachExtension(
-				new PortVisualization(PortOrientation.Left, 10));
+				new PortVisualization(PortOrientation.LEFT, 10));
 			binaryIP.AttachExtension(
-				new PortVisualization(PortOrientation.Left, 11));
+				new PortVisualization(PortOrientation.LEFT, 11));
 		}
 
 		public override void Work(TokenSet ts)

@@ -3,8 +3,6 @@ using System.Linq;
 using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Types.Base;
-using SoltaNor.Types.Validation;
-using SoltaNor.Types.Documentation;
 using SoltaNor.Types.Imaging;
 
 namespace SoltaNor.Lib.Imaging.Filter

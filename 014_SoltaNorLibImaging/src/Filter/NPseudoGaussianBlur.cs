@@ -60,9 +60,9 @@ namespace SoltaNor.Lib.Imaging.Filter
             base.InitVisualization(nVis);
 
             // Slot order on the left side is source, then iterations, then kernel half width.
-            this.sourceIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            this.iterationsIP.AttachExtension(new PortVisualization(PortOrientation.Left, 1));
-            this.kernelHalfWidthIP.AttachExtension(new PortVisualization(PortOrientation.Left, 2));
+            this.sourceIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            this.iterationsIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            this.kernelHalfWidthIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
         }
         #endregion
 

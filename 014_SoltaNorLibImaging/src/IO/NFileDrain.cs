@@ -126,10 +126,10 @@ namespace SoltaNor.Lib.Imaging.IO
         #region Visualization
         protected override void InitVisualization(NodeVisualization nVis)
         {
-            this.imageIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            this.fileIP.AttachExtension(new PortVisualization(PortOrientation.Left, 1));
-            this.typIP.AttachExtension(new PortVisualization(PortOrientation.Left, 2));
-            this.qualityIP.AttachExtension(new PortVisualization(PortOrientation.Left, 3));
+            this.imageIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            this.fileIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            this.typIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+            this.qualityIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
         }
         #endregion
         #region Working

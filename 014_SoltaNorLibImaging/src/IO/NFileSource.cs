@@ -44,12 +44,12 @@ namespace SoltaNor.Lib.Imaging.IO
             nVis.ClientWidth = CLIENT_SIZE;
             nVis.ClientHeight = CLIENT_SIZE;
 
-            fileIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            argbOP.AttachExtension(new PortVisualization(PortOrientation.Right, 0));
-            rgbOP.AttachExtension(new PortVisualization(PortOrientation.Right, 1));
-            gOP.AttachExtension(new PortVisualization(PortOrientation.Right, 2));
-            widthOP.AttachExtension(new PortVisualization(PortOrientation.Right, 3));
-            heightOP.AttachExtension(new PortVisualization(PortOrientation.Right, 4));
+            fileIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            argbOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
+            rgbOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 1));
+            gOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 2));
+            widthOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 3));
+            heightOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 4));
         }
 
         public override void Work(TokenSet ts)
@@ -77,7 +77,7 @@ namespace SoltaNor.Lib.Imaging.IO
             }
 
             Token t = ts[fileIP];
-            if (t.State != TokenState.NOT_SET)
+            if (t.State != TokenState.NotSet)
             {
                 // The FileInfo is kept in a field so OnStore can save its path.
                 file = t.GetValue<FileInfo>(null);
@@ -120,14 +120,14 @@ namespace SoltaNor.Lib.Imaging.IO
                         thumb = bitmap.GetThumbnailImage(CLIENT_SIZE, CLIENT_SIZE, ThumbnailImageAbort, System.IntPtr.Zero);
                     }
 
-                    // The ARGB image is built once. The RGB and Gray outputs take their data from
-                    // its members instead of converting the bitmap again.
+                    // The ARGB image is built once. The RGB and Gray (Rec. 601 luma) outputs take
+                    // their data from its members instead of converting the bitmap again.
                     data = new ARGBImage(bitmap);
 
                     // All five outputs carry the lowest state found among the incoming tokens.
                     argbOP.UpdateToken(data, state);
                     rgbOP.UpdateToken(new RGBImage(data.R, data.G, data.B), state);
-                    gOP.UpdateToken(data.G, state);
+                    gOP.UpdateToken(new Types.Base.Matrix<byte>(bitmapWidth, bitmapHeight, (x, y) => (byte)(0.299f * data.R[x, y] + 0.587f * data.G[x, y] + 0.114f * data.B[x, y] + 0.5f)), state);
                     widthOP.UpdateToken(bitmapWidth, state);
                     heightOP.UpdateToken(bitmapHeight, state);
                 }

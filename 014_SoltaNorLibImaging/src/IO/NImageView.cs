@@ -86,7 +86,7 @@ namespace SoltaNor.Lib.Imaging.IO
             RegisterStreamInPorts(inP);
 
             IsSynchronizationModeChangeable = true;
-            SynchronizationMode = SynchronizationMode.SYNCRON;
+            SynchronizationMode = SynchronizationMode.IndexGroup;
         }
 
         public override void OnInitPortDefaults()
@@ -105,11 +105,11 @@ namespace SoltaNor.Lib.Imaging.IO
             nVis.ClientWidth = 64;
             nVis.UseCaptionWidth = true;
 
-            captionIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
+            captionIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
 
-            selRectOP.AttachExtension(new PortVisualization(PortOrientation.Right, 0));
-            selP1OP.AttachExtension(new PortVisualization(PortOrientation.Right, 1));
-            selP2OP.AttachExtension(new PortVisualization(PortOrientation.Right, 2));
+            selRectOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
+            selP1OP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 1));
+            selP2OP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 2));
         }
 
         protected override void BeforeUseExtension(System.Type type)
@@ -162,7 +162,7 @@ namespace SoltaNor.Lib.Imaging.IO
             selState = view.SelectionState;
             // The points are copied only while a selection exists, so clearing it keeps the last
             // points.
-            if (selState != ZoomPictureBox.SelectionStates.NONE)
+            if (selState != ZoomPictureBox.SelectionStates.None)
             {
                 selP1 = view.SelectionPoint1;
                 selP2 = view.SelectionPoint2;
@@ -175,7 +175,7 @@ namespace SoltaNor.Lib.Imaging.IO
 
         protected override void PaintCustomArea(Graphics g, RectangleF area, IPaintProperties pp)
         {
-            g.DrawString(caption, pp.GetFont(ThemeFont.CAPTION), pp.GetBrush(ThemeColor.TEXT_BRUSH), area, new StringFormat()
+            g.DrawString(caption, pp.GetFont(ThemeFont.CustomArea), pp.GetBrush(ThemeColor.CustomAreaForeground), area, new StringFormat()
             {
                 FormatFlags = StringFormatFlags.NoWrap,
                 Alignment = StringAlignment.Center,
@@ -190,7 +190,7 @@ namespace SoltaNor.Lib.Imaging.IO
                 return;
 
             Token captionToken = ts[captionIP];
-            if (captionToken.State == TokenState.SET)
+            if (captionToken.State == TokenState.Valid)
             {
                 // A SET token with no value falls back to the numbered default caption.
                 caption = captionToken.GetValue(defCaption);
@@ -204,7 +204,7 @@ namespace SoltaNor.Lib.Imaging.IO
 
             Token inToken = ts[inP];
             // An unset input clears the bitmap, which blanks the view.
-            if (inToken.State == TokenState.NOT_SET)
+            if (inToken.State == TokenState.NotSet)
             {
                 bmp = null;
             }
@@ -245,7 +245,7 @@ namespace SoltaNor.Lib.Imaging.IO
         {
             if (newSelection)
             {
-                if (selState != ZoomPictureBox.SelectionStates.NONE)
+                if (selState != ZoomPictureBox.SelectionStates.None)
                 {
                     selP1OP.UpdateToken(new Token(selP1));
                     selP2OP.UpdateToken(new Token(selP2));
@@ -281,7 +281,7 @@ namespace SoltaNor.Lib.Imaging.IO
             pw.WritePropertyEnum("selectionState", selState);
             // Selection points are written only when a selection exists. The view state below is
             // written only while an image is shown.
-            if (selState != ZoomPictureBox.SelectionStates.NONE)
+            if (selState != ZoomPictureBox.SelectionStates.None)
             {
                 pw.WriteProperty("selection_p1_x", selP1.X);
                 pw.WriteProperty("selection_p1_y", selP1.Y);
@@ -307,8 +307,8 @@ namespace SoltaNor.Lib.Imaging.IO
             caption = pr.ReadPropertyAsString("caption", defCaption);
             captionIP.UpdateToken(new Token(caption));
 
-            selState = pr.ReadPropertyAsEnum("selectionState", ZoomPictureBox.SelectionStates.NONE);
-            if (selState != ZoomPictureBox.SelectionStates.NONE)
+            selState = pr.ReadPropertyAsEnum("selectionState", ZoomPictureBox.SelectionStates.None);
+            if (selState != ZoomPictureBox.SelectionStates.None)
             {
                 selP1 = new Point(pr.ReadPropertyAsInt32("selection_p1_x", 0), pr.ReadPropertyAsInt32("selection_p1_y", 0));
                 selP2 = new Point(pr.ReadPropertyAsInt32("selection_p2_x", 0), pr.ReadPropertyAsInt32("selection_p2_y", 0));

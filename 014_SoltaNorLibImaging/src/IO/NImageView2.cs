@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using de.torriren.controls;
 using SoltaNor.Core;
-using SoltaNor.Exceptions;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Lib.Imaging.Properties;
 using SoltaNor.Model;
@@ -60,11 +59,11 @@ namespace SoltaNor.Lib.Imaging.IO
             sel2P2OP = new OutPort(this, "point22", typeof(Point));
 
 
-            // Both image inputs are stream ports. Eager is only the initial synchronization mode,
+            // Both image inputs are stream ports. No synchronization is only the initial mode,
             // because the user may change it.
             RegisterStreamInPorts(inP1, inP2);
             IsSynchronizationModeChangeable = true;
-            SynchronizationMode = SynchronizationMode.Eager;
+            SynchronizationMode = SynchronizationMode.No;
         }
 
         public override void OnInitPortDefaults()
@@ -83,15 +82,15 @@ namespace SoltaNor.Lib.Imaging.IO
             nVis.ClientHeight = 16;
             nVis.ClientWidth = 96;
             nVis.UseCaptionWidth = true;
-            captionIP.AttachExtension(new PortVisualization(PortOrientation.North, 0));
-            sel1RectOP.AttachExtension(new PortVisualization(PortOrientation.South, 1));
-            sel1P1OP.AttachExtension(new PortVisualization(PortOrientation.South, 2));
-            sel1P2OP.AttachExtension(new PortVisualization(PortOrientation.South, 3));
+            captionIP.AttachExtension(new PortVisualization(PortOrientation.TOP, 0));
+            sel1RectOP.AttachExtension(new PortVisualization(PortOrientation.BOTTOM, 1));
+            sel1P1OP.AttachExtension(new PortVisualization(PortOrientation.BOTTOM, 2));
+            sel1P2OP.AttachExtension(new PortVisualization(PortOrientation.BOTTOM, 3));
             // The second view's outputs use slots 11 to 13, so they sit apart from the first
             // view's slots 1 to 3 on the south edge.
-            sel2RectOP.AttachExtension(new PortVisualization(PortOrientation.South, 11));
-            sel2P1OP.AttachExtension(new PortVisualization(PortOrientation.South, 12));
-            sel2P2OP.AttachExtension(new PortVisualization(PortOrientation.South, 13));
+            sel2RectOP.AttachExtension(new PortVisualization(PortOrientation.BOTTOM, 11));
+            sel2P1OP.AttachExtension(new PortVisualization(PortOrientation.BOTTOM, 12));
+            sel2P2OP.AttachExtension(new PortVisualization(PortOrientation.BOTTOM, 13));
         }
 
         protected override void BeforeUseExtension(Type type)
@@ -246,7 +245,7 @@ namespace SoltaNor.Lib.Imaging.IO
 
         protected override void PaintCustomArea(Graphics g, RectangleF area, IPaintProperties pp)
         {
-            g.DrawString(caption, pp.GetFont(ThemeFont.NodeText), pp.GetBrush(ThemeColor.NodeText), area,
+            g.DrawString(caption, pp.GetFont(ThemeFont.CustomArea), pp.GetBrush(ThemeColor.CustomAreaForeground), area,
                          new StringFormat
                          {
                              FormatFlags = StringFormatFlags.NoWrap,
@@ -449,7 +448,6 @@ namespace SoltaNor.Lib.Imaging.IO
                 pw.WriteProperty("view2_offset_y", imgOffset2.Y);
                 pw.WriteProperty("view2_zoom", imgZoom2);
                 pw.WriteProperty("view2_rotation", imgRotation2);
-                pw.WriteProperty("view2_zoom", imgZoom2);
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
+using SoltaNor.Model;
 using SoltaNor.Persistence;
 using SoltaNor.Types.Base;
 using SoltaNor.Types.Imaging;
@@ -9,6 +10,8 @@ using BitMiracle.LibTiff.Classic;
 
 namespace SoltaNor.Lib.Imaging.IO
 {
+	using Compression = BitMiracle.LibTiff.Classic.Compression;
+
 	#region Factory class
 
 	[ResourceNodeInfo("Imaging_IO")]
@@ -44,10 +47,10 @@ namespace SoltaNor.Lib.Imaging.IO
 		protected override void InitVisualization(NodeVisualization nVis)
 		{
 			((ExtensibleObject<Core.IPort>)this.imageIP).AttachExtension(
-					new PortVisualization(PortOrientation.LeftOfCenter, 0)
+					new PortVisualization(PortOrientation.LEFT, 0)
 			);
 			((ExtensibleObject<Core.IPort>)this.fileIP).AttachExtension(
-					new PortVisualization(PortOrientation.LeftOfCenter, 1)
+					new PortVisualization(PortOrientation.LEFT, 1)
 			);
 		}
 		#endregion

@@ -99,24 +99,24 @@ namespace SoltaNor.Lib.Imaging.IO
             nVis.ClientWidth = Math.Max(CLIENT_SIZE, 112);
             nVis.ClientHeight = 64;
 
-            fileIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
+            fileIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
 
             // Output positions are grouped by depth, 0–2, 10–12 and 20–22, with width and height
             // after them at 100 and 101.
-            argb8OP.AttachExtension(new PortVisualization(PortOrientation.Right, 0));
-            rgb8OP.AttachExtension(new PortVisualization(PortOrientation.Right, 1));
-            g8OP.AttachExtension(new PortVisualization(PortOrientation.Right, 2));
+            argb8OP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
+            rgb8OP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 1));
+            g8OP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 2));
 
-            argb16OP.AttachExtension(new PortVisualization(PortOrientation.Right, 10));
-            rgb16OP.AttachExtension(new PortVisualization(PortOrientation.Right, 11));
-            g16OP.AttachExtension(new PortVisualization(PortOrientation.Right, 12));
+            argb16OP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 10));
+            rgb16OP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 11));
+            g16OP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 12));
 
-            argb32OP.AttachExtension(new PortVisualization(PortOrientation.Right, 20));
-            rgb32OP.AttachExtension(new PortVisualization(PortOrientation.Right, 21));
-            g32OP.AttachExtension(new PortVisualization(PortOrientation.Right, 22));
+            argb32OP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 20));
+            rgb32OP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 21));
+            g32OP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 22));
 
-            widthOP.AttachExtension(new PortVisualization(PortOrientation.Right, 100));
-            heightOP.AttachExtension(new PortVisualization(PortOrientation.Right, 101));
+            widthOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 100));
+            heightOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 101));
         }
 
         /// <summary>Method that will do the work</summary>
@@ -149,7 +149,7 @@ namespace SoltaNor.Lib.Imaging.IO
             Token t = ts[fileIP];
             // An unknown file token ends the run without touching the outputs; the cleared
             // thumbnail makes the node paint its empty cross.
-            if (t.State == TokenState.Unknown)
+            if (t.State == TokenState.NotSet)
             {
                 SafeRepaintCustomArea();
                 return;

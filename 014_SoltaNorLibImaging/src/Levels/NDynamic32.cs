@@ -113,10 +113,10 @@ namespace SoltaNor.Lib.Imaging.Levels
             autoMinIP.UpdateToken(new Token(AUTO_MIN_DEF));
             autoMaxIP.UpdateToken(new Token(AUTO_MAX_DEF));
 
-            inMinIP.UpdateToken(new Token(IN_MIN_DEF));
+            inMinIP.UpdateToken(new Token((object)IN_MIN_DEF));
             inMaxIP.UpdateToken(new Token(IN_MAX_DEF));
 
-            outMinIP.UpdateToken(new Token(OUT_MIN_DEF));
+            outMinIP.UpdateToken(new Token((object)OUT_MIN_DEF));
             outMaxIP.UpdateToken(new Token(OUT_MAX_DEF));
         }
 
@@ -125,12 +125,12 @@ namespace SoltaNor.Lib.Imaging.Levels
         /// </summary>
         protected override void InitVisualization(NodeVisualization nVis)
         {
-            autoMinIP.AttachExtension(new PortVisualization(PortOrientation.West, 1));
-            autoMaxIP.AttachExtension(new PortVisualization(PortOrientation.West, 2));
-            inMinIP.AttachExtension(new PortVisualization(PortOrientation.West, 3));
-            inMaxIP.AttachExtension(new PortVisualization(PortOrientation.West, 4));
-            outMinIP.AttachExtension(new PortVisualization(PortOrientation.West, 5));
-            outMaxIP.AttachExtension(new PortVisualization(PortOrientation.West, 6));
+            autoMinIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            autoMaxIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+            inMinIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
+            inMaxIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 4));
+            outMinIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 5));
+            outMaxIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 6));
         }
 
         /// <summary>

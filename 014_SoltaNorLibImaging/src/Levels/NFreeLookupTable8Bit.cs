@@ -71,7 +71,7 @@ namespace SoltaNor.Lib.Imaging.Levels
             nVis.ClientHeight = 64;
 
             nVis.ShowName = false;
-            transOP.AttachExtension(new PortVisualization(PortOrientation.North, 0));
+            transOP.AttachExtension(new PortVisualization(PortOrientation.TOP, 0));
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace SoltaNor.Lib.Imaging.Levels
             p[65] = new PointF(area.Right, area.Bottom);
             p[66] = new PointF(area.Left, area.Bottom);
             p[67] = new PointF(area.Left, area.Bottom - trans.GetValue(0)/4f);
-            g.FillPolygon(pp.GetBrush(ThemeColor.GraphLineBrush), p);
+            g.FillPolygon(pp.GetBrush(ThemeColor.CustomAreaForeground), p);
 
             // Restores the caller's smoothing mode so later painting on the same Graphics is
             // unaffected.

@@ -28,7 +28,7 @@ namespace SoltaNor.Lib.Imaging.Levels {
         }
 
         protected override void InitVisualization(NodeVisualization nVis) {
-            tableIP.AttachExtension(new PortVisualization(PortOrientation.In, 0));
+            tableIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
         }
 
         public override void Work(TokenSet ts) {

@@ -5,7 +5,6 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
-using SoltaNor.Extensions.PortExt;
 using SoltaNor.Types.Imaging;
 using PortOrientation = SoltaNor.Ext.Visual.PortOrientation;
 
@@ -104,14 +103,14 @@ namespace SoltaNor.Lib.Imaging.Levels {
             base.OnInitPortDefaults();
 
             gammaIP.UpdateToken(new Token(GAMMA_DEF));
-            intensityIP.UpdateToken(new Token(INTENSITY_DEF));
-            brightnessIP.UpdateToken(new Token(BRIGHTNESS_DEF));
-            contrastIP.UpdateToken(new Token(CONTRAST_DEF));
-            blackIP.UpdateToken(new Token(BLACK_DEF));
-            lowIP.UpdateToken(new Token(LOW_DEF));
-            midIP.UpdateToken(new Token(MID_DEF));
-            highIP.UpdateToken(new Token(HIGH_DEF));
-            whiteIP.UpdateToken(new Token(WHITE_DEF));
+            intensityIP.UpdateToken(new Token((object)INTENSITY_DEF));
+            brightnessIP.UpdateToken(new Token((object)BRIGHTNESS_DEF));
+            contrastIP.UpdateToken(new Token((object)CONTRAST_DEF));
+            blackIP.UpdateToken(new Token((object)BLACK_DEF));
+            lowIP.UpdateToken(new Token((object)LOW_DEF));
+            midIP.UpdateToken(new Token((object)MID_DEF));
+            highIP.UpdateToken(new Token((object)HIGH_DEF));
+            whiteIP.UpdateToken(new Token((object)WHITE_DEF));
             invertIP.UpdateToken(new Token(INVERT_DEF));
         }
 
@@ -120,17 +119,17 @@ namespace SoltaNor.Lib.Imaging.Levels {
             nVis.ClientHeight = VISUAL_SIZE;
             nVis.ShowName = false;
 
-            gammaIP.AttachExtension(new PortVisualization(PortOrientation.In, 0));
-            intensityIP.AttachExtension(new PortVisualization(PortOrientation.In, 1));
-            brightnessIP.AttachExtension(new PortVisualization(PortOrientation.In, 2));
-            contrastIP.AttachExtension(new PortVisualization(PortOrientation.In, 3));
-            blackIP.AttachExtension(new PortVisualization(PortOrientation.In, 4));
-            lowIP.AttachExtension(new PortVisualization(PortOrientation.In, 5));
-            midIP.AttachExtension(new PortVisualization(PortOrientation.In, 6));
-            highIP.AttachExtension(new PortVisualization(PortOrientation.In, 7));
-            whiteIP.AttachExtension(new PortVisualization(PortOrientation.In, 8));
-            invertIP.AttachExtension(new PortVisualization(PortOrientation.In, 9));
-            transOP.AttachExtension(new PortVisualization(PortOrientation.Out, 0));
+            gammaIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            intensityIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            brightnessIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+            contrastIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
+            blackIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 4));
+            lowIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 5));
+            midIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 6));
+            highIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 7));
+            whiteIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 8));
+            invertIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 9));
+            transOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
         }
 
         protected override void InitControlPanel(NodeControlPanelExtension ctrlPanelExt) {
@@ -255,7 +254,7 @@ namespace SoltaNor.Lib.Imaging.Levels {
             points[points.Length - 2] = new PointF(area.Right, area.Bottom);
             points[points.Length - 1] = new PointF(area.Left, area.Bottom);
 
-            g.FillPolygon(pp.GetBrush(ThemeColor.VisualIndicatorFill), points);
+            g.FillPolygon(pp.GetBrush(ThemeColor.CustomAreaForeground), points);
 
             // Restores the caller's smoothing mode, because the Graphics object is shared.
             g.SmoothingMode = sm;

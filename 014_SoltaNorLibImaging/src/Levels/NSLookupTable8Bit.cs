@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
-using SoltaNor.Extensions.PortExt;
 using SoltaNor.Types.Base;
 using PortOrientation = SoltaNor.Ext.Visual.PortOrientation;
 
@@ -48,9 +47,9 @@ namespace SoltaNor.Lib.Imaging.Levels {
         public override void OnInitPortDefaults() {
             base.OnInitPortDefaults();
 
-            inMinIP.UpdateToken(new Token(IN_MIN_DEF));
+            inMinIP.UpdateToken(new Token((object)IN_MIN_DEF));
             inMaxIP.UpdateToken(new Token(IN_MAX_DEF));
-            outMinIP.UpdateToken(new Token(OUT_MIN_DEF));
+            outMinIP.UpdateToken(new Token((object)OUT_MIN_DEF));
             outMaxIP.UpdateToken(new Token(OUT_MAX_DEF));
             typIP.UpdateToken(new Token(TYP_DEF));
         }
@@ -60,12 +59,12 @@ namespace SoltaNor.Lib.Imaging.Levels {
             nVis.ClientHeight = 64;
             nVis.ShowName = false;
 
-            inMinIP.AttachExtension(new PortVisualization(PortOrientation.In, 0));
-            inMaxIP.AttachExtension(new PortVisualization(PortOrientation.In, 1));
-            typIP.AttachExtension(new PortVisualization(PortOrientation.In, 2));
-            outMinIP.AttachExtension(new PortVisualization(PortOrientation.In, 3));
-            outMaxIP.AttachExtension(new PortVisualization(PortOrientation.In, 4));
-            transOP.AttachExtension(new PortVisualization(PortOrientation.Out, 0));
+            inMinIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            inMaxIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            typIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+            outMinIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
+            outMaxIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 4));
+            transOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
         }
 
         public override void Work(TokenSet ts) {
@@ -151,7 +150,7 @@ namespace SoltaNor.Lib.Imaging.Levels {
             points[points.Length - 2] = new PointF(area.Right, area.Bottom);
             points[points.Length - 1] = new PointF(area.Left, area.Bottom);
 
-            g.FillPolygon(pp.GetBrush(ThemeColor.VisualIndicatorFill), points);
+            g.FillPolygon(pp.GetBrush(ThemeColor.CustomAreaForeground), points);
 
             g.SmoothingMode = sm;
         }

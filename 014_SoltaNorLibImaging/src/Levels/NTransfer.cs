@@ -41,10 +41,10 @@ namespace SoltaNor.Lib.Imaging.Levels {
         }
 
         protected override void InitVisualization(NodeVisualization nVis) {
-            srcIP.AttachExtension(new PortVisualization(PortOrientation.In, 0));
-            transIP.AttachExtension(new PortVisualization(PortOrientation.In, 1));
-            clipInIP.AttachExtension(new PortVisualization(PortOrientation.In, 2));
-            clipOutIP.AttachExtension(new PortVisualization(PortOrientation.In, 3));
+            srcIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            transIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            clipInIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+            clipOutIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
         }
 
         public override void Work(TokenSet ts) {

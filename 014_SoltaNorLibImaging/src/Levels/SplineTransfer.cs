@@ -109,7 +109,7 @@ namespace SoltaNor.Lib.Imaging.Levels
             #endregion
 
             #region Lösung
-            MathNet.Numerics.LinearAlgebra.Double.Factorization.DenseQR decomp = new MathNet.Numerics.LinearAlgebra.Double.Factorization.DenseQR(A);
+            var decomp = A.QR();
 
             var solution = decomp.Solve(vector);
             for (int i = 1; i < n; i++)

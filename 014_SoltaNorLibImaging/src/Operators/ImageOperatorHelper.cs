@@ -39,17 +39,17 @@ namespace SoltaNor.Lib.Imaging.Operators
         public Token Process(TokenSet ts, InPort aIP, InPort bIP)
         {
             // Both ports must declare the same data type, because one operator combines matching
-            // channels. On a mismatch an Error token is returned before any token is read.
+            // channels. On a mismatch an Invalid token is returned before any token is read.
             if (aIP.SupportedDataType != bIP.SupportedDataType)
-                return new Token(null, TokenState.Error);
+                return new Token(null, TokenState.Invalid);
 
             Token aToken = ts[aIP];
             Token bToken = ts[bIP];
 
-            // A stream marker on either input skips the operator. The result carries the set's
+            // A not-set token on either input skips the operator. The result carries the set's
             // stream and index so downstream nodes stay aligned.
-            if (aToken.State == TokenState.Stream || bToken.State == TokenState.Stream)
-                return new Token(null, TokenState.Stream, ts.StreamOfSet, ts.IndexOfSet);
+            if (aToken.State == TokenState.NotSet || bToken.State == TokenState.NotSet)
+                return new Token(null, TokenState.NotSet, ts.StreamOfSet, ts.IndexOfSet);
 
             object srcAO = aToken.Value;
             object srcBO = bToken.Value;

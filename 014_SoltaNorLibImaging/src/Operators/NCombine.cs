@@ -57,7 +57,7 @@ namespace SoltaNor.Lib.Imaging.Operators
             // Only the two images are registered as stream ports; method and position stay
             // optional inputs.
             RegisterStreamInPorts(new InPort[] { src1IP, src2IP });
-            SynchronizationMode = SynchronizationMode.AnyPort;
+            SynchronizationMode = SynchronizationMode.No;
         }
 
         #endregion
@@ -83,18 +83,18 @@ namespace SoltaNor.Lib.Imaging.Operators
             nVis.ClientWidth = 80;
             nVis.ClientHeight = 16;
             nVis.UseCaptionWidth = true;
-            src1IP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            src2IP.AttachExtension(new PortVisualization(PortOrientation.Left, 1));
-            methodIP.AttachExtension(new PortVisualization(PortOrientation.Left, 10));
-            positionIP.AttachExtension(new PortVisualization(PortOrientation.Left, 11));
+            src1IP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            src2IP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            methodIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 10));
+            positionIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 11));
         }
 
         override protected void PaintCustomArea(Graphics g, RectangleF area, IPaintProperties pp)
         {
             g.DrawString(
                 Enum.GetName(typeof(CombineMethod), method),
-                pp.GetFont(ThemeFont.Consolas9),
-                pp.GetBrush(ThemeColor.FontOnPanel),
+                pp.GetFont(ThemeFont.CustomArea),
+                pp.GetBrush(ThemeColor.CustomAreaForeground),
                 area);
         }
 

@@ -46,14 +46,14 @@ namespace SoltaNor.Lib.Imaging.Operators
             AttachExtension(new InPortPersistenceExt());
             IsSynchronizationModeChangeable = true;
             RegisterStreamInPorts(src1IP, src2IP);
-            SynchronizationMode = SynchronizationMode.Lockstep;
+            SynchronizationMode = SynchronizationMode.IndexGroup;
         }
 
         protected override void InitVisualization(NodeVisualization nVis)
         {
-            src1IP.AttachExtension(new PortVisualization(PortOrientation.L2R, 0));
-            src2IP.AttachExtension(new PortVisualization(PortOrientation.L2R, 1));
-            relIP.AttachExtension(new PortVisualization(PortOrientation.L2R, 2));
+            src1IP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            src2IP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            relIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
         }
 
         public override void Work(TokenSet ts)

@@ -58,7 +58,7 @@ namespace SoltaNor.Lib.Imaging.Operators
             AttachExtension(new InPortPersistenceExt());
             IsSynchronizationModeChangeable = true;
             RegisterStreamInPorts(src1IP, src2IP);
-            SynchronizationMode = SynchronizationMode.Lockstep;
+            SynchronizationMode = SynchronizationMode.IndexGroup;
         }
 
         #endregion
@@ -67,9 +67,9 @@ namespace SoltaNor.Lib.Imaging.Operators
 
         protected override void InitVisualization(NodeVisualization nVis)
         {
-            src1IP.AttachExtension(new PortVisualization(PortOrientation.L2R, 0));
-            src2IP.AttachExtension(new PortVisualization(PortOrientation.L2R, 1));
-            relIP.AttachExtension(new PortVisualization(PortOrientation.L2R, 2));
+            src1IP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            src2IP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            relIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
         }
 
         #endregion

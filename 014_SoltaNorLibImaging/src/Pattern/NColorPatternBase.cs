@@ -63,8 +63,8 @@ namespace SoltaNor.Lib.Imaging.Pattern
             nVis.ClientHeight = 64;
             nVis.ClientWidth = 64;
 
-            widthIP.AttachExtension(new PortVisualization(PortOrientation.L2R, 1));
-            heightIP.AttachExtension(new PortVisualization(PortOrientation.L2R, 2));
+            widthIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            heightIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
         }
 
         #endregion

@@ -37,10 +37,10 @@ namespace SoltaNor.Lib.Imaging.Pattern
             base.OnInitPortDefaults();
 
             // Defaults are marked SetByDefault to set them apart from values set by the user.
-            aIP.UpdateToken(new Token((byte) 255, TokenState.SetByDefault));
-            rIP.UpdateToken(new Token((byte) 0, TokenState.SetByDefault));
-            gIP.UpdateToken(new Token((byte) 255, TokenState.SetByDefault));
-            bIP.UpdateToken(new Token((byte) 0, TokenState.SetByDefault));
+            aIP.UpdateToken(new Token((byte) 255, TokenState.Valid));
+            rIP.UpdateToken(new Token((byte) 0, TokenState.Valid));
+            gIP.UpdateToken(new Token((byte) 255, TokenState.Valid));
+            bIP.UpdateToken(new Token((byte) 0, TokenState.Valid));
         }
 
         protected override void PatternWork(TokenSet ts, ARGBImage pattern)

@@ -61,9 +61,9 @@ namespace SoltaNor.Lib.Imaging.Pattern
             nVis.ClientHeight = 64;
             nVis.ClientWidth = 64;
 
-            imgOP.AttachExtension(new PortVisualization(PortOrientation.R2L, 0));
-            widthOP.AttachExtension(new PortVisualization(PortOrientation.R2L, 1));
-            heightOP.AttachExtension(new PortVisualization(PortOrientation.R2L, 2));
+            imgOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 0));
+            widthOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 1));
+            heightOP.AttachExtension(new PortVisualization(PortOrientation.RIGHT, 2));
         }
 
         public override sealed void Work(TokenSet ts)

@@ -71,9 +71,9 @@ namespace SoltaNor.Lib.Imaging.Pattern
             nVis.ClientHeight = 16;
             nVis.ShowName = false;
 
-            gammaIP.AttachExtension(new PortVisualization(PortOrientation.Left, 1));
-            widthIP.AttachExtension(new PortVisualization(PortOrientation.Left, 2));
-            heightIP.AttachExtension(new PortVisualization(PortOrientation.Left, 3));
+            gammaIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            widthIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
+            heightIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
         }
 
         public override void Work(TokenSet ts)

@@ -63,8 +63,8 @@ namespace SoltaNor.Lib.Imaging.Pattern
             nVis.ClientWidth = 64;
 
 
-            widthIP.AttachExtension(new PortVisualization(PortOrientation.Left, 1));
-            heightIP.AttachExtension(new PortVisualization(PortOrientation.Left, 2));
+            widthIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 1));
+            heightIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 2));
 
             // This blank bitmap is only shown until the first Work call replaces it with a real
             // preview.

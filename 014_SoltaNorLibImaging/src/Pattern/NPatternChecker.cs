@@ -60,10 +60,10 @@ namespace SoltaNor.Lib.Imaging.Pattern
         {
             base.InitVisualization(nVis);
            
-            xnIP.AttachExtension(new PortVisualization(PortOrientation.Left, 3));
-            ynIP.AttachExtension(new PortVisualization(PortOrientation.Left, 4));
+            xnIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 3));
+            ynIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 4));
 
-            blurIP.AttachExtension(new PortVisualization(PortOrientation.Left, 5));
+            blurIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 5));
 
         }
 

@@ -27,7 +27,7 @@ namespace SoltaNor.Lib.Imaging.Pattern
         public override void OnInitPortDefaults()
         {
             base.OnInitPortDefaults();
-            valueIP.UpdateToken(new Token((byte)128, TokenState.OldValue));
+            valueIP.UpdateToken(new Token((byte)128, TokenState.Valid));
         }
 
         #endregion

@@ -360,9 +360,9 @@ namespace SoltaNor.Lib.Imaging.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Reduces the grayscale of the image from 32 bit to 8 bit..
         /// </summary>
-        internal static string N32To8Description {
+        internal static string N32To8_Description {
             get {
-                return ResourceManager.GetString("N32To8Description", resourceCulture);
+                return ResourceManager.GetString("N32To8_Description", resourceCulture);
             }
         }
         
@@ -1362,9 +1362,9 @@ namespace SoltaNor.Lib.Imaging.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Splits an LCH image to a 8 bit image LCH components..
         /// </summary>
-        internal static string NLCHSplitter_Desciption {
+        internal static string NLCHSplitter_Description {
             get {
-                return ResourceManager.GetString("NLCHSplitter_Desciption", resourceCulture);
+                return ResourceManager.GetString("NLCHSplitter_Description", resourceCulture);
             }
         }
         
@@ -1515,9 +1515,9 @@ namespace SoltaNor.Lib.Imaging.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Generates noise clouds..
         /// </summary>
-        internal static string NPatterNoise_Description {
+        internal static string NPatternNoise_Description {
             get {
-                return ResourceManager.GetString("NPatterNoise_Description", resourceCulture);
+                return ResourceManager.GetString("NPatternNoise_Description", resourceCulture);
             }
         }
         
@@ -1851,7 +1851,7 @@ namespace SoltaNor.Lib.Imaging.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Lab Merger.
+        ///   Looks up a localized string similar to Saves an image to a TIFF file..
         /// </summary>
         internal static string NTiffDrain_Description {
             get {

@@ -7,7 +7,6 @@ using SoltaNor.Model;
 
 using SoltaNor.Types.Imaging;
 using SoltaNor.Types.Base;
-using SoltaNor.Lib.Imaging.BitmapDataTypes;
 
 namespace SoltaNor.Lib.Imaging.Segmentation {
     [ResourceNodeInfo("Imaging_Segmentation")]
@@ -48,10 +47,10 @@ namespace SoltaNor.Lib.Imaging.Segmentation {
         }
 
         protected override void InitVisualization(NodeVisualization nVis) {
-            sourceIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            radiusIP.AttachExtension(new PortVisualization(PortOrientation.Left, 10));
-            rIP.AttachExtension(new PortVisualization(PortOrientation.Left, 11));
-            medIP.AttachExtension(new PortVisualization(PortOrientation.Left, 12));
+            sourceIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            radiusIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 10));
+            rIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 11));
+            medIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 12));
         }
 
         /// <summary>
@@ -69,7 +68,7 @@ namespace SoltaNor.Lib.Imaging.Segmentation {
 
             // Unset inputs still produce a not-set token on the same stream and index, so
             // downstream nodes see this step.
-            if(tState == TokenState.Unset) {
+            if(tState == TokenState.NotSet) {
                 resultOP.UpdateTokenNotSet(sourceT.Stream, sourceT.Index);
                 return;
             }

@@ -7,7 +7,6 @@ using SoltaNor.Model;
 
 using SoltaNor.Types.Imaging;
 using SoltaNor.Types.Base;
-using SoltaNor.Lib.Imaging.BitmapDataTypes;
 
 namespace SoltaNor.Lib.Imaging.Segmentation {
     [ResourceNodeInfo("Imaging_Segmentation")]
@@ -37,8 +36,8 @@ namespace SoltaNor.Lib.Imaging.Segmentation {
         }
 
         protected override void InitVisualization(NodeVisualization nVis) {
-            sourceIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            threshIP.AttachExtension(new PortVisualization(PortOrientation.Left, 10));
+            sourceIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            threshIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 10));
         }
 
         public override void Work(TokenSet ts) {
@@ -48,7 +47,7 @@ namespace SoltaNor.Lib.Imaging.Segmentation {
 
             // If any input is unset, the result is reported as not set on the source's stream and
             // index, and no image is built.
-            if(tState == TokenState.Unset) {
+            if(tState == TokenState.NotSet) {
                 resultOP.UpdateTokenNotSet(sourceT.Stream, sourceT.Index);
                 return;
             }

@@ -8,7 +8,6 @@ using SoltaNor.Model;
 
 using SoltaNor.Types.Imaging;
 using SoltaNor.Types.Base;
-using SoltaNor.Lib.Imaging.BitmapDataTypes;
 using System.Linq;
 using System.Collections.Generic;
 
@@ -65,17 +64,17 @@ namespace SoltaNor.Lib.Imaging.Segmentation {
         }
 
         protected override void InitVisualization(NodeVisualization nVis) {
-            bitmapIP.AttachExtension(new PortVisualization(PortOrientation.Left, 0));
-            xRasterIP.AttachExtension(new PortVisualization(PortOrientation.Left, 10));
-            yRasterIP.AttachExtension(new PortVisualization(PortOrientation.Left, 11));
-            smoothIP.AttachExtension(new PortVisualization(PortOrientation.Left, 12));
+            bitmapIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
+            xRasterIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 10));
+            yRasterIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 11));
+            smoothIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 12));
         }
 
         public override void Work(TokenSet ts) {
             TokenState tState = ts.MinTokenState;
             Token inT = ts[bitmapIP];
 
-            if(tState != TokenState.Unset) {
+            if(tState != TokenState.NotSet) {
                 var src = inT.GetValue<Matrix<byte>>(null);
                 var inData = (byte[,])src;
 

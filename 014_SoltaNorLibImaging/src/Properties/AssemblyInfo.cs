@@ -1,0 +1,3 @@
+using SoltaNor.Core;
+
+[assembly: NodeInfoResourceClass(typeof(SoltaNor.Lib.Imaging.Properties.Resources))]
