@@ -65,7 +65,7 @@ namespace SoltaNor.Ext.Cockpit
             // caused only by a property change falls into that case.
             if (AllowNullTransfer || newValue != null)
             {
-                opValue.UpdateToken(newValue, TokenState.New);
+                opValue.UpdateToken(newValue, TokenState.Valid);
                 // Cleared after sending, so the same value is not sent again on the next run.
                 newValue = null;
             }

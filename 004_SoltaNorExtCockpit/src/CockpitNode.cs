@@ -79,9 +79,9 @@ namespace SoltaNor.Ext.Cockpit
                 // A token is only replaced when it is not New or holds another value. This avoids
                 // activating again when the value is already pending. Object.Equals copes with
                 // null on either side.
-                if (ct.State != TokenState.New || !Object.Equals(ct.Value, cpi.ValueAsObject))
+                if (ct.State != TokenState.Valid || !Object.Equals(ct.Value, cpi.ValueAsObject))
                 {
-                    ip.UpdateToken(new Token(cpi.ValueAsObject, TokenState.New));
+                    ip.UpdateToken(new Token(cpi.ValueAsObject, TokenState.Valid));
                     this.Activate();
                 }
             }
@@ -107,7 +107,7 @@ namespace SoltaNor.Ext.Cockpit
 
                 // Property ports use order 10 + SortIndex, so they come after the value port at 0.
                 // For example, AutoPublish with SortIndex 1 gets 11.
-                ip.AttachExtension(new PortVisualization(PortOrientation.Top, 10 + p.PropertyContext.SortIndex));
+                ip.AttachExtension(new PortVisualization(PortOrientation.TOP, 10 + p.PropertyContext.SortIndex));
             }
 
             nVis.ShowName = false;
@@ -123,7 +123,7 @@ namespace SoltaNor.Ext.Cockpit
             {
                 ip = p.PropertyInPort;
                 // Each property port starts with its default as a New token.
-                ip.UpdateToken(new Token(p.PropertyContext.DefaultValueAsObject, TokenState.New));
+                ip.UpdateToken(new Token(p.PropertyContext.DefaultValueAsObject, TokenState.Valid));
             }
         }
 
@@ -157,7 +157,7 @@ namespace SoltaNor.Ext.Cockpit
                 Trimming = StringTrimming.EllipsisCharacter
             };
             // NoWrap with ellipsis trimming keeps a long name on the single 18 px line.
-            g.DrawString(this.CockpitExtension.Name.Value, pp.GetFont(ThemeFont.DefaultFont), pp.GetBrush(ThemeColor.ForeColor), textArea, sf);
+            g.DrawString(this.CockpitExtension.Name.Value, pp.GetFont(ThemeFont.CustomArea), pp.GetBrush(ThemeColor.CustomAreaForeground), textArea, sf);
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ namespace SoltaNor.Ext.Cockpit
             base.InitVisualization(nVis);
 
             // Order 0 places the value port before the property ports, which start at 10.
-            ipValue.AttachExtension(new PortVisualization(PortOrientation.Top, 0));
+            ipValue.AttachExtension(new PortVisualization(PortOrientation.TOP, 0));
         }
 
         protected override CockpitExtension CockpitExtension
@@ -48,9 +48,9 @@ namespace SoltaNor.Ext.Cockpit
             base.Work(ts);
 
             Token t = ts[ipValue];
-            // Any state above None counts as a value to show. This relies on None being the lowest
-            // state.
-            if (t.State > TokenState.None)
+            // Any state above NotSet counts as a value to show. This relies on NotSet being the
+            // lowest state.
+            if (t.State > TokenState.NotSet)
                 cockpitExtension.PublishNewValue(ProcessValue(ts[ipValue].Value, this.ipValue.SupportedDataType));
         }
 

@@ -131,6 +131,7 @@ namespace SoltaNor.Ext.Gui
             {
                 CloseInput = true,
                 Schemas = Schemas,
+                ValidationType = ValidationType.Schema,
                 ValidationFlags = XmlSchemaValidationFlags.AllowXmlAttributes
             };
             readerSettings.ValidationEventHandler += (o, e) => ValidationHandler(e, ref validationError);

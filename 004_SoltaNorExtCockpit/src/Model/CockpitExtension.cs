@@ -12,6 +12,7 @@ namespace SoltaNor.Ext.Cockpit.Model
     public abstract class CockpitExtension : IExtension<INode>, IStorable, INotifyPropertyChanged
     {
         public const string EXT_ID = "DNExtension:CockpitControl";
+        public const string ExtensionName = EXT_ID;
 
         /// <summary>
         /// Named cockpit properties of extension.

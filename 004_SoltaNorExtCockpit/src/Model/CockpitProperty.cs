@@ -1,6 +1,7 @@
 using System;
 using SoltaNor.Persistence;
 using SoltaNor.Core;
+using System.Xml.Serialization;
 
 namespace SoltaNor.Ext.Cockpit.Model
 {

@@ -180,7 +180,7 @@ namespace SoltaNor.Ext.Cockpit.Model
             {
                 Token ct = this.iP.CurrentToken;
                 // The cast requires the token value to be a T.
-                if (ct.State == TokenState.New)
+                if (ct.State == TokenState.Valid)
                     this.Value = (T)this.iP.CurrentToken.Value;
             }
         }
