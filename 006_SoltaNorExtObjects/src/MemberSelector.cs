@@ -161,11 +161,32 @@ namespace SoltaNor.Ext.Objects
         }
     }
 
-    public class FieldSelector : MemberSelector
+    /// <summary>
+    /// A member selector that offers static or instance members, all or only the writeable ones.
+    /// </summary>
+    public abstract class AccessMemberSelector : MemberSelector
     {
         private bool mustBeStatic;
         private bool writeable;
 
+        protected AccessMemberSelector(string memberLabel) : base(memberLabel) { }
+
+        public bool MustBeStatic
+        {
+            get { return mustBeStatic; }
+            set { mustBeStatic = value; InitMembers(); }
+        }
+
+        /// <summary>Offers only members that can be written.</summary>
+        public bool Writeable
+        {
+            get { return writeable; }
+            set { writeable = value; InitMembers(); }
+        }
+    }
+
+    public class FieldSelector : AccessMemberSelector
+    {
         public FieldSelector() : base("Field:") { MemberSelected += (s, e) => FieldSelected?.Invoke(this, e); }
 
         public event EventHandler FieldSelected;
@@ -176,30 +197,14 @@ namespace SoltaNor.Ext.Objects
             set { Member = value; }
         }
 
-        public bool MustBeStatic
-        {
-            get { return mustBeStatic; }
-            set { mustBeStatic = value; InitMembers(); }
-        }
-
-        /// <summary>Offers only fields that can be written.</summary>
-        public bool Writeable
-        {
-            get { return writeable; }
-            set { writeable = value; InitMembers(); }
-        }
-
         protected override IEnumerable<MemberInfo> GetMembers(Type t)
         {
-            return ClrTools.GetFields(t, mustBeStatic, writeable);
+            return ClrTools.GetFields(t, MustBeStatic, Writeable);
         }
     }
 
-    public class PropertySelector : MemberSelector
+    public class PropertySelector : AccessMemberSelector
     {
-        private bool mustBeStatic;
-        private bool writeable;
-
         public PropertySelector() : base("Property:") { MemberSelected += (s, e) => PropertySelected?.Invoke(this, e); }
 
         public event EventHandler PropertySelected;
@@ -210,22 +215,9 @@ namespace SoltaNor.Ext.Objects
             set { Member = value; }
         }
 
-        public bool MustBeStatic
-        {
-            get { return mustBeStatic; }
-            set { mustBeStatic = value; InitMembers(); }
-        }
-
-        /// <summary>Offers only properties that can be written.</summary>
-        public bool Writeable
-        {
-            get { return writeable; }
-            set { writeable = value; InitMembers(); }
-        }
-
         protected override IEnumerable<MemberInfo> GetMembers(Type t)
         {
-            return ClrTools.GetProperties(t, mustBeStatic, writeable);
+            return ClrTools.GetProperties(t, MustBeStatic, Writeable);
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Reflection;
 using SoltaNor.Core;
 using SoltaNor.Remoting;
 using Nancy;
-using Nancy.Conventions;
 using Nancy.Hosting.Self;
 using SoltaNor.Ext.Remoting.Model;
 using System.Collections.Concurrent;

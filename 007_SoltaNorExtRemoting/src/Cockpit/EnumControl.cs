@@ -5,7 +5,6 @@ using Nancy.ModelBinding;
 using SoltaNor.Ext.Cockpit.Model;
 using SoltaNor.Ext.Remoting.Model;
 using SoltaNor.Ext.Remoting.Modules;
-using SoltaNor.Manage.Util.Json;
 
 namespace SoltaNor.Ext.Remoting.Cockpit {
 

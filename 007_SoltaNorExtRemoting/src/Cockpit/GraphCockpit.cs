@@ -7,6 +7,7 @@ namespace SoltaNor.Ext.Remoting.Cockpit
 	using System;
 	using System.Collections.Generic;
 	using System.IO;
+	using Stream = System.IO.Stream;
 
 	internal class GraphCockpit : CockpitBase<CockpitControlBase>
 	{

@@ -1,5 +1,4 @@
 using SoltaNor.Core;
-using SoltaNor.Modelling;
 using SoltaNor.Remoting;
 using SoltaNor.Ext.Remoting;
 

@@ -6,7 +6,6 @@ namespace SoltaNor.Ext.Remoting.Model
     using SoltaNor.Remoting;
     using SoltaNor.Core;
 
-    using SoltaNor.Ext.Remoting.Security;
 
     /// <summary>
     /// Output-port binding.

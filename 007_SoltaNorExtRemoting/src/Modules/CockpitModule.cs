@@ -1,7 +1,6 @@
 using Nancy;
 using Nancy.ModelBinding;
 using Nancy.Security;
-using Nancy.Responses;
 using SoltaNor.Ext.Remoting.Model;
 using SoltaNor.Ext.Remoting.Cockpit;
 

@@ -57,7 +57,7 @@ namespace SoltaNor.Ext.Remoting.Modules
 			public bool ValidateAdmin(RemoteConfiguration config)
 			{
 				return (string.Equals(config.AdminName, Username)
-					&& string.Equals(config.AdminPassword, Password));
+					&& Password != null && string.Equals(config.AdminPassword, Password));
 			}
 		}
 	}

@@ -5,12 +5,11 @@ using System.IO;
 using System.Linq;
 using SoltaNor.Ext.Remoting.Model;
 using Nancy;
-using Nancy.Responses;
 using Nancy.Security;
 using Nancy.Authentication.Forms;
-using Nancy.Extensions;
 using Nancy.ModelBinding;
 using SoltaNor.Core;
+using Stream = System.IO.Stream;
 
 namespace SoltaNor.Ext.Remoting.Modules
 {
