@@ -213,7 +213,7 @@ namespace SoltaNor.WinApp
             if (MainForm != null)
             {
                 // Disposal runs in reverse order of creation: window, then GUI core, then runtime.
-                if (MainForm.Visible) MainForm.Show();
+                if (MainForm.Visible) MainForm.Hide();
                 MainForm.Dispose();
                 MainForm = null;
             }

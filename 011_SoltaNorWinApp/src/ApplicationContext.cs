@@ -554,7 +554,7 @@ namespace SoltaNor.WinApp
             if (assetCont == null)
                 throw new NotSupportedException(Resources.ApplicationContext_ExecuteScript_NotSupported_NoDevelopmentEnvironment);
 
-            de.torriren.shell.GraphicalShell sh = assetCont.GetAsset<de.torriren.shell.GraphicalShell>();
+            de.torriren.shell.GraphicalShell sh = assetCont.HasAsset<de.torriren.shell.GraphicalShell>() ? assetCont.GetAsset<de.torriren.shell.GraphicalShell>() : null;
             if (sh == null)
                 throw new NotSupportedException(Resources.ApplicationContext_ExecuteScript_NotSupported_NoApplicationCoreShell);
 

@@ -6,7 +6,6 @@ namespace SoltaNor.WinApp
     using SoltaNor.Core;
     using SoltaNor.Ext.Visual;
     using SoltaNor.Model;
-    using SoltaNor.Runtime.Library;
     using SoltaNor.WinApp.Properties;
     using SoltaNor.WinApp.Tools;
     using WeifenLuo.WinFormsUI.Docking;

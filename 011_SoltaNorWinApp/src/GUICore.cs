@@ -462,10 +462,7 @@ namespace SoltaNor.WinApp
                 subG.AttachExtension(gv);
             }
             subDoc = new Document(this, subG, paintSettings);
-            // AddDocument subscribes these handlers and registers the tools again, so this
-            // document gets each of them twice.
-            subDoc.Disposing += Document_Disposing;
-            subDoc.Editor.RegisterTools(Tools);
+            // AddDocument subscribes the handlers and registers the tools.
             subDoc.IsSubGraph = true;
             AddDocument(subDoc);
         }

@@ -137,11 +137,11 @@ namespace SoltaNor.WinApp
         {
             string nodeTypeName = nodeNav.Value.Trim();
             // A dotted type name maps to a relative file. For example, "A.B.Sum" gives
-            // "A.B\Sum.xml". A name without a dot makes LastIndexOf return -1, and Substring then
+            // "A.B/Sum.xml". A name without a dot makes LastIndexOf return -1, and Substring then
             // throws.
             string nnSpace = nodeTypeName.Substring(0, nodeTypeName.LastIndexOf('.'));
             string nnName = nodeTypeName.Substring(nnSpace.Length + 1);
-            string nodeFile = nnSpace + "\\" + nnName + ".xml";
+            string nodeFile = Path.Combine(nnSpace, nnName + ".xml");
             string caption = GetNodeCaption(Path.Combine(gd.Library.Directory, nodeFile));
             // Nodes whose caption cannot be read are left out of the group rather than added with
             // an empty caption.

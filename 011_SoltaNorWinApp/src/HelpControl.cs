@@ -461,8 +461,8 @@ namespace SoltaNor.WinApp {
             string library = nodeType.Assembly.GetName().Name;
             string group = nodeType.Namespace;
             string nodeName = nodeType.Name;
-            // Yields nodes\<assembly name>\<namespace>\<type name>.xml.
-            string relativeHelpPath = Path.Combine(NODES_FOLDER, string.Format("{0}\\{1}\\{2}.xml", library, group, nodeName));
+            // Yields nodes/<assembly name>/<namespace>/<type name>.xml.
+            string relativeHelpPath = Path.Combine(NODES_FOLDER, library, group, nodeName + ".xml");
             return relativeHelpPath;
         }
 
@@ -512,6 +512,12 @@ namespace SoltaNor.WinApp {
 
         private void tsbRefresh_Click(object sender, EventArgs e) {
             ReloadPage();
+        }
+
+        private void tsbFind_Click(object sender, EventArgs e) {
+            // The browser's own find bar opens with Ctrl+F.
+            web.Focus();
+            SendKeys.Send("^f");
         }
 
         private void tsbHome_Click(object sender, EventArgs e) {
@@ -718,6 +724,7 @@ namespace SoltaNor.WinApp {
             this.tsbFind.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
             this.tsbFind.Image = global::SoltaNor.WinApp.Properties.Resources.img_Find;
             this.tsbFind.Name = "tsbFind";
+            this.tsbFind.Click += new System.EventHandler(this.tsbFind_Click);
             // 
             // tsbRefresh
             // 

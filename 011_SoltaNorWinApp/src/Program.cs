@@ -1,17 +1,9 @@
 using System;
 using System.Windows.Forms;
-using SoltaNor.WinApp.Options;
 using SoltaNor.Ext.Shell;
-using SoltaNor.WinApp.Static;
-using SoltaNor.WinApp.Gui.Flowchart;
-using SoltaNor.WinApp.Gui.CustomUI;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Core;
 using SoltaNor.WinApp.PropertyWrapper;
-using SoltaNor.WinApp.Gui;
-using ZoomPictureBox;
-using BaseShell;
-using SoltaNor.WinApp.Gui.Panels;
 
 namespace SoltaNor.WinApp
 {

@@ -96,7 +96,7 @@ namespace SoltaNor.WinApp {
                 }
             } else {
                 propertyGrid.SelectedObject = null;
-                tableRight.Controls.RemoveAt(1);
+                if (tableRight.Controls.Count > 1) tableRight.Controls.RemoveAt(1);
             }
         }
 

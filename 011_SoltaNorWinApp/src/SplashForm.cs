@@ -32,7 +32,7 @@ namespace SoltaNor.WinApp {
             InitializeComponent();
   
             string appLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string img = Path.Combine(appLocation, "media\\splash.jpg");
+            string img = Path.Combine(appLocation, "media", "splash.jpg");
             // A missing or unreadable image leaves the default background; the splash still shows.
             try {
                 if (File.Exists(img)) {

@@ -204,21 +204,21 @@ namespace SoltaNor.WinApp
 					if (chkInfo.Checked)
 					{
 						logListView.Items.Add(i);
-						logListView.Groups[0].Items.Add(i);
+						i.Group = logListView.Groups[0];
 					}
 					break;
 				case TestEventTyp.Warning:
 					if (chkWarning.Checked)
 					{
 						logListView.Items.Add(i);
-						logListView.Groups[1].Items.Add(i);
+						i.Group = logListView.Groups[1];
 					}
 					break;
 				case TestEventTyp.Error:
 					if (chkError.Checked)
 					{
 						logListView.Items.Add(i);
-						logListView.Groups[2].Items.Add(i);
+						i.Group = logListView.Groups[2];
 					}
 					break;
 			}

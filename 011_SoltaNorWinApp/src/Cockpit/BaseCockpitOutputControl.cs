@@ -4,8 +4,6 @@ using SoltaNor.Ext.Cockpit.Model;
 using SoltaNor.Ext.Shell;
 using SoltaNor.Ext.Cockpit;
 using SoltaNor.Core;
-using SoltaNor.Ext.Cockpit.Model.Util;
-using SoltaNor.Core.Values;
 
 namespace SoltaNor.WinApp.Cockpit
 {

@@ -10,7 +10,7 @@ namespace SoltaNor.WinApp.Cockpit
     /// </summary>
     public class NumericControl : BaseCockpitInputControl
     {
-        private NumericStyle numStyle = NumericStyle.Track;
+        private NumericStyle numStyle = NumericStyle.Slider;
         private bool blockValueChange;
         private bool updatingMyState = false;
         private bool changeSourceIsMe = false;
@@ -106,9 +106,9 @@ namespace SoltaNor.WinApp.Cockpit
 
                 blockValueChange = false;
 
-                numUpDown.Visible = numStyle == NumericStyle.TextBox;
-                trackBar.Visible = numStyle == NumericStyle.Track;
-                lblValue.Visible = numStyle == NumericStyle.Track;
+                numUpDown.Visible = numStyle == NumericStyle.Textbox;
+                trackBar.Visible = numStyle == NumericStyle.Slider;
+                lblValue.Visible = numStyle == NumericStyle.Slider;
             }
         }
 
@@ -118,9 +118,9 @@ namespace SoltaNor.WinApp.Cockpit
             {
                 switch (Style)
                 {
-                    case NumericStyle.TextBox:
+                    case NumericStyle.Textbox:
                         return Convert.ToDouble(numUpDown.Value);
-                    case NumericStyle.Track:
+                    case NumericStyle.Slider:
                         // The track bar holds integers scaled by 10^DecimalPlaces; with 2 places,
                         // a track value of 1234 reads as 12.34.
                         return (Convert.ToDouble(trackBar.Value) / DecimalPower);

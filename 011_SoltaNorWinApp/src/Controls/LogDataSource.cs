@@ -5,13 +5,14 @@ using System.Windows.Forms;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using Message = SoltaNor.Core.Message;
 
 namespace SoltaNor.WinApp.Controls {
 	/// <summary>
 	/// Listet alle bisher angefallenen und noch angezeigten LogEvents auf.
 	/// Innerhalb einer BindingList (damit WinForms controls autom. aktualisiert werden).
 	/// </summary>
-	class LogDataSource : BindingList<LogMessageWrapper> {
+	class LogDataSource : BindingList<Views.LogMessageWrapper> {
 		/// <summary>
 		/// Referenz auf das Control, mit dem gesynchronisiert werden soll.
 		/// </summary>
@@ -26,7 +27,7 @@ namespace SoltaNor.WinApp.Controls {
 		/// List of all messages since past History reset, without any filter.
 		/// Messages can be displayed again when filter is rejustered.
 		/// </summary>
-		private readonly List<LogMessageWrapper> allMessageWrappers = new List<LogMessageWrapper>();
+		private readonly List<Views.LogMessageWrapper> allMessageWrappers = new List<Views.LogMessageWrapper>();
 
 		/// <summary>
 		/// For performance reasons, we build a filter dictionary that holds a
@@ -83,7 +84,7 @@ namespace SoltaNor.WinApp.Controls {
 
 		private void AddMessage( Message msg ) {
 
-			LogMessageWrapper msgw = new LogMessageWrapper( msg );
+			Views.LogMessageWrapper msgw = new Views.LogMessageWrapper( msg );
 
 			// Every message is kept in the history, whatever the filter, so a later filter change
 			// can show it.
@@ -94,7 +95,7 @@ namespace SoltaNor.WinApp.Controls {
 					// When a sync control is set and the asynchronous marshal succeeds, the item
 					// is added on the GUI thread; otherwise it is added directly on the calling
 					// thread.
-					if( SyncControl == null || !GuiThreadHelper.InvokeAsync( SyncControl, new Action<LogMessageWrapper>( Add ), msgw ) )
+					if( SyncControl == null || !GuiThreadHelper.InvokeAsync( SyncControl, new Action<Views.LogMessageWrapper>( Add ), msgw ) )
 						Add( msgw );
 				} catch( InvalidOperationException ex ) {
 					Console.WriteLine( ex.ToString() );

@@ -18,6 +18,7 @@ namespace SoltaNor.WinApp.PropertySupport
             try
             {
                 TypeDescriptor.AddProvider(new FileInfoProvider(), typeof(FileInfo));
+                TypeDescriptor.AddProvider(new DirectoryInfoProvider(), typeof(DirectoryInfo));
             }
             catch (Exception e)
             {

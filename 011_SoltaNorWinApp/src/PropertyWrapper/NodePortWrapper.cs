@@ -135,8 +135,9 @@ namespace SoltaNor.WinApp.PropertyWrapper
 
         public object GetPropertyOwner(PropertyDescriptor pd)
         {
-            // Values are reported as belonging to the node, not to the wrapper.
-            return node;
+            // The wrapper owns the port values; the port descriptors ignore the component. Mono's
+            // PropertyGrid shows the owner when it refreshes, so the node would replace the ports.
+            return this;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

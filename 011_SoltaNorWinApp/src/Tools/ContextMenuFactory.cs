@@ -416,13 +416,13 @@ namespace SoltaNor.WinApp.Tools
 
             // Each bind option is offered only when the pin is not already in that mode; Unbind
             // only when it is not Fixed.
-            if (pin.PositionMode != PinPositionMode.InPortDependent)
+            if (pin.PositionMode != PinPositionMode.INPORT)
                 cms.Items.Add(CreateTSB(new Actions.PinWrapper(doc, pin), Resources.PinMenu_BindToInPort, null, Actions.PinBindToInPortHandler));
 
-            if (pin.PositionMode != PinPositionMode.OutPortDependent)
+            if (pin.PositionMode != PinPositionMode.OUTPORT)
                 cms.Items.Add(CreateTSB(new Actions.PinWrapper(doc, pin), Resources.PinMenu_BindToOutPort, null, Actions.PinBindToOutPortHandler));
 
-            if (pin.PositionMode != PinPositionMode.Fixed)
+            if (pin.PositionMode != PinPositionMode.ABSOLUTE)
                 cms.Items.Add(CreateTSB(new Actions.PinWrapper(doc, pin), Resources.PinMenu_Unbind, null, Actions.PinUnbindHandler));
 
             cms.Items.Add(new ToolStripSeparator());

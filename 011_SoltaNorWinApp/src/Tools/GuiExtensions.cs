@@ -2,7 +2,6 @@ using SoltaNor.Ext.Gui;
 using System.Windows.Forms;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Core;
-using SoltaNor.Ext.Platform;
 
 namespace SoltaNor.WinApp.Tools
 {
@@ -15,7 +14,7 @@ namespace SoltaNor.WinApp.Tools
         /// </summary>
         /// <param name="core">Gui-core.</param>
         /// <param name="node"></param>
-        public static void NodeIsolate(GUICore core, INode node)
+        public static void NodeIsolate(this GUICore core, INode node)
         {
             node.Isolate();
         }
@@ -46,7 +45,7 @@ namespace SoltaNor.WinApp.Tools
         /// </summary>
         /// <param name="core">Gui-core.</param>
         /// <param name="node">Node</param>
-        public static void NodeDuplicate(GUICore core, INode node)
+        public static void NodeDuplicate(this GUICore core, INode node)
         {
             // sicher ist sicher...
             if (node == null)

@@ -797,7 +797,7 @@ namespace SoltaNor.WinApp.Tools
             if (pw == null)
                 return;
 
-            pw.Pin.PositionMode = PinPositionMode.BindToInPort;
+            pw.Pin.PositionMode = PinPositionMode.INPORT;
             pw.Doc.Repaint(false);
         }
 
@@ -807,7 +807,7 @@ namespace SoltaNor.WinApp.Tools
             if (pw == null)
                 return;
 
-            pw.Pin.PositionMode = PinPositionMode.BindToOutPort;
+            pw.Pin.PositionMode = PinPositionMode.OUTPORT;
             pw.Doc.Repaint(false);
         }
 
@@ -817,7 +817,7 @@ namespace SoltaNor.WinApp.Tools
             if (pw == null)
                 return;
 
-            pw.Pin.PositionMode = PinPositionMode.Custom;
+            pw.Pin.PositionMode = PinPositionMode.ABSOLUTE;
             pw.Doc.Repaint(false);
         }
 

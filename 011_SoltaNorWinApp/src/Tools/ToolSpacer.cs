@@ -202,7 +202,7 @@ namespace SoltaNor.WinApp.Tools
             // During a drag the orientation chosen at press time holds even if Shift changes;
             // otherwise the guide follows the current Shift state.
             bool visualizeVertical = nodesUnderMouse!=null ? vertical : Control.ModifierKeys != Keys.Shift;
-            var helplinesCol = doc.GetGraphVis().PaintProperties.GetColor(ThemeColor.SelectedInfo);
+            var helplinesCol = doc.GetGraphVis().PaintProperties.GetColor(ThemeColor.NodeSelection);
 
             // Alpha 127 draws the guide line half transparent in the theme's selection colour.
             using (Pen pen = new Pen(Color.FromArgb(127, helplinesCol), 2))

@@ -92,7 +92,7 @@ namespace SoltaNor.WinApp.Views
             }
             if (perfRAMSwap != null)
             {
-                ramSwap = (perfRAMSwap.NextValue()/1204F);
+                ramSwap = (perfRAMSwap.NextValue()/1024F);
             }
             // Dividing by 1024 gives KB. The chart's top is the peak virtual size, while the
             // plotted value is the working set.

@@ -139,9 +139,9 @@ namespace SoltaNor.WinApp.Views {
 
         // Reloads the user library whenever something changes in its folder
         private void StartListening() {
-            if (this.UserLibraryPath == null)
+            if (this.UserLibraryPath == null || !Directory.Exists(this.UserLibraryPath))
                 return;
-            // The folder must exist here, since setting Path to a missing directory throws.
+            // A missing folder is not watched, since setting Path to a missing directory throws.
             fswUser = new FileSystemWatcher();
             fswUser.Path = this.UserLibraryPath;
             fswUser.IncludeSubdirectories = true;

@@ -270,7 +270,7 @@ namespace SoltaNor.WinApp.Views
 			// the previously shown port.
 			switch (t.State)
 			{
-				case TokenState.Undefined:
+				case TokenState.NotSet:
 					lblStatus.Text = Resources.Value_NotSet;
 					break;
 				case TokenState.Valid:
@@ -442,7 +442,7 @@ namespace SoltaNor.WinApp.Views
 			Token t = p.ReadCopy;
 			switch (t.State)
 			{
-				case TokenState.Undefined:
+				case TokenState.NotSet:
 					lblStatus.Text = Resources.Value_NotSet;
 					break;
 				case TokenState.Valid:

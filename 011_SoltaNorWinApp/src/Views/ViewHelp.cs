@@ -37,11 +37,11 @@ namespace SoltaNor.WinApp.Views
         }
 
         /// <summary>
-        /// Null until the view has been shown once; callers must not assume it exists earlier.
+        /// Created on first use, so callers can reach it before the view has been shown.
         /// </summary>
         public HelpControl HelpView
         {
-            get { return helpView; }
+            get { InitHelpView(); return helpView; }
         }
     }
 }

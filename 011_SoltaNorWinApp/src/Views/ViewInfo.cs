@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using SoltaNor.Core;
-using SoltaNor.Core.Collections;
-using SoltaNor.Core.Model;
 using SoltaNor.Ext.Visual;
 using SoltaNor.WinApp.Properties;
 namespace SoltaNor.WinApp.Views
