@@ -22,6 +22,8 @@ namespace SoltaNor.HostedExample
             var control = new DNApplicationControl
             {
                 Dock = DockStyle.Fill,
+                // Opens the WCF service and the Remoting objects of SoltaNor.HostedExample.exe.config.
+                LoadServer = true,
                 WorkspacePath = args.Length > 0
                     ? args[0]
                     : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "SoltaNors")
