@@ -14,20 +14,12 @@ namespace SoltaNor.Tests
     // 012 NChannel and the 015 NChannel nodes on 127.0.0.1.
     public class NChannelTests
     {
-        // The repository's build/ folder (the system folder), found upwards from the test assembly.
-        internal static string BuildPath()
-        {
-            var d = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(NChannelTests).Assembly.CodeBase).LocalPath));
-            while (!Directory.Exists(Path.Combine(d.FullName, "build", "nodelibs"))) d = d.Parent;
-            return Path.Combine(d.FullName, "build");
-        }
-
         // A runtime whose node factory loads the given library from build/nodelibs as the programs
         // do, and an empty graph in it.
         internal static IGraph NewGraph(string lib, out Runtime rt)
         {
-            rt = new Runtime(new DefaultConfiguration(BuildPath(), Path.GetTempPath()), MessageBus.DefaultInstance);
-            rt.NodeFactory.RegisterAllAvailableNodes(new string[0], new[] { Path.Combine(BuildPath(), "nodelibs", lib + ".dll") }, false, false);
+            rt = new Runtime(new DefaultConfiguration(CockpitTests.SystemPath(), Path.GetTempPath()), MessageBus.DefaultInstance);
+            rt.NodeFactory.RegisterAllAvailableNodes(new string[0], new[] { Path.Combine(CockpitTests.SystemPath(), "nodelibs", lib + ".dll") }, false, false);
             IGraph g = new Graph();
             rt.Children.Add(g);
             return g;

@@ -34,9 +34,7 @@ namespace SoltaNor.Tests
 
         public RemotingServerFixture()
         {
-            var d = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(RemotingServerFixture).Assembly.CodeBase).LocalPath));
-            while (!Directory.Exists(Path.Combine(d.FullName, "build", "nodelibs"))) d = d.Parent;
-            string build = Path.Combine(d.FullName, "build");
+            string build = CockpitTests.SystemPath();
             Runtime = new Runtime(new DefaultConfiguration(build, Path.GetTempPath()), MessageBus.DefaultInstance);
             Runtime.NodeFactory.RegisterAllAvailableNodes(new string[0], new[] { Path.Combine(build, "nodelibs", "SoltaNor.Lib.Cockpit.dll") }, false, false);
             NancyServerContext.InitializeInstance(App, Runtime);
