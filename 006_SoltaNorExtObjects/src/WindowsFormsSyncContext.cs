@@ -16,6 +16,7 @@ namespace SoltaNor.Ext.Objects
 
     readonly ApplicationContext appContext;
     readonly Thread appThread;
+    readonly ManualResetEvent formLoaded = new ManualResetEvent(false);
 
     public static void Register(IThreadManager threadManager)
     {
@@ -43,6 +44,7 @@ namespace SoltaNor.Ext.Objects
         {
           Form f = (Form)sender;
           f.Hide();
+          formLoaded.Set();
         };
         appContext.MainForm = form;
         Application.Run(appContext);
@@ -50,6 +52,8 @@ namespace SoltaNor.Ext.Objects
       appThread.Name = "WindowsFormsSyncContext.MsgLoop";
       appThread.SetApartmentState(ApartmentState.STA);
       appThread.Start();
+      // Invoke needs the form's handle, so callers get the context only once the form has loaded.
+      formLoaded.WaitOne();
     }
 
     #region ISingleThreadContext Members

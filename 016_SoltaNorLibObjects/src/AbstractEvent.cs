@@ -182,7 +182,7 @@ namespace SoltaNor.Lib.Objects
                 // instance was bound before.
                 if (oldEventInfo.GetRemoveMethod().IsStatic || lastInstance != null)
                 {
-                    oldEventInfo.RemoveEventHandler(lastInstance, handlerDelegate);
+                    oldEventInfo.RemoveEventHandler(lastInstance, Delegate.CreateDelegate(oldEventInfo.EventHandlerType, handlerDelegate.Target, handlerDelegate.Method));
                     TraceVerbose(435, Properties.Resources.AbstractEvent_EventHandlerRemoved);
                 }
             }
@@ -192,7 +192,7 @@ namespace SoltaNor.Lib.Objects
                 // An instance event with no instance is left unbound until an instance arrives.
                 if (Event.GetAddMethod().IsStatic || instance != null)
                 {
-                    Event.AddEventHandler(instance, handlerDelegate);
+                    Event.AddEventHandler(instance, Delegate.CreateDelegate(Event.EventHandlerType, handlerDelegate.Target, handlerDelegate.Method));
                     TraceVerbose(434, Properties.Resources.AbstractEvent_EventHandlerAttached);
                 }
             }
