@@ -21,8 +21,9 @@ namespace SoltaNor.Ext.Shell
                 Provider = rest.Substring(0, p);
                 rest = rest.Substring(p + 2);
             }
+            // A drive name ends at the first ':' before any separator; a ':' further on belongs to a name.
             int d = rest.IndexOf(':');
-            if (d >= 0)
+            if (d >= 0 && rest.IndexOfAny(separators, 0, d) < 0)
             {
                 Drive = rest.Substring(0, d);
                 rest = rest.Substring(d + 1);

@@ -132,6 +132,7 @@ namespace SoltaNor.WinApp
                 AppContext.ApplicationControl.OnExitRequest();
             };
             shell.StartShell(typeof(DNShell).Assembly);
+            ShellRegistry.Shell = shell;
             RegisterAsset(shell);
         }
 

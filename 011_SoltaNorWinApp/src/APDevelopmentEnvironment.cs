@@ -140,6 +140,7 @@ namespace SoltaNor.WinApp
             var shell = new GraphicalShell();
             shell.Exit += _handleCoreShellExit;
             shell.StartShell(typeof(DNShell).Assembly);
+            ShellRegistry.Shell = shell;
             RegisterAsset(shell);
         }
 

@@ -103,6 +103,7 @@ namespace SoltaNor.Lib.Shell
 
         private void btnConnect_Click(object sender, EventArgs e)
         {
+            if (!CheckPSRuntime()) return;
             SMA.CommandInfo cmdInfo = ShellTools.GetCommandInfo(txtCommandName.Text);
             // Rebinds the node; the refresh below clears the fields if the lookup returns null.
             CommandNode.CommandInfo = cmdInfo;
