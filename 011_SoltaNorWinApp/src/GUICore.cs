@@ -430,7 +430,7 @@ namespace SoltaNor.WinApp
             view.HelpView.ShowNodeHelp(e.Node.GetType());
             if (!view.Visible)
             {
-                view.Visible = true;
+                view.Show(GuiHost.DockPanel);
             }
         }
 

@@ -81,6 +81,9 @@ namespace SoltaNor.WinApp
             var fileMenu = new ToolStripMenuItem("&File");
             var newItem = Item("&New", Resources.img_NewDocument, Keys.Control | Keys.N, (s, e) => core.NewDocument());
             var openItem = Item("&Open...", Resources.img_Open, Keys.Control | Keys.O, (s, e) => core.Open());
+            // The template menu lists the system and workspace templates each time the File menu opens.
+            var fromTemplateItem = new ToolStripMenuItem("New from &template");
+            fileMenu.DropDownOpening += (s, e) => core.TemplateLibrary.PopulateMenu(fromTemplateItem.DropDownItems);
             var saveItem = Item("&Save", Resources.img_Save, Keys.Control | Keys.S, (s, e) => core.CurrentDoc.Save());
             var saveAsItem = Item("Save &as...", null, Keys.None, (s, e) => core.CurrentDoc.SaveAs());
             var saveAsTemplateItem = new ToolStripMenuItem("Save as &template");
@@ -90,7 +93,7 @@ namespace SoltaNor.WinApp
             var exportItem = Item("&Export as image...", Resources.img_ExportAsImage, Keys.None, (s, e) => new ExportAsImageForm().ShowDialog(this, core.CurrentDoc));
             var closeItem = Item("&Close", Resources.img_Close, Keys.Control | Keys.F4, (s, e) => core.Close(core.CurrentDoc));
             fileMenu.DropDownItems.AddRange(new ToolStripItem[] {
-                newItem, openItem, new ToolStripSeparator(), saveItem, saveAsItem, saveAsTemplateItem, useAsTemplateItem,
+                newItem, fromTemplateItem, openItem, new ToolStripSeparator(), saveItem, saveAsItem, saveAsTemplateItem, useAsTemplateItem,
                 new ToolStripSeparator(), exportItem, new ToolStripSeparator(), closeItem, new ToolStripSeparator(),
                 Item("E&xit", null, Keys.Alt | Keys.F4, (s, e) => Close()) });
 

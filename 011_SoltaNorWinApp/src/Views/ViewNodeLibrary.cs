@@ -190,11 +190,10 @@ namespace SoltaNor.WinApp.Views
             var menuItem = new ToolStripMenuItem(Resources.ViewNodeLib_Help, Resources.img_Help);
             menuItem.Click += (param0, param1) =>
                 {
-                    // Assumes the help view is registered and has been shown once; otherwise
-                    // HelpView is null.
+                    // Assumes the help view is registered; its help control is created on first use.
                     var help = (ViewHelp)core.GetView(ViewHelp.ID);
                     help.HelpView.ShowNodeHelp((Type)tn.Tag);
-                    if (!help.Visible) help.Visible = true;
+                    if (!help.Visible) help.Show(core.GuiHost.DockPanel);
                 };
             cms.Items.Add(menuItem);
             menuItem = new ToolStripMenuItem(Resources.ViewNodeLib_GenerateHelpFile);
@@ -270,7 +269,7 @@ namespace SoltaNor.WinApp.Views
                 // Show Generated Documentation in HelpView
                 var help = (ViewHelp)core.GetView(ViewHelp.ID);
                 help.HelpView.ShowNodeHelp(nodeType);
-                if (!help.Visible) help.Visible = true;
+                if (!help.Visible) help.Show(core.GuiHost.DockPanel);
             }
         }
     }
