@@ -413,7 +413,9 @@ namespace SoltaNor.Model
         /// </summary>
         public IEnumerable<T> GetChildrenByType<T>() where T : TChild
         {
-            foreach (TChild child in children.list)
+            // A copy is enumerated: worker threads read the ports of a node while the editor or a
+            // disposal adds and removes them.
+            foreach (TChild child in children.list.ToArray())
             {
                 if (typeof(T).IsAssignableFrom(child.GetType()))
                     yield return (T)child;
