@@ -184,11 +184,14 @@ namespace SoltaNor.Core
       // cannot both pass; the loser simply returns and relies on the winner's reactivation check
       // at the end of phase 2.
       bool canActivate;
+      IThreadManager threadManager = null;
       lock (instanceLock)
       {
         canActivate = CheckPreventions();
         if (canActivate)
         {
+          // Taken under the lock: the node may be disposed before the run is scheduled.
+          threadManager = ThreadManager;
           active = true;
           // BeforeActivation fires once per run of activations: a chained reactivation keeps
           // activeForEvents set, so the event is not raised again until AfterActivation has fired.
@@ -210,15 +213,15 @@ namespace SoltaNor.Core
           case Parallelizing.MultiThreaded:
             // The random five-digit suffix only tells task names apart when the same node is
             // scheduled repeatedly; it is not guaranteed to be unique.
-            ThreadManager.RunTask(GetAddress() + "_" +
+            threadManager.RunTask(GetAddress() + "_" +
                                    rand.Next(10000, 99999),
                                    ActivationPhase2);
             break;
           case Parallelizing.SingleThreaded:
-            if (ThreadManager.SupportsSingleThreadContext(
+            if (threadManager.SupportsSingleThreadContext(
               this.syncContextId))
             {
-              ThreadManager.RunTaskSingleThreaded(
+              threadManager.RunTaskSingleThreaded(
                 GetAddress() + "_" + rand.Next(10000, 99999),
                  this.syncContextId,
                  ActivationPhase2
@@ -305,11 +308,13 @@ namespace SoltaNor.Core
           active = false;
           // Tokens waiting on in ports or a Reactivate request cause another run, scheduled as a new
           // task rather than called recursively, which keeps the stack from growing with each round.
-          if (IsActivationRequired &&
-              this.Graph != null && this.Graph.Runtime != null)
+          // The runtime is read once: the node may be disposed meanwhile, and phase 1 then refuses
+          // the new run.
+          var runtime = this.Graph?.Runtime;
+          if (IsActivationRequired && runtime != null)
           {
             OnBeforeReactivation();
-            ThreadManager.RunTask(ThreadManager.GetNewTaskId(),
+            runtime.ThreadManager.RunTask(runtime.ThreadManager.GetNewTaskId(),
                                    ActivationPhase1);
           }
           else
