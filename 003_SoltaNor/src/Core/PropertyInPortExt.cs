@@ -10,13 +10,20 @@ namespace SoltaNor.Core
 	{
 		public const string EXT_ID = "DNCore:PropertyInPort";
 		
-		private readonly PropertyInfo property;
+		private readonly Action<object, object> setValue;
 		
 		private InPort port;
 		
-		public PropertyInPortExt(PropertyInfo property)
+		public PropertyInPortExt(PropertyInfo property) : this((node, value) => property.SetValue(node, value, null))
 		{
-			this.property = property;
+		}
+
+		/// <summary>
+		/// Copies the valid values into the member that <paramref name="setValue"/> writes on the node.
+		/// </summary>
+		protected PropertyInPortExt(Action<object, object> setValue)
+		{
+			this.setValue = setValue;
 		}
 		
 		private void Port_CurrentTokenUpdate(object sender, EventArgs e)
@@ -26,7 +33,7 @@ namespace SoltaNor.Core
 			if (token.State == TokenState.Valid)
 			{
 				// The property must be settable on the port's parent node.
-				property.SetValue(port.Parent, port.CurrentToken.Value, null);
+				setValue(port.Parent, port.CurrentToken.Value);
 			}
 		}
 		
