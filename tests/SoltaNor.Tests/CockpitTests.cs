@@ -51,7 +51,7 @@ namespace SoltaNor.Tests
             return n;
         }
 
-        static T Ext<T>(INode n) where T : CockpitExtension
+        internal static T Ext<T>(INode n) where T : CockpitExtension
         {
             return (T)n.GetExtension(CockpitExtension.ExtensionName);
         }

@@ -107,18 +107,6 @@ namespace SoltaNor.Tests
             return g;
         }
 
-        INode Add(IGraph g, string kind)
-        {
-            INode n = server.Runtime.NodeFactory.LoadNode("SoltaNor.Lib.Cockpit.NCockpit" + kind);
-            g.Children.Add(n);
-            return n;
-        }
-
-        static T Ext<T>(INode n) where T : CockpitExtension
-        {
-            return (T)n.GetExtension(CockpitExtension.ExtensionName);
-        }
-
         [Fact]
         public void LogInRefusesWrongPasswordAndRedirectsWithoutIt()
         {
@@ -150,7 +138,7 @@ namespace SoltaNor.Tests
         {
             LogIn();
             IGraph g = NewGraph("WebGraph");
-            INode n = Add(g, "Boolean");
+            INode n = CockpitTests.Add(server.Runtime, g, "Boolean");
             string graphPath = "/runtime/0/graph/" + g.Id + "/";
 
             Assert.Contains("SoltaNor.Lib.Cockpit", Text("GET", "/runtime/0/nodelibs.html"));
@@ -170,28 +158,28 @@ namespace SoltaNor.Tests
         {
             LogIn();
             IGraph g = NewGraph("CockpitGraph");
-            INode flag = Add(g, "Boolean"), choice = Add(g, "Enum"), num = Add(g, "Numeric"), text = Add(g, "String");
-            INode trigger = Add(g, "Trigger"), shown = Add(g, "TextDisplay"), fired = Add(g, "TextDisplay");
-            Ext<EnumCockpitExtension>(choice).EnumType = typeof(DayOfWeek);
+            INode flag = CockpitTests.Add(server.Runtime, g, "Boolean"), choice = CockpitTests.Add(server.Runtime, g, "Enum"), num = CockpitTests.Add(server.Runtime, g, "Numeric"), text = CockpitTests.Add(server.Runtime, g, "String");
+            INode trigger = CockpitTests.Add(server.Runtime, g, "Trigger"), shown = CockpitTests.Add(server.Runtime, g, "TextDisplay"), fired = CockpitTests.Add(server.Runtime, g, "TextDisplay");
+            CockpitTests.Ext<EnumCockpitExtension>(choice).EnumType = typeof(DayOfWeek);
             Assert.True(((OutPort)num["value"]).TryConnect(shown["value"]));
             Assert.True(((OutPort)trigger["value"]).TryConnect(fired["value"]));
             string cockpit = "/runtime/0/graph/" + g.Id + "/cockpit/";
-            Func<INode, string, string> control = (node, cmd) => cockpit + "control/" + Ext<CockpitExtension>(node).CockpitControlId + "/" + cmd;
+            Func<INode, string, string> control = (node, cmd) => cockpit + "control/" + CockpitTests.Ext<CockpitExtension>(node).CockpitControlId + "/" + cmd;
 
             Assert.Contains("cockpitPath = '" + cockpit + "'", Text("GET", "/runtime/0/graph/" + g.Id + "/cockpit.html"));
             string root = Text("GET", cockpit + "root.html");
             Assert.Contains("initUI();", root);
-            Assert.Contains(Ext<CockpitExtension>(num).CockpitControlId + "_input", root);
+            Assert.Contains(CockpitTests.Ext<CockpitExtension>(num).CockpitControlId + "_input", root);
 
             Assert.StartsWith("204 ", Text("POST", control(flag, "update"), "Checked=true"));
-            Assert.True(Ext<BooleanCockpitExtension>(flag).Value);
+            Assert.True(CockpitTests.Ext<BooleanCockpitExtension>(flag).Value);
             Assert.StartsWith("204 ", Text("POST", control(choice, "update"), "NewValue=Friday"));
-            Assert.Equal(DayOfWeek.Friday, (DayOfWeek)Ext<EnumCockpitExtension>(choice).Value);
+            Assert.Equal(DayOfWeek.Friday, (DayOfWeek)CockpitTests.Ext<EnumCockpitExtension>(choice).Value);
             Assert.StartsWith("400 ", Text("POST", control(choice, "update"), "NewValue=Someday"));
             Assert.StartsWith("204 ", Text("POST", control(text, "update"), "NewValue=hello+web"));
-            Assert.Equal("hello web", Ext<StringCockpitExtension>(text).Value);
+            Assert.Equal("hello web", CockpitTests.Ext<StringCockpitExtension>(text).Value);
             Assert.StartsWith("204 ", Text("POST", control(num, "update"), "NewValue=42.5"));
-            Assert.Equal(42.5, Ext<NumericCockpitExtension>(num).Value);
+            Assert.Equal(42.5, CockpitTests.Ext<NumericCockpitExtension>(num).Value);
             Assert.StartsWith("400 ", Text("POST", control(num, "update"), "NewValue=abc"));
             Assert.StartsWith("204 ", Text("POST", control(trigger, "trigger"), ""));
             Assert.StartsWith("404 ", Text("POST", control(num, "unknown"), ""));
