@@ -266,10 +266,12 @@ namespace SoltaNor.Core
         /// </summary>
         public string GetAddress()
         {
-            if (this.Parent == null)
+            // The parent is read once: another thread may detach the graph meanwhile.
+            var runtime = this.Parent;
+            if (runtime == null)
                 return @"\NoRuntime\" + this.Name;
 
-            return Parent.GetAddress() + @"\" + Name;
+            return runtime.GetAddress() + @"\" + Name;
         }
 
         public IRuntime Runtime

@@ -421,9 +421,10 @@ namespace SoltaNor.Core
     {
       // A detached node still gets a readable address, for example "\NoRuntime\NoGraph\Adder" for
       // a node named Adder.
-      if (Parent == null)
+      var graph = Parent;
+      if (graph == null)
         return @"\NoRuntime\NoGraph\" + Name;
-      return Parent.GetAddress() + @"\" + Name;
+      return graph.GetAddress() + @"\" + Name;
     }
     #endregion
 

@@ -114,9 +114,10 @@ namespace SoltaNor.Core
 
         public string GetAddress()
         {
-            if (Parent == null)
+            var node = Parent;
+            if (node == null)
                 return "\\NoRuntime\\NoGraph\\NoNode\\" + Name;
-            return Parent.GetAddress() + @"\" + Name;
+            return node.GetAddress() + @"\" + Name;
         }
 
         /// <summary>
