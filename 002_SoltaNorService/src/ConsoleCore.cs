@@ -294,22 +294,27 @@ namespace SoltaNor.Service
 				CON.WL(Resources.Shutdown_Started);
 			// On repeated calls (for example Death followed by the exit flag), the null graph
 			// skips teardown. Messages are still written and the event is still set.
-			if (this.graph != null) {
-				// Activations are blocked and exitFlag is raised before disposal, so no node fires
-				// during teardown and a later Run does not wait.
-				this.graph.BlockActivations = true;
-				this.exitFlag = true;
-				this.graph.Dispose();
-				this.runtime.Children.Remove(this.graph);
-				this.graph = null;
-			}
+			try {
+				if (this.graph != null) {
+					// Activations are blocked and exitFlag is raised before disposal, so no node fires
+					// during teardown and a later Run does not wait.
+					this.graph.BlockActivations = true;
+					this.exitFlag = true;
+					this.graph.Dispose();
+					this.runtime.Children.Remove(this.graph);
+					this.graph = null;
+				}
 
-			if (!ss.NoUI) {
-				CON.WL(Resources.Shutdown_Finished);
-				CON.Footer();
+				if (!ss.NoUI) {
+					CON.WL(Resources.Shutdown_Finished);
+					CON.Footer();
+				}
+			} finally {
+				// This releases the single WaitOne in Run, also when the teardown failed (Stop runs
+				// inside a node's activation, which only traces the exception). Auto-reset lets
+				// exactly one waiter through.
+				this.exitEventHandle.Set();
 			}
-			// This releases the single WaitOne in Run. Auto-reset lets exactly one waiter through.
-			this.exitEventHandle.Set();
 		}
 
 		/// <summary>
