@@ -118,8 +118,6 @@ namespace SoltaNor.Service
 			this.config.CheckFixConfiguration();
 
 			this.runtime = new Runtime(this.config, this.msgbus);
-			this.runtime.ThreadManager.UseMultiThreading = ss.UseMultiThreading;
-			this.runtime.ThreadManager.MaxThreadCount = ss.ThreadCount;
 
 			// System and workspace libraries load unless their No flags are set.
 			this.runtime.NodeFactory.RegisterAllAvailableNodes(ss.AdditionalLibPaths, ss.AdditionalLibs, !ss.NoSystemLibs, !ss.NoWorkspaceLibs);
@@ -131,6 +129,9 @@ namespace SoltaNor.Service
 			// Groups must be registered and read before the runtime restores from the "runtime"
 			// reader.
 			this.runtime.OnRestore(this.setmgr.GetReader("runtime"));
+			// The command line's thread options hold over the stored ones.
+			this.runtime.ThreadManager.UseMultiThreading = ss.UseMultiThreading;
+			this.runtime.ThreadManager.MaxThreadCount = ss.ThreadCount;
 
 			this.config.CheckVariableConfiguration();
 

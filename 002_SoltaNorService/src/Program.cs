@@ -86,10 +86,10 @@ namespace SoltaNor.Service
 
                     // run node editor
                     cc.Run();
-
-                    // shut down node editor gracefully
-                    cc.Dispose();
                 }
+
+                // shut down node editor gracefully, also after a failed initialization
+                cc.Dispose();
             }
             // something unusual has occured
             else
