@@ -1,7 +1,7 @@
 // Stand-in for the Windows PowerShell 1.0-style runspace configuration types
 // (System.Management.Automation.Runspaces.RunspaceConfiguration and its entry types), which
 // PowerShellStandard.Library lacks. Only the members that 008 DNRunspaceConfiguration calls:
-// the entries are collected; no PowerShell engine reads them here.
+// the entries are collected and nothing reads them, as no PowerShell engine runs here.
 using System;
 using System.Collections.ObjectModel;
 
@@ -28,43 +28,21 @@ namespace System.Management.Automation.Runspaces
 
     public abstract class RunspaceConfigurationEntry
     {
-        protected RunspaceConfigurationEntry(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
+        protected RunspaceConfigurationEntry(string name) { }
     }
 
     public sealed class ProviderConfigurationEntry : RunspaceConfigurationEntry
     {
-        public ProviderConfigurationEntry(string name, Type implementingType, string helpFileName) : base(name)
-        {
-            ImplementingType = implementingType;
-            HelpFileName = helpFileName;
-        }
-
-        public Type ImplementingType { get; }
-        public string HelpFileName { get; }
+        public ProviderConfigurationEntry(string name, Type implementingType, string helpFileName) : base(name) { }
     }
 
     public sealed class TypeConfigurationEntry : RunspaceConfigurationEntry
     {
-        public TypeConfigurationEntry(string name, string fileName) : base(name)
-        {
-            FileName = fileName;
-        }
-
-        public string FileName { get; }
+        public TypeConfigurationEntry(string name, string fileName) : base(name) { }
     }
 
     public sealed class FormatConfigurationEntry : RunspaceConfigurationEntry
     {
-        public FormatConfigurationEntry(string name, string fileName) : base(name)
-        {
-            FileName = fileName;
-        }
-
-        public string FileName { get; }
+        public FormatConfigurationEntry(string name, string fileName) : base(name) { }
     }
 }

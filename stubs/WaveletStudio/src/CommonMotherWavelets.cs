@@ -1,6 +1,8 @@
 // Stand-in for WaveletStudio (WaveletStudio.Wavelet.CommonMotherWavelets): the table of the
-// orthogonal scaling filters that 020 offers by name. Values are the published coefficients from
-// shared/data/orthogonal-wavelets.txt (low-pass filter h, sum h = sqrt(2)).
+// orthogonal scaling filters that 020 offers by name. Values are the published coefficients
+// (low-pass filter h, sum h = sqrt(2)): the Daubechies and coiflet filters tabulated in
+// I. Daubechies, "Ten Lectures on Wavelets" (SIAM, 1992), and the common 62-tap FIR
+// approximation of the discrete Meyer wavelet.
 using System.Collections.Generic;
 
 namespace WaveletStudio.Wavelet

@@ -24,14 +24,7 @@ namespace de.torriren.shell
 
     public class Argument
     {
-        public Argument(string name, object value)
-        {
-            Name = name;
-            Value = value;
-        }
-
-        public string Name { get; }
-        public object Value { get; }
+        public Argument(string name, object value) { }
     }
 
     public class ExitEventArgs : EventArgs
@@ -46,14 +39,10 @@ namespace de.torriren.shell
         public CommandInfo(string command, IEnumerable input, params Argument[] arguments)
         {
             Command = command;
-            Input = input;
-            Arguments = arguments;
             OutputToHost = true;
         }
 
         public string Command { get; }
-        public IEnumerable Input { get; }
-        public Argument[] Arguments { get; }
         public bool OutputToHost { get; set; }
         public bool WriteDecorations { get; set; }
         public bool LocalScope { get; set; }
@@ -90,7 +79,6 @@ namespace de.torriren.shell
 
     public class GraphicalShell : BaseShell
     {
-        private readonly Dictionary<string, object> variables = new Dictionary<string, object>();
         private GraphicalShellControl control;
 
         public event EventHandler<ExitEventArgs> Exit;
@@ -107,10 +95,7 @@ namespace de.torriren.shell
             WriteLine("No PowerShell engine is present; the shell does not run.");
         }
 
-        public void SetVariable(string name, object value)
-        {
-            variables[name] = value;
-        }
+        public void SetVariable(string name, object value) { }
 
         public void MoveBufferWindowPosition(int x, int y) { }
 
