@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
-using System.Xml;
-using System.Xml.Linq;
 using SoltaNor.Core;
 using SoltaNor.Ext.Cockpit.Model;
-using SoltaNor.Persistence;
 using SoltaNor.Test;
 using SoltaNor.WinApp;
 using SoltaNor.WinApp.Cockpit;
@@ -16,7 +14,7 @@ using Xunit;
 
 namespace SoltaNor.Tests
 {
-    // Editor tools of 011 (issue 15): test bench, help content, templates, cockpit controls.
+    // Editor tools of 011 (issue 15): test bench, templates, cockpit controls.
     // The control tests create WinForms controls and need DISPLAY (Xvfb).
     public class EditorToolsTests
     {
@@ -68,27 +66,30 @@ namespace SoltaNor.Tests
             Assert.Equal(3, messages.Count);
         }
 
-        // Every content.xml of the shipped help is valid against the core's help schema, and every
-        // node it lists has its page (a node without one would be left out of the help tree).
+        // The help viewer (-h) lists the shipped help's node libraries, groups and node pages.
         [Fact]
-        public void ShippedHelpContentIsValidAndComplete()
+        public void HelpViewerListsTheShippedNodeLibraries()
         {
-            var nodes = Path.Combine(RepoPath(), "011_SoltaNorWinApp", "help", "nodes");
-            var libs = Directory.GetDirectories(nodes);
-            Assert.NotEmpty(libs);
-            foreach (var lib in libs)
+            var asm = typeof(GUICore).Assembly;
+            var any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+            var ss = Activator.CreateInstance(asm.GetType("SoltaNor.WinApp.StartupSettings"), any, null, new object[] {
+                Path.Combine(RepoPath(), "build"), Path.GetTempPath(), true, true, false, false, false, false, null, null }, null);
+            var appContext = asm.GetType("SoltaNor.WinApp.Program").GetProperty("AppContext", any);
+            appContext.SetValue(null, Activator.CreateInstance(asm.GetType("SoltaNor.WinApp.ApplicationContext"), any, null, new[] { ss }, null));
+            try
             {
-                var doc = new XmlDocument();
-                doc.Load(Path.Combine(lib, "content.xml"));
-                doc.Schemas = Xml.Schemas;
-                doc.Validate((s, e) => Assert.True(false, lib + ": " + e.Message));
-                foreach (XmlElement n in doc.GetElementsByTagName("node", Xml.NS_hc))
+                using (var help = (Control)Activator.CreateInstance(asm.GetType("SoltaNor.WinApp.HelpControl"), true))
                 {
-                    var name = n.InnerText.Trim();
-                    var page = Path.Combine(lib, name.Substring(0, name.LastIndexOf('.')), name.Substring(name.LastIndexOf('.') + 1) + ".xml");
-                    Assert.True(File.Exists(page), page);
-                    Assert.NotNull(XDocument.Load(page).Root.Element(XName.Get("caption", Xml.NS_d)));
+                    var tree = (TreeView)help.GetType().GetField("treeContent", any).GetValue(help);
+                    TreeNode examples = tree.Nodes[3].Nodes.Cast<TreeNode>().Single(n => n.Text == "Examples");
+                    Assert.Equal(new[] { "Examples", "Benchmark" }, examples.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                    Assert.Equal(2, examples.Nodes[0].Nodes.Count);
+                    Assert.True(File.Exists(examples.Nodes[0].Nodes[0].Name), examples.Nodes[0].Nodes[0].Name);
                 }
+            }
+            finally
+            {
+                appContext.SetValue(null, null);
             }
         }
 

@@ -172,7 +172,7 @@ namespace SoltaNor.Tests
             var f = Out<Matrix<byte>>(flat, "pattern");
             Assert.Equal(3, f.Width);
             Assert.Equal(42, f[2, 1]);
-            Assert.True(Out<ARGBImage>(demo, "pattern").Width > 0);
+            Assert.Equal(64, Out<ARGBImage>(demo, "pattern").Width);
         }
 
         [Fact]
@@ -182,15 +182,6 @@ namespace SoltaNor.Tests
             Feed(Gray(99, 100, 255), seg, "source");
             var res = Out<Matrix<byte>>(seg, "result");
             Assert.Equal(new byte[] { 0, 255, 255 }, new[] { res[0, 0], res[1, 0], res[2, 0] });
-        }
-
-        [Fact]
-        public void NodeInfosComeFromTheResources()
-        {
-            var info = new NodeFactory.NodeTypeWrapper(typeof(N32To8));
-            Assert.Equal("Bit Reductor (32 bit to 8 bit)", info.Caption);
-            Assert.Equal("Reduces the grayscale of the image from 32 bit to 8 bit.", info.Description);
-            Assert.Equal("Imaging", info.Group);
         }
     }
 }

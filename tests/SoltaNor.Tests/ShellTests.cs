@@ -69,7 +69,7 @@ namespace SoltaNor.Tests
             ((InPort)cmd["input"]).UpdateToken(new Token("hello"));
             g.ActivateNodes();
             // Without a command and a shell, Work runs nothing and sends no result.
-            Assert.NotEqual(TokenState.Valid, sent.State);
+            Assert.Equal(TokenState.NotSet, sent.State);
 
             cmd.Enabled = false;
             string file = Path.Combine(Path.GetTempPath(), "shell-" + Guid.NewGuid().ToString("N") + ".xml");
