@@ -475,6 +475,10 @@ namespace de.torriren.controls
       if (UpdateScene != null)
         UpdateScene(timedelta);
 
+      // During layout the control may still have no size and so no aspect; the resize that gives
+      // it one renders again.
+      if (display.Width == 0 || display.Height == 0) return;
+
       // Kamera-Matrix
       Matrix4 lookat = Matrix4.LookAt(CameraPosition, new Vector3(0, 0, 0), new Vector3(0f, 1f, 0f));
       // Perspektive
