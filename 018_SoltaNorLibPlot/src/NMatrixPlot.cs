@@ -22,6 +22,7 @@ namespace SoltaNor.Lib.Plot
         public NMatrixPlot()
             : base(false, false)
         {
+            MatrixConverter.Initialize();
             ipData = new InPort(this, "data", typeof(float[,]));
         }
 
@@ -55,9 +56,9 @@ namespace SoltaNor.Lib.Plot
             else
             {
                 plot.Data = new DataInfoMatrix(data,
-                    MatrixOrder.RowColumn, ScanDirection.NearFar, ScanDirection.NearFar,
-                    data != null ? data.GetLength(1) : 1,
-                    (double)(data != null ? data.GetLength(0) : 1), 1.0, null, null, null, null);
+                    MatrixOrder.ColumnRow, ScanDirection.FarNear, ScanDirection.NearFar,
+                    data != null ? data.GetLength(0) : 1,
+                    (double)(data != null ? data.GetLength(1) : 1), 1.0, null, null, null, null);
             }
         }
     }

@@ -24,6 +24,7 @@ namespace SoltaNor.Lib.Plot
         public NSurfacePlot()
             : base(false, false)
         {
+            MatrixConverter.Initialize();
             ipData = new InPort(this, "data", typeof(float[,]));
             ipColor = new InPort(this, "color", typeof(float[,]));
             ipColor.IsMandatory = false;

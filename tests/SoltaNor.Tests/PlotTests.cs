@@ -10,7 +10,10 @@ using SoltaNor.Core;
 using SoltaNor.Ext.Visual;
 using SoltaNor.Lib.Plot;
 using SoltaNor.Model;
+using SoltaNor.Types.Base;
+using SoltaNor.Types.Imaging;
 using Xunit;
+using static SoltaNor.Tests.NChannelTests;
 
 namespace SoltaNor.Tests
 {
@@ -68,24 +71,30 @@ namespace SoltaNor.Tests
         }
 
         [Fact]
-        public void MatrixPlotShowsFalseColourImageAndRepaintsOnPaletteChange()
+        public void MatrixOutPortReachesMatrixPlotAsUprightImageAndPaletteChangeRepaints()
         {
             using (var form = new Form())
             {
+                IGraph g = NewGraph("SoltaNor.Lib.Imaging", out Runtime rt);
+                INode split = Add(rt, g, "SoltaNor.Lib.Imaging.ColorModel.NXYZSplitter");
                 var node = new NMatrixPlot();
+                g.Children.Add(node);
                 var plot = (PlotMatrix)Open(node, form);
-                Work(node, Ramp(3, 4), () => plot.GetImage() != null && plot.Maximum > 0);
+                // The splitter's Matrix<Single> out-port connects to the plot's float[,] in-port.
+                Assert.True(((OutPort)split["Y"]).TryConnect(node["data"]));
+                var y = new Matrix<float>(4, 3, (c, r) => r * 4 + c);
+                Set(split, "image", new XYZImage32(y, y, y));
+                for (int i = 0; i < 500 && plot.GetImage() == null; i++) { Application.DoEvents(); Thread.Sleep(20); }
 
                 var img = plot.GetImage();
                 Assert.Equal(new Size(4, 3), img.Size);
                 Assert.Equal(0, plot.Minimum);
                 Assert.Equal(11, plot.Maximum);
                 Assert.True(plot.LowLimit < plot.HighLimit, plot.LowLimit + " " + plot.HighLimit);
-                // The columns give the physical width.
                 Assert.Equal(4, plot.Data.PhysicalSizeX);
-                // Row 0 is drawn at the bottom: the largest value sits top right.
-                Color top = img.GetPixel(3, 0), low = img.GetPixel(0, 2);
-                Assert.True(top.GetBrightness() > low.GetBrightness(), top + " " + low);
+                // The matrix [0, 0] is the top left: the largest value sits bottom right.
+                Color high = img.GetPixel(3, 2), low = img.GetPixel(0, 0);
+                Assert.True(high.GetBrightness() > low.GetBrightness(), high + " " + low);
 
                 var menu = Find(plot, "colorRuler").ContextMenuStrip;
                 var item = menu.Items.Cast<ToolStripItem>().First(i => i.Text == "Regenbogen 2");
@@ -94,9 +103,10 @@ namespace SoltaNor.Tests
                     .Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(item) });
                 Application.DoEvents();
                 Assert.True(((ToolStripMenuItem)item).Checked);
-                Assert.NotEqual(top, plot.GetImage().GetPixel(3, 0));
+                Assert.NotEqual(high, plot.GetImage().GetPixel(3, 2));
                 Assert.Equal(ColorSchemes.GetScheme("Regenbogen 2").AdaptMinMax(0, 256).GetColor(255).ToArgb(),
                              plot.GetImage().Palette.Entries[255].ToArgb());
+                rt.Dispose();
             }
         }
 

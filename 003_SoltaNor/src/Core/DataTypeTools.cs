@@ -73,7 +73,7 @@ namespace SoltaNor.Core
         public static string BuildTypeName(Type t)
         {
             if (t.IsArray)
-                return BuildTypeName(t.GetElementType()) + "[]";
+                return BuildTypeName(t.GetElementType()) + "[" + new string(',', t.GetArrayRank() - 1) + "]";
             if (!t.IsGenericType)
                 return t.Name;
             string name = t.Name.Substring(0, t.Name.IndexOf('`'));
