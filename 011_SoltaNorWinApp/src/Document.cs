@@ -39,6 +39,7 @@ namespace SoltaNor.WinApp
             view = new DocumentView(this);
             view.Icon = Icon;
             view.Enter += ViewEnterHandler;
+            view.VisibleChanged += ViewVisibleChangedHandler;
             view.FormClosing += ViewFormClosingHandler;
 
             // Writes to the view, so it can only run after the view has been created.
@@ -311,6 +312,9 @@ namespace SoltaNor.WinApp
         {
             View.Text = Caption;
             View.TabText = Caption;
+            // The window title shows the current document's caption.
+            if (core.CurrentDoc == this)
+                core.CurrentDoc = this;
         }
 
         protected void OnSelection()
@@ -327,6 +331,16 @@ namespace SoltaNor.WinApp
         private void ViewEnterHandler(object sender, EventArgs e)
         {
             OnSelection();
+        }
+
+        /// <summary>
+        /// A click on the document's tab or its view becoming the active one shows the view; the
+        /// focus, and with it Enter, does not follow under Mono.
+        /// </summary>
+        private void ViewVisibleChangedHandler(object sender, EventArgs e)
+        {
+            if (view.Visible)
+                OnSelection();
         }
 
         private void ViewFormClosingHandler(object sender, FormClosingEventArgs e)
