@@ -178,20 +178,20 @@ namespace SoltaNor.Tests
             Assert.StartsWith("400 ", Text("POST", control(choice, "update"), "NewValue=Someday"));
             Assert.StartsWith("204 ", Text("POST", control(text, "update"), "NewValue=hello+web"));
             Assert.Equal("hello web", CockpitTests.Ext<StringCockpitExtension>(text).Value);
-            Assert.StartsWith("204 ", Text("POST", control(num, "update"), "NewValue=42.5"));
-            Assert.Equal(42.5, CockpitTests.Ext<NumericCockpitExtension>(num).Value);
+            Assert.StartsWith("204 ", Text("POST", control(num, "update"), "NewValue=42.6"));
+            Assert.Equal(43.0, CockpitTests.Ext<NumericCockpitExtension>(num).Value);
             Assert.StartsWith("400 ", Text("POST", control(num, "update"), "NewValue=abc"));
             Assert.StartsWith("204 ", Text("POST", control(trigger, "trigger"), ""));
             Assert.StartsWith("404 ", Text("POST", control(num, "unknown"), ""));
 
             string seen = null, firedText = null;
-            for (int i = 0; i < 50 && (seen != "200 42.5" || firedText == "200 "); i++)
+            for (int i = 0; i < 50 && (seen != "200 43" || firedText == "200 "); i++)
             {
                 Thread.Sleep(100);
                 seen = Text("GET", control(shown, "text"));
                 firedText = Text("GET", control(fired, "text"));
             }
-            Assert.Equal("200 42.5", seen);
+            Assert.Equal("200 43", seen);
             Assert.NotEqual("200 ", firedText);
         }
 

@@ -37,8 +37,9 @@ namespace SoltaNor.Ext.Remoting.Cockpit {
         double value;
         if (input.NewValue == null || !double.TryParse(input.NewValue, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
           return BAD_REQUEST;
-        // Clamped to the range, as the editor's numeric control does.
-        NumericExt.UpdateValue(Math.Max(NumericExt.Min.Value, Math.Min(NumericExt.Max.Value, value)));
+        // Clamped to the range and rounded to the decimal places, as the editor's numeric control does.
+        var fac = Math.Pow(10.0, NumericExt.DecimalPlaces.Value);
+        NumericExt.UpdateValue(Math.Round(Math.Max(NumericExt.Min.Value, Math.Min(NumericExt.Max.Value, value)) * fac) / fac);
         return OK_NO_DATA;
       }
       return NOT_FOUND;
