@@ -47,8 +47,14 @@ namespace SoltaNor.Tests
             ts.Add("color", new Token(TokenState.NotSet));
             var worker = new Thread(() => ((StreamNode)node).Work(ts));
             worker.Start();
+            PumpUntil(() => !worker.IsAlive && done());
+        }
+
+        /// <summary>Pumps the form's messages until done holds, for at most 15 s.</summary>
+        private static void PumpUntil(Func<bool> done)
+        {
             var sw = Stopwatch.StartNew();
-            while ((worker.IsAlive || !done()) && sw.ElapsedMilliseconds < 15000)
+            while (!done() && sw.ElapsedMilliseconds < 15000)
             {
                 Application.DoEvents();
                 Thread.Sleep(20);
@@ -84,7 +90,7 @@ namespace SoltaNor.Tests
                 Assert.True(((OutPort)split["Y"]).TryConnect(node["data"]));
                 var y = new Matrix<float>(4, 3, (c, r) => r * 4 + c);
                 Set(split, "image", new XYZImage32(y, y, y));
-                for (int i = 0; i < 500 && plot.GetImage() == null; i++) { Application.DoEvents(); Thread.Sleep(20); }
+                PumpUntil(() => plot.GetImage() != null && plot.Maximum > 0);
 
                 var img = plot.GetImage();
                 Assert.Equal(new Size(4, 3), img.Size);
