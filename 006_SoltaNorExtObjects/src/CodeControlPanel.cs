@@ -24,8 +24,7 @@ namespace SoltaNor.Ext.Objects
             Controls.Add(txtCodeSource);
             Controls.Add(top);
             btnApply.Click += btnApply_Click;
-            // Mono gives the source box its single-line height back when its window is created.
-            txtCodeSource.HandleCreated += (s, e) => PerformLayout();
+            Dock = DockStyle.Fill;
             Enabled = false;
         }
 
