@@ -622,8 +622,8 @@ namespace SoltaNor.Types.Converter
         public override Int64 GetValue(params int[] addr)
         {
             double value = GetSourceValue(addr);
-            if (value > Int64.MaxValue)
-                value = Int64.MaxValue;
+            if (value >= Int64.MaxValue)
+                return Int64.MaxValue;
             if (value < Int64.MinValue)
                 value = Int64.MinValue;
             return (Int64)value;
@@ -706,8 +706,8 @@ namespace SoltaNor.Types.Converter
         public override Int64 GetValue(params int[] addr)
         {
             float value = GetSourceValue(addr);
-            if (value > Int64.MaxValue)
-                value = Int64.MaxValue;
+            if (value >= Int64.MaxValue)
+                return Int64.MaxValue;
             if (value < Int64.MinValue)
                 value = Int64.MinValue;
             return (Int64)value;
@@ -722,8 +722,8 @@ namespace SoltaNor.Types.Converter
         public override Int32 GetValue(params int[] addr)
         {
             float value = GetSourceValue(addr);
-            if (value > Int32.MaxValue)
-                value = Int32.MaxValue;
+            if (value >= Int32.MaxValue)
+                return Int32.MaxValue;
             if (value < Int32.MinValue)
                 value = Int32.MinValue;
             return (Int32)value;
