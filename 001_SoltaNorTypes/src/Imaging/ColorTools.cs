@@ -86,10 +86,10 @@ namespace SoltaNor.Types.Imaging
             var max1 = x + radius;
             var min2 = y - radius;
             var max2 = y + radius;
-            // The upper bounds are exclusive. With radius 1 at (5,5), i and j each run from 4 to
-            // 5, which covers four pixels.
-            for (var i = min1; i < max1; i++)
-            for (var j = min2; j < max2; j++)
+            // The upper bounds are inclusive. With radius 1 at (5,5), i and j each run from 4 to
+            // 6, which covers nine pixels.
+            for (var i = min1; i <= max1; i++)
+            for (var j = min2; j <= max2; j++)
             {
                 if (i < 0 || i >= bmpW || j < 0 || j >= bmpH)
                     continue;
@@ -112,8 +112,8 @@ namespace SoltaNor.Types.Imaging
             var max1 = x + radius;
             var min2 = y - radius;
             var max2 = y + radius;
-            for (var i = min1; i < max1; i++)
-            for (var j = min2; j < max2; j++)
+            for (var i = min1; i <= max1; i++)
+            for (var j = min2; j <= max2; j++)
             {
    	            if (i < 0 || i >= bmpW || j < 0 || j >= bmpH)
        	            continue;
