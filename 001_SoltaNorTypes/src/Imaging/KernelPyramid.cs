@@ -23,6 +23,10 @@ namespace SoltaNor.Types.Imaging
 		/// </summary>
 		private readonly float[][,] cache;
 		/// <summary>
+		/// Normalisierung der gecachten Kernel
+		/// </summary>
+		private readonly KernelNormalization[] cacheNorm;
+		/// <summary>
 		/// Anzahl der zu cachenden Kernel.
 		/// Liegt der Wert im Bereich [0, 1] so wird Cache[(int)(Value * (CacheSize - 1))] verwendet
 		/// </summary>
@@ -43,6 +47,7 @@ namespace SoltaNor.Types.Imaging
 			// A cacheSize of 0 gives an empty array, and GetKernel then rebuilds on every call
 			// without touching it.
 			this.cache = new float[cacheSize][,];
+			this.cacheNorm = new KernelNormalization[cacheSize];
 		}
 		/// <summary>
 		/// Genormter Kernel
@@ -60,9 +65,9 @@ namespace SoltaNor.Types.Imaging
 			// With cacheSize 10 and scale 0.55 the index is (int)(0.55 * 9) = 4, so nearby scales
 			// share one cache slot.
 			int id = GetCacheIndex(scale);
-			// A cached kernel is returned whatever norm is requested, so the first call for a slot
-			// fixes its normalisation.
-			if (this.cacheSize == 0 || this.cache[id] == null)
+			// A cached kernel is returned only if it was built with the requested norm; otherwise
+			// the slot is rebuilt.
+			if (this.cacheSize == 0 || this.cache[id] == null || this.cacheNorm[id] != norm)
 				return BuildKernel(id, scale, norm);
 			return this.cache[id];
 		}
@@ -113,8 +118,8 @@ namespace SoltaNor.Types.Imaging
 			// Normalisieren
 			float offset = 0F, scaleValue = 1F;
 			bool skip = false;
-			// Max divides by the largest value, Dynamic maps the range with offset -min applied
-			// after scaling, and Sum scales by the reciprocal of the total.
+			// Max divides by the largest value, Dynamic maps the range [min, max] onto [0, 1],
+			// and Sum scales by the reciprocal of the total.
 			switch (norm)
 			{
 				case KernelNormalization.None:
@@ -125,8 +130,8 @@ namespace SoltaNor.Types.Imaging
 					scaleValue = 1 / max;
 					break;
 				case KernelNormalization.Dynamic:
-					offset = -min;
 					scaleValue = 1 / (max - min);
+					offset = -min * scaleValue;
 					break;
 				case KernelNormalization.Sum:
 					offset = 0F;
@@ -139,7 +144,10 @@ namespace SoltaNor.Types.Imaging
 						kernel[x, y] = kernel[x, y] * scaleValue + offset;
 			// Cache
 			if (this.cacheSize > 0)
+			{
 				this.cache[id] = kernel;
+				this.cacheNorm[id] = norm;
+			}
 			return kernel;
 		}
 	}
