@@ -16,16 +16,28 @@ namespace SoltaNor.Types.Imaging
 		/// <summary>
 		/// Schrittweite zwischen zwei Varianten
 		/// </summary>
-		private readonly double step;
+		private double step;
+		private double inMinimum;
+		private double inMaximum;
 
 		/// <summary>
 		/// Minimum des Ausgangsbereiches
 		/// </summary>
-		public double InMinimum { get; set; }
+		public double InMinimum { get { return this.inMinimum; } set { this.inMinimum = value; this.Rebuild(); } }
 		/// <summary>
 		/// Maximum des Ausgangsbereiches
 		/// </summary>
-		public double InMaximum { get; set; }
+		public double InMaximum { get { return this.inMaximum; } set { this.inMaximum = value; this.Rebuild(); } }
+
+		private void Rebuild()
+		{
+			if (this.lookup == null)
+				return;
+			int size = this.lookup.Length - 1;
+			this.step = (this.inMaximum - this.inMinimum) / size;
+			for (int i = 0; i <= size; i++)
+				this.lookup[i] = this.f(this.inMinimum + (this.step * i));
+		}
 		/// <summary>
 		/// Minimum des Zielbereiches
 		/// </summary>
@@ -51,7 +63,7 @@ namespace SoltaNor.Types.Imaging
 		public SpeedTransfer(TransferFunction f, int size)
 		{
 			// The table is built in the constructor from InMinimum and InMaximum; setting these
-			// later does not rebuild the table or step.
+			// later rebuilds the table and step.
 			this.f = f;
 			this.ClipIn = true;
 			this.InMinimum = 0F;
