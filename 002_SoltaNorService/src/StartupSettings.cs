@@ -335,9 +335,10 @@ namespace SoltaNor.Service
                         string val = TrimFirstQuote(args[pos]);
                         if (name.Length > 0)
                         {
-                            // Dictionary.Add throws ArgumentException when the same name is given
-                            // twice; only the first occurrence is accepted.
-                            superInput.Add(name, val);
+                            // When the same name is given twice, only the first occurrence is
+                            // accepted.
+                            if (!superInput.ContainsKey(name))
+                                superInput.Add(name, val);
                             return pos + 1;
                         }
                     }
