@@ -202,7 +202,7 @@ namespace SoltaNor.Core
         {
             Type supportedType = oP.SupportedType;
             // An output with no type is accepted, but no selected type is recorded.
-            if (supportedType == null) { st = null; return true; }
+            if (supportedType == null) { st = null; lastCheckedType = null; return true; }
             // The output's own type is tried before its interfaces.
             if (supportedType.IsGenericType && supportedType.GetGenericTypeDefinition() == genericType)
             {
