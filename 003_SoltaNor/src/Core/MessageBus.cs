@@ -71,6 +71,7 @@ namespace SoltaNor.Core
 			dispatcherQueue = new Queue<Message>();
 			dispatcherThread = new Thread(Dispatcher);
 			dispatcherThread.Name = "MessageBus.Dispatcher";
+			dispatcherThread.IsBackground = true;
 			dispatcherThread.Priority = ThreadPriority.BelowNormal;
 			dispatcherThread.Start();
 		}
@@ -127,7 +128,7 @@ namespace SoltaNor.Core
 		/// </summary>
 		public IEnumerable<Message> History
 		{
-			get { return (history); }
+			get { lock (history) { return (history.ToArray()); } }
 		}
 		
 		/// <summary>
@@ -135,7 +136,7 @@ namespace SoltaNor.Core
 		/// </summary>
 		public void ClearHistory()
 		{
-			history.Clear();
+			lock (history) { history.Clear(); }
 		}
 		
 		
@@ -190,9 +191,10 @@ namespace SoltaNor.Core
 				{
 					// Handlers run on the dispatcher thread, not the sender's thread. They are
 					// called one message at a time, in the order the messages were queued.
-					if (messageHandlers != null)
+					MessageHandler handlers = messageHandlers;
+					if (handlers != null)
 					{
-						messageHandlers(msg);
+						handlers(msg);
 					}
 				}
 			}
@@ -236,7 +238,7 @@ namespace SoltaNor.Core
 			
 			if (storeHistory)
 			{
-				history.Add(msg);
+				lock (history) { history.Add(msg); }
 			}
 
 			// History and location are filled in before queuing, so the order in History matches
