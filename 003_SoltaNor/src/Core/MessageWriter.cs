@@ -107,7 +107,7 @@ namespace SoltaNor.Core {
     private string CorrectAndIndent(string indent, string source) {
       // Calling Replace on a null source throws, so msg.Text and each data item's ToString result
       // must not be null.
-      return source.Replace(NL, NL + indent).Replace("\n", NL + indent);
+      return source.Replace("\r\n", "\n").Replace("\n", NL + indent);
     }
 
     private void Begin(TraceEventType typ) {
