@@ -733,9 +733,11 @@ namespace SoltaNor.Core
     {
       var auxTypeInfo1 = NodeInfo;
       var auxTypeInfo2 = other.NodeInfo;
-      // Nodes are ordered by their NodeInfo first and then by Id; this assumes both NodeInfo
-      // values are non-null.
-      var result = auxTypeInfo1.CompareTo(auxTypeInfo2);
+      // Nodes are ordered by their NodeInfo first and then by Id; a node without NodeInfo
+      // sorts before one with NodeInfo.
+      var result = auxTypeInfo1 == null || auxTypeInfo2 == null
+        ? (auxTypeInfo1 == null ? 0 : 1) - (auxTypeInfo2 == null ? 0 : 1)
+        : auxTypeInfo1.CompareTo(auxTypeInfo2);
       return result != 0 ? result : Id.CompareTo(other.Id);
     }
 
