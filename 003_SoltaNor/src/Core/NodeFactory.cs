@@ -455,7 +455,7 @@ namespace SoltaNor.Core
             int nCount = 0;
             // A library whose GetTypes fails is skipped as a whole, and its loader exceptions are
             // logged. Other exceptions propagate.
-            foreach (NodeLibraryInfo nli in assemblies.Values)
+            foreach (NodeLibraryInfo nli in new List<NodeLibraryInfo>(assemblies.Values))
             {
                 try
                 {
@@ -575,7 +575,11 @@ namespace SoltaNor.Core
             // simple name or a loadable path.
             if (CheckNodeAssembly(assembly))
             {
-                NodeLibraryInfo nli = assemblies[assembly];
+                NodeLibraryInfo nli;
+                if (!assemblies.TryGetValue(assembly, out nli))
+                {
+                    nli = assemblies[AssemblyName.GetAssemblyName(assembly).Name];
+                }
                 Type t = nli.Assembly.GetType(typeName, false);
                 if (t != null)
                 {
@@ -603,7 +607,8 @@ namespace SoltaNor.Core
                 Assembly assembly = LoadAssembly(name, true, true);
                 if (assembly != null)
                 {
-                    AddNodeLibrary(assembly, NodeLibraryOrigin.Implicit);
+                    if (!assemblies.ContainsKey(assembly.GetName().Name))
+                        AddNodeLibrary(assembly, NodeLibraryOrigin.Implicit);
                     return true;
                 }
                 else return false;
