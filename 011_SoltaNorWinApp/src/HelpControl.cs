@@ -421,7 +421,7 @@ namespace SoltaNor.WinApp {
         /// base\app\x.htm. Paths outside the base folder yield null.
         /// </summary>
         private string AdaptPathToCulture(string path, CultureInfo targetCulture) {
-            if (path.StartsWith(HelpBasePath)) {
+            if (path.StartsWith(HelpBasePath + Path.DirectorySeparatorChar)) {
                 path = path.Substring(HelpBasePath.Length + 1);
                 bool isCultureSpecific = false;
                 int dirSep = path.IndexOf(Path.DirectorySeparatorChar);

@@ -161,7 +161,7 @@ namespace SoltaNor.Core.Nodes {
                 string globalLib = config.SystemModuleLibraryPath;
                 string localLib;
 
-                if (filePath.StartsWith(globalLib)) {
+                if (IsInLibrary(filePath, globalLib, dirSepStr)) {
                     filePath = filePath.Substring(globalLib.Length);
                     // The prefix already ends in a separator, so a leading one in the remainder
                     // would double it.
@@ -174,7 +174,7 @@ namespace SoltaNor.Core.Nodes {
                     return SYSTEM_MODULE_PREFIX + filePath;
                 }
                 else if ((localLib = config.WorkspaceModuleLibraryPath) != null &&
-                         filePath.StartsWith(localLib)) {
+                         IsInLibrary(filePath, localLib, dirSepStr)) {
                     filePath = filePath.Substring(localLib.Length);
                     if (filePath.StartsWith(dirSepStr)) {
                         filePath = filePath.Substring(1);
@@ -185,6 +185,12 @@ namespace SoltaNor.Core.Nodes {
             }
 
             return filePath;
+        }
+
+        private static bool IsInLibrary(string filePath, string lib, string dirSepStr) {
+            return filePath.StartsWith(lib) &&
+                   (filePath.Length == lib.Length || lib.EndsWith(dirSepStr) ||
+                    filePath.Substring(lib.Length).StartsWith(dirSepStr));
         }
 
         /// <summary>
