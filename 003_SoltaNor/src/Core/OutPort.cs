@@ -240,6 +240,11 @@ namespace SoltaNor.Core
             // Counted after InternalConnect, so a disconnect from this same port is already
             // reflected.
             OnConnectionChange(connectedInPorts.Count);
+            // InPort.InternalConnect tells its own graph; this graph is told only when that is another
+            // one (an in port wrapped by NSubGraph).
+            INode endNode = iP.ConnectionEndPoint.Parent;
+            if (Parent != null && Parent.Graph != null && (endNode == null || endNode.Graph != Parent.Graph))
+                Parent.Graph.OnConnectionAffected(iP, this, ConnectionEventTyp.Created);
             // The new receiver gets the current token via ReadCopy at once, without waiting for a
             // Fire.
             iP.UpdateToken(ReadCopy);
