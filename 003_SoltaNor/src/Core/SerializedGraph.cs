@@ -29,7 +29,9 @@ namespace SoltaNor.Core
             {
                 XmlWriter w = ph.XmlWriter;
                 Xml.StartEl(w, "SerializedGraph");
+                bool dirty = graph.Dirty;
                 SerializeGraph(w, graph);
+                graph.Dirty = dirty;
                 Xml.EndEl(w);
             }
         }
@@ -70,7 +72,7 @@ namespace SoltaNor.Core
             // connection targets will be present on load.
             SerializedNodeSet.SerializeNodes(target, graph.Children, ip => true);
 
-            // Serializing clears Dirty, even when the bytes are only used as a copy.
+            // Serializing clears Dirty; the SerializedGraph(IGraph) constructor keeps the previous state.
             graph.Dirty = false;
         }
 
