@@ -838,11 +838,6 @@ namespace SoltaNor.Ext.Visual
 			this.Editor = null;
 		}
 
-		~GraphDocument()
-		{
-			Dispose();
-		}
-
 		private void NotifyGraphDisposing(object sender, EventArgs e)
 		{
 			Dispose();

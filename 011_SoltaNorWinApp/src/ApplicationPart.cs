@@ -25,13 +25,6 @@ namespace SoltaNor.WinApp
 
 		volatile bool isDisposed;
 		public bool IsDisposed { get { return isDisposed; } }
-		/// <summary>
-		/// The finalizer also reaches OnDisposing, so overrides may run on the finalizer thread.
-		/// </summary>
-		~ApplicationPart() {
-			Dispose();
-		}
-
 		public void Dispose() {
 			if( IsDisposed ){
 				return;

@@ -240,16 +240,6 @@ namespace SoltaNor.Model
             // not disposed and a later call tries again.
             IsDisposed = true;
         }
-        #region ~ExtensibleObject
-
-        ~ExtensibleObject()
-        {
-            // Also runs on the finalizer thread, where parents, handlers and extensions may
-            // already have been finalized.
-            Dispose();
-        }
-
-        #endregion ~ExtensibleObject
 
         #endregion IDisposable Members
     }

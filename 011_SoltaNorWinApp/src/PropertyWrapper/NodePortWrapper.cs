@@ -142,11 +142,6 @@ namespace SoltaNor.WinApp.PropertyWrapper
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        ~NodePortWrapper()
-        {
-            Dispose();
-        }
-
         /// <summary>
         /// Dispose this object and remove event-handler
         /// </summary>
