@@ -37,7 +37,10 @@ namespace SoltaNor.Ext.Cockpit
       {
         var control = GetControlView(ce);
         if (control != null)
+        {
           controlsViews.Add(control);
+          control.Extension.SortIndex.ValueChanged += OnControlOrderChanged;
+        }
       }
       // Views are sorted by SortIndex value, so a view with no SortIndex fails the sort here.
       SortControlViews();
@@ -46,8 +49,7 @@ namespace SoltaNor.Ext.Cockpit
       //        sub-cockpits will wire their sub cockpits on their own.
       foreach (var subCockpit in DiscoverSubGraphNodes().Select(GetOrCreateCockpit))
       {
-        // ControlOrderChanged is not wired for cockpits found at construction, unlike those added
-        // later, and their views' SortIndex changes are not wired either.
+        subCockpit.ControlOrderChanged += OnControlOrderChanged;
         subCockpit.CockpitControlAdded += SubCockpitControlAddedHandler;
         subCockpit.CockpitControlRemoved += SubCockpitControlRemovedHandler;
         subCockpit.SubCockpitAdded += SubCockpitSubCockpitAdded;
@@ -437,6 +439,12 @@ namespace SoltaNor.Ext.Cockpit
     {
       // Detaching first removes this cockpit from the graph so lookups by Id no longer return it.
       Graph.DetachExtension(this);
+      Graph.ChildAdded -= NodeAddedHandler;
+      Graph.ChildRemoved -= NodeRemovedHandler;
+      Graph.SubGraphAdded -= SubGraphAddedHandler;
+      Graph.SubGraphRemoved -= SubGraphRemovedHandler;
+      foreach (var v in controlsViews)
+        v.Extension.SortIndex.ValueChanged -= OnControlOrderChanged;
       controlsViews.Clear();
       // Disposes nested cockpits as well, since this cockpit holds them in its list.
       foreach (var sc in subCockpits)
