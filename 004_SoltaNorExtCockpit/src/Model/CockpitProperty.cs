@@ -395,7 +395,9 @@ namespace SoltaNor.Ext.Cockpit.Model
             // A missing entry returns before the reader is called.
             if (!pr.ContainsProperty(cp.Name))
                 return;
-            pr.ReadPropertyAsObject(cp.Name, cp.DefaultValue);
+            IXmlSerializable value = (IXmlSerializable)Activator.CreateInstance(typeof(T), true);
+            pr.ReadPropertyAsObject(cp.Name, value);
+            instance.Value = (T)value;
         }
 
         #endregion
