@@ -299,12 +299,12 @@ namespace SoltaNor.Persistence
         }
 
         /// <summary>
-        /// Writes the member name, not the number. A value that matches no declared member, such as
-        /// a combined flags value, yields a null name.
+        /// Writes the member name, not the number. A combined flags value is written as its names
+        /// joined by commas, as Enum.Parse reads it.
         /// </summary>
         public static void Value(XmlWriter w, Enum value)
         {
-            w.WriteValue(Enum.GetName(value.GetType(), value));
+            w.WriteValue(value.ToString());
         }
         #endregion
     }

@@ -36,7 +36,7 @@ namespace SoltaNor.Ext.Cockpit.Model
                 // assembly.
                 pw.WriteProperty("enumType", this.EnumType.AssemblyQualifiedName);
                 if (this.Value != null)
-                    pw.WriteProperty("value", Enum.GetName(this.EnumType, this.Value));
+                    pw.WriteProperty("value", this.Value.ToString());
             }
         }
 
