@@ -179,11 +179,13 @@ namespace SoltaNor.Ext.Gui
             {
                 // Set only when a Condition element exists, so the default applies only when its
                 // handler cannot be built.
-                cmd.ConditionDefault = SelectSingle(condNav, "@default").ValueAsBoolean;
+                var defaultNav = SelectSingle(condNav, "@default");
+                if (defaultNav != null) cmd.ConditionDefault = defaultNav.ValueAsBoolean;
                 cmd.SetCondition(BuildConditionHandler<T>(condNav));
             }
 
-            var actionHandler = BuildActionHandler<T>(SelectSingle(cmdNav, "gui:Action"));
+            var actionNav = SelectSingle(cmdNav, "gui:Action");
+            var actionHandler = actionNav != null ? BuildActionHandler<T>(actionNav) : null;
             // A command without a usable action is dropped, which keeps Execute from being called
             // with no handler.
             if (actionHandler == null) return null;
