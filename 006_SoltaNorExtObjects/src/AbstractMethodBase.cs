@@ -282,7 +282,7 @@ namespace SoltaNor.Ext.Objects
         
         protected override Image GetInteractionSymbol1()
         {
-            return InteractionSymbols.Images["Method"];
+            return GetSymbol("Method");
         }
 
         protected override Image GetInteractionSymbol2()

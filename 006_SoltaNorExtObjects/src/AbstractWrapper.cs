@@ -15,6 +15,8 @@ namespace SoltaNor.Ext.Objects
     {
         #region Felder
         protected static readonly ImageList InteractionSymbols = ClrTools.CreateInteractionSymbolList();
+
+        private static readonly System.Collections.Generic.Dictionary<string, Image> symbolCache = new System.Collections.Generic.Dictionary<string, Image>();
     
         protected static readonly Font FontLine1 = new Font("Tahoma", 7f);
         
@@ -133,12 +135,26 @@ namespace SoltaNor.Ext.Objects
 
         protected virtual Image GetInteractionSymbol1()
         {
-            return InteractionSymbols.Images["Class"];
+            return GetSymbol("Class");
         }
         
         protected virtual Image GetInteractionSymbol2()
         {
             return null;
+        }
+
+        /// <summary>
+        /// The symbol for the key, taken from the list once: each read of the list makes a new bitmap.
+        /// </summary>
+        protected static Image GetSymbol(string key)
+        {
+            lock (symbolCache)
+            {
+                Image image;
+                if (!symbolCache.TryGetValue(key, out image))
+                    symbolCache[key] = image = InteractionSymbols.Images[key];
+                return image;
+            }
         }
         
         protected override void PaintCustomArea(Graphics g, RectangleF area, IPaintProperties pp)

@@ -316,7 +316,7 @@ namespace SoltaNor.Lib.Objects
 
         protected override Image GetInteractionSymbol1()
         {
-            return AbstractWrapper.InteractionSymbols.Images["Event"];
+            return AbstractWrapper.GetSymbol("Event");
         }
     }
 }

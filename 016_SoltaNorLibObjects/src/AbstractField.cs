@@ -159,7 +159,7 @@ namespace SoltaNor.Lib.Objects
 
         protected override Image GetInteractionSymbol1()
         {
-            return AbstractWrapper.InteractionSymbols.Images["Field"];
+            return AbstractWrapper.GetSymbol("Field");
         }
 
         #endregion AbstractWrapper overrides

@@ -174,7 +174,7 @@ namespace SoltaNor.Lib.Objects {
 
         /// <see cref="AbstractWrapper.GetInteractionSymbol1"/>
         protected override Image GetInteractionSymbol1() {
-            return AbstractWrapper.InteractionSymbols.Images["Properties"];
+            return AbstractWrapper.GetSymbol("Properties");
         }
     }
 }

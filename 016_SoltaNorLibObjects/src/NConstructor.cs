@@ -155,7 +155,7 @@ namespace SoltaNor.Lib.Objects {
 
         /// <see cref="AbstractWrapper.GetInteractionSymbol1"/>
         protected override Image GetInteractionSymbol1() {
-            return AbstractWrapper.InteractionSymbols.Images["Constructor"];
+            return AbstractWrapper.GetSymbol("Constructor");
         }
 
         /// <see cref="AbstractWrapper.GetTextLine2()"/>

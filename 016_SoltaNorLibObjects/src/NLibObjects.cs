@@ -113,7 +113,7 @@ namespace SoltaNor.Lib.Objects
 
 		protected override Image GetInteractionSymbol1()
 		{
-			return InteractionSymbols.Images["Method_Static"];
+			return GetSymbol("Method_Static");
 		}
 	}
 
@@ -241,7 +241,7 @@ namespace SoltaNor.Lib.Objects
 		protected override Image GetInteractionSymbol1()
 		{
 			// Read-only properties get a distinct symbol; a missing property shows the plain one.
-			return InteractionSymbols.Images[Property != null && !Property.CanWrite ? "Properties_Readonly" : "Properties"];
+			return GetSymbol(Property != null && !Property.CanWrite ? "Properties_Readonly" : "Properties");
 		}
 
 		protected override Image GetInteractionSymbol2()
@@ -249,7 +249,7 @@ namespace SoltaNor.Lib.Objects
 			// The pull symbol marks a getter whose property can also be written, hinting that a
 			// matching set node exists.
 			if (Property != null && Property.CanWrite)
-				return InteractionSymbols.Images["Pull"];
+				return GetSymbol("Pull");
 			else
 				return null;
 		}
@@ -357,7 +357,7 @@ namespace SoltaNor.Lib.Objects
 
 		protected override Image GetInteractionSymbol2()
 		{
-			return InteractionSymbols.Images["Push"];
+			return GetSymbol("Push");
 		}
 	}
 
@@ -442,13 +442,13 @@ namespace SoltaNor.Lib.Objects
 
 		protected override Image GetInteractionSymbol1()
 		{
-			return InteractionSymbols.Images[Property != null && !Property.CanWrite ? "Properties_Readonly_Static" : "Properties_Static"];
+			return GetSymbol(Property != null && !Property.CanWrite ? "Properties_Readonly_Static" : "Properties_Static");
 		}
 
 		protected override Image GetInteractionSymbol2()
 		{
 			if (Property != null && Property.CanWrite)
-				return InteractionSymbols.Images["Pull"];
+				return GetSymbol("Pull");
 			else
 				return null;
 		}
@@ -545,12 +545,12 @@ namespace SoltaNor.Lib.Objects
 
 		protected override Image GetInteractionSymbol1()
 		{
-			return InteractionSymbols.Images["Properties_Static"];
+			return GetSymbol("Properties_Static");
 		}
 
 		protected override Image GetInteractionSymbol2()
 		{
-			return InteractionSymbols.Images["Push"];
+			return GetSymbol("Push");
 		}
 	}
 }

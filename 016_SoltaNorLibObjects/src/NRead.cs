@@ -129,7 +129,7 @@ namespace SoltaNor.Lib.Objects {
         protected override Image GetInteractionSymbol2() {
             // Read-only fields get no "Pull" symbol.
             if (Field != null && !Field.IsInitOnly) {
-                return AbstractWrapper.InteractionSymbols.Images["Pull"];
+                return AbstractWrapper.GetSymbol("Pull");
             } else {
                 return null;
             }

@@ -55,7 +55,7 @@ namespace SoltaNor.Lib.Objects {
         /// Static events always use the "Event_Static" symbol, whatever event is selected.
         /// </summary>
         protected override Image GetInteractionSymbol1() {
-            return AbstractWrapper.InteractionSymbols.Images["Event_Static"];
+            return AbstractWrapper.GetSymbol("Event_Static");
         }
     }
 }

@@ -99,9 +99,9 @@ namespace SoltaNor.Lib.Objects {
             if (Field != null) {
                 // Enum members show "EnumItem"; the hidden "value__" backing field of an enum is
                 // treated as an ordinary field, and constants show "Constant".
-                return AbstractWrapper.InteractionSymbols.Images[Field.ReflectedType.IsEnum && !Field.Name.Equals("value__") ? "EnumItem" : (Field.IsLiteral ? "Constant" : "Field_Static")];
+                return AbstractWrapper.GetSymbol(Field.ReflectedType.IsEnum && !Field.Name.Equals("value__") ? "EnumItem" : (Field.IsLiteral ? "Constant" : "Field_Static"));
             } else {
-                return AbstractWrapper.InteractionSymbols.Images["Field_Static"];
+                return AbstractWrapper.GetSymbol("Field_Static");
             }
         }
 
@@ -110,7 +110,7 @@ namespace SoltaNor.Lib.Objects {
             // Enum members and constants cannot change, so only other fields get the "Pull"
             // symbol.
             if (Field != null && (!Field.ReflectedType.IsEnum || Field.Name.Equals("value__")) && !Field.IsLiteral) {
-                return AbstractWrapper.InteractionSymbols.Images["Pull"];
+                return AbstractWrapper.GetSymbol("Pull");
             } else {
                 return null;
             }

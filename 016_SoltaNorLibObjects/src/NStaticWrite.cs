@@ -94,12 +94,12 @@ namespace SoltaNor.Lib.Objects {
 
         /// <see cref="AbstractWrapper.GetInteractionSymbol1"/>
         protected override Image GetInteractionSymbol1() {
-            return AbstractWrapper.InteractionSymbols.Images["Field_Static"];
+            return AbstractWrapper.GetSymbol("Field_Static");
         }
 
         /// <see cref="AbstractWrapper.GetInteractionSymbol2"/>
         protected override Image GetInteractionSymbol2() {
-            return AbstractWrapper.InteractionSymbols.Images["Push"];
+            return AbstractWrapper.GetSymbol("Push");
         }
     }
 }

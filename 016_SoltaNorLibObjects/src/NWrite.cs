@@ -118,7 +118,7 @@ namespace SoltaNor.Lib.Objects {
         /// <see cref="AbstractWrapper.GetInteractionSymbol2"/>
         protected override Image GetInteractionSymbol2() {
             // Writable instance fields always show "Push".
-            return AbstractWrapper.InteractionSymbols.Images["Push"];
+            return AbstractWrapper.GetSymbol("Push");
         }
     }
 }
