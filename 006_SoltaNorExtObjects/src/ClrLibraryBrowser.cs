@@ -60,6 +60,13 @@ namespace SoltaNor.Ext.Objects
             this.listMembers.SmallImageList = imgList;
             AppDomain.CurrentDomain.AssemblyLoad += new AssemblyLoadEventHandler(this.CurrentDomain_AssemblyLoad);
             this.Disposed += new EventHandler(this.ClrLibraryBrowser_Disposed);
+            this.HandleCreated += new EventHandler(this.ClrLibraryBrowser_HandleCreated);
+            this.InitAssemblies();
+        }
+
+        private void ClrLibraryBrowser_HandleCreated(object sender, EventArgs e)
+        {
+            // Loads that happened before the handle existed are picked up here.
             this.InitAssemblies();
         }
 
@@ -76,7 +83,10 @@ namespace SoltaNor.Ext.Objects
             // AssemblyLoad is raised on whichever thread loads the assembly, so the refresh is
             // marshalled to the UI thread. Invoke blocks that loading thread until the combo and
             // tree have been rebuilt.
-            this.Invoke(new ThreadStart(this.InitAssemblies));
+            if (this.IsHandleCreated)
+            {
+                this.Invoke(new ThreadStart(this.InitAssemblies));
+            }
         }
 
         public event EventHandler<TypeDragEventArgs> TypeDrag;
@@ -331,6 +341,7 @@ namespace SoltaNor.Ext.Objects
         private void InitMembers()
         {
             this.listMembers.BeginUpdate();
+            this.listMembers.Items.Clear();
             if (this.Type != null)
             {
                 ListViewGroupCollection groups = this.listMembers.Groups;
