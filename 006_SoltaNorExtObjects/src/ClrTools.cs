@@ -711,8 +711,22 @@ namespace SoltaNor.Ext.Objects
 			
 			Type type = FindType(lines[1]);
 			// GetProperty by name alone throws AmbiguousMatchException when the type has several
-			// indexers or overloads sharing that name.
-			return type.GetProperty(lines[2]);
+			// indexers or overloads sharing that name. In that case the stored property type
+			// (lines[3]) selects the first matching property.
+			try
+			{
+				return type.GetProperty(lines[2]);
+			}
+			catch( AmbiguousMatchException )
+			{
+				Type propertyType = FindType(lines[3]);
+				foreach( PropertyInfo pi in type.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static) )
+				{
+					if( pi.Name == lines[2] && pi.PropertyType == propertyType )
+						return pi;
+				}
+				throw;
+			}
 		}
 
 		/// <summary>
