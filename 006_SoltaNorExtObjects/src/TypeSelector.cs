@@ -127,6 +127,8 @@ namespace SoltaNor.Ext.Objects
       // it.
       AppDomain.CurrentDomain.AssemblyLoad += CurrentDomain_AssemblyLoad;
       Disposed += TypeSelector_Disposed;
+      // Assemblies loaded before the handle exists are picked up when it is created.
+      HandleCreated += (s, e) => InitAssemblies();
     }
 
     void TypeSelector_Disposed(object sender, EventArgs e)
@@ -138,6 +140,8 @@ namespace SoltaNor.Ext.Objects
     {
       // AssemblyLoad runs on the loading thread. Invoke moves the rebuild to the control's thread
       // and blocks until it is done.
+      if(!IsHandleCreated)
+        return;
       Invoke((System.Threading.ThreadStart)InitAssemblies);
     }
 
