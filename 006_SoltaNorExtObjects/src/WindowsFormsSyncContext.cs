@@ -75,6 +75,9 @@ namespace SoltaNor.Ext.Objects
     public void Close()
     {
       CoreTrace.Info(0, Resources.WindowsFormsSyncContext_Shutdown);
+      // A closed loop is not handed out again; the next Register starts a new one.
+      if(instance == this)
+        instance = null;
       // Closing the form and exiting must happen on the loop thread, which ends Application.Run.
       InvokeAsync(new ThreadStart(() =>
       {
