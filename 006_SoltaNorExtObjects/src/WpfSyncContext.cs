@@ -37,9 +37,14 @@ namespace SoltaNor.Ext.Objects
         appThread = new Thread(() =>
         {
           CoreTrace.Info(100210, Resources.WpfSyncContext_WpfThreadStarted);
-          app = new Application();
-          // Keeps the dispatcher running when no windows are open.
-          app.ShutdownMode = ShutdownMode.OnExplicitShutdown;
+          lock(offLineTasks)
+          {
+            app = new Application();
+            // Keeps the dispatcher running when no windows are open.
+            app.ShutdownMode = ShutdownMode.OnExplicitShutdown;
+            while(offLineTasks.Count > 0)
+              app.Dispatcher.BeginInvoke(offLineTasks.Dequeue());
+          }
 
           try
           {
@@ -71,19 +76,22 @@ namespace SoltaNor.Ext.Objects
 
     public void InvokeAsync(ThreadStart task)
     {
-      if(app == null)
+      lock(offLineTasks)
       {
-        // app is assigned on the new thread, so tasks that arrive earlier are queued.
-        offLineTasks.Enqueue(task);
-        return;
+        if(app == null)
+        {
+          // app is assigned on the new thread, so tasks that arrive earlier are queued.
+          offLineTasks.Enqueue(task);
+          return;
+        }
+
+        // Queued tasks are posted before this one, keeping submission order. BeginInvoke does not
+        // wait.
+        while(offLineTasks.Count > 0)
+          app.Dispatcher.BeginInvoke(offLineTasks.Dequeue());
+
+        app.Dispatcher.BeginInvoke(task);
       }
-
-      // Queued tasks are posted before this one, keeping submission order. BeginInvoke does not
-      // wait.
-      while(offLineTasks.Count > 0)
-        app.Dispatcher.BeginInvoke(offLineTasks.Dequeue());
-
-      app.Dispatcher.BeginInvoke(task);
     }
 
     public void Close()
