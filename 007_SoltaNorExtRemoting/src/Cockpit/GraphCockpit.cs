@@ -51,7 +51,10 @@ namespace SoltaNor.Ext.Remoting.Cockpit
 
 		private void CockpitControlRemovedHandler(object sender, CockpitControlViewEventArgs<CockpitControlBase> e)
 		{
-			this.lookup.Remove(e.View.Extension.CockpitControlId);
+			var cockpitControlId = e.View.Extension.CockpitControlId;
+			if (cockpitControlId == null)
+				return;
+			this.lookup.Remove(cockpitControlId);
 		}
 
 		public CockpitControlBase GetControlById(string cockpitControlId)
@@ -255,7 +258,7 @@ namespace SoltaNor.Ext.Remoting.Cockpit
 
 		public override string ToString()
 		{
-			return Name + "=\"" + Value + "\"";
+			return Name + "=\"" + HtmlWriter.Escape(Value ?? "") + "\"";
 		}
 	}
 }
