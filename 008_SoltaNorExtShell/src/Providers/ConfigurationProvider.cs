@@ -249,7 +249,7 @@ namespace SoltaNor.Ext.Shell.Providers
 
             foreach (String entryName in entryNames)
             {
-                WriteItemObject(new ConfigurationEntry(Cfg, entryName), path, false);
+                WriteItemObject(new ConfigurationEntry(Cfg, entryName), MakePath(path, entryName), false);
             }
         }
 
