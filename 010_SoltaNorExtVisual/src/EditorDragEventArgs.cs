@@ -12,9 +12,10 @@ namespace SoltaNor.Ext.Visual
         public EditorDragEventArgs(DragEventArgs e, IEditor editor)
             : base(e.Data, e.KeyState, e.X, e.Y, e.AllowedEffect, e.Effect)
         {
-            // X and Y are passed through from the drag event without conversion to client
-            // coordinates, unlike the node drop handler in Editor, which converts them first.
-            location = new System.Drawing.PointF(editor.PixelToWorkspaceX(e.X), editor.PixelToWorkspaceY(e.Y));
+            // X and Y are passed through from the drag event in screen coordinates; the workspace
+            // location is computed after converting them to client coordinates, as in Editor.
+            System.Drawing.Point client = editor.Control.ViewControl.PointToClient(new System.Drawing.Point(e.X, e.Y));
+            location = new System.Drawing.PointF(editor.PixelToWorkspaceX(client.X), editor.PixelToWorkspaceY(client.Y));
         }
 
         public System.Drawing.PointF WorkspaceLocation
