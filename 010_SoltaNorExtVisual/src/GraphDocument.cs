@@ -416,6 +416,7 @@ namespace SoltaNor.Ext.Visual
 				secondarySelectedNodes.Clear();
 				secondarySelectedNodes.AddRange(newSelection);
 
+				selectedNode = null;
 				SelectedNode = (INode)secondarySelectedNodes[0];
 			}
 		}
@@ -829,6 +830,11 @@ namespace SoltaNor.Ext.Visual
 			// calls; the flag makes it run only once.
 			if(disposed) return;
 			disposed = true;
+
+			this.graph.ChildAdded -= new EventHandler<ChildEventArgs<IGraph, INode>>(NotifyNodeAdded);
+			this.graph.ChildRemoved -= new EventHandler<ChildEventArgs<IGraph, INode>>(NotifyNodeRemoved);
+			this.graph.ConnectionAffected -= new EventHandler<ConnectionEventArgs>(NotifyConnectionAffected);
+			this.graph.Disposing -= new EventHandler(NotifyGraphDisposing);
 
 			if(Disposing != null) Disposing(this, EventArgs.Empty);
 
