@@ -19,6 +19,7 @@ namespace SoltaNor.Ext.Visual
         private GraphVisualization gVis;
         private ITheme theme;
         private BufferedGraphics currentBG;
+        private Graphics currentTarget;
         private Bitmap buffer;
         private bool animation;
 
@@ -62,7 +63,10 @@ namespace SoltaNor.Ext.Visual
 
             Graphics g = GetGraphics();
             if (g != null)
+            {
                 PaintNodeWithGraphics(g, nVis);
+                if (currentBG == null) g.Dispose();
+            }
         }
 
         public void PaintNodeCustomArea(NodeVisualization nVis)
@@ -99,6 +103,7 @@ namespace SoltaNor.Ext.Visual
                     bg.Render();
                     bg.Dispose();
                 }
+                g.Dispose();
             }
         }
 
@@ -112,6 +117,7 @@ namespace SoltaNor.Ext.Visual
                 PortVisualization pVis = PortVisualization.GetFrom(p);
                 if (pVis != null)
                     theme.DrawConnection(g, pVis, x, y);
+                if (currentBG == null) g.Dispose();
             }
         }
 
@@ -119,14 +125,20 @@ namespace SoltaNor.Ext.Visual
         {
             Graphics g = GetGraphics();
             if (g != null)
+            {
                 theme.DrawConnection(g, PortVisualization.GetFrom(p1), PortVisualization.GetFrom(p2), true);
+                if (currentBG == null) g.Dispose();
+            }
         }
 
         public void PaintSelectionRectangle(RectangleF rect)
         {
             Graphics g = GetGraphics();
             if (g != null)
+            {
                 theme.DrawSelectionRectangle(g, rect);
+                if (currentBG == null) g.Dispose();
+            }
         }
 
         public ITheme Theme
@@ -164,7 +176,8 @@ namespace SoltaNor.Ext.Visual
             // Set before the buffer is allocated so that node repaints arriving meanwhile are
             // suppressed.
             animation = true;
-            currentBG = bgc.Allocate(viewControl.CreateGraphics(), viewControl.ClientRectangle);
+            currentTarget = viewControl.CreateGraphics();
+            currentBG = bgc.Allocate(currentTarget, viewControl.ClientRectangle);
             Graphics g = currentBG.Graphics;
             // The snapshot is copied before the transform is applied, because it is already in
             // pixel coordinates.
@@ -184,6 +197,8 @@ namespace SoltaNor.Ext.Visual
                 currentBG.Render();
                 currentBG.Dispose();
                 currentBG = null;
+                currentTarget.Dispose();
+                currentTarget = null;
             }
         }
 
