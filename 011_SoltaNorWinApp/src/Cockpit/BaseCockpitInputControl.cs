@@ -27,6 +27,7 @@ namespace SoltaNor.WinApp.Cockpit
             base.OnCockpitExtensionAttaching();
             // Brings the checkbox in line with the current value before listening for changes.
             AutoPublishChangedHandler(Extension, EventArgs.Empty);
+            UpdateChkAutoPublishVisibility();
             BeginSyncedListeningToEvent(InputExtension.AutoPublish, "ValueChanged", AutoPublishChangedHandler);
             BeginSyncedListeningToEvent(InputExtension.AutoPublish, "IsInPortConnectedChanged", AutoPublishIsInPortConnectedChangedHandler);
         }
