@@ -55,14 +55,13 @@ namespace SoltaNor.WinApp.Cockpit
 
         protected override void OnCockpitExtensionRemoving()
         {
-            base.OnCockpitExtensionRemoving();
-
             if (NumericExt != null)
             {
                 EndSyncedListeningToEvent(NumericExt.Style, "ValueChanged", StyleChangedHandler);
                 EndSyncedListeningToEvent(NumericExt.Min, "ValueChanged", MinChangedHandler);
                 EndSyncedListeningToEvent(NumericExt.Max, "ValueChanged", MaxChangedHandler);
                 EndSyncedListeningToEvent(NumericExt.DecimalPlaces, "ValueChanged", DecimalPlacesChangedHandler);
+                EndSyncedListeningToEvent(NumericExt, "ValueChanged", ExtValueChangedHandler);
             }
 
             base.OnCockpitExtensionRemoving();
@@ -173,12 +172,20 @@ namespace SoltaNor.WinApp.Cockpit
             private get { return NumericExt.DecimalPlaces.Value; }
             set
             {
+                // The value is read with the old scale, since the track bar still holds integers
+                // scaled by the previous number of decimal places.
+                var val = Style == NumericStyle.Slider
+                    ? trackBar.Value / Math.Pow(10.0, numUpDown.DecimalPlaces)
+                    : Value;
+                var wasBlocked = blockValueChange;
+                blockValueChange = true;
                 numUpDown.DecimalPlaces = value;
                 // Min and Max are set again because their track bar scaling depends on the new
                 // decimal places; with 1 place a Max of 5 becomes 50.
                 Min = NumericExt.Min.Value;
                 Max = NumericExt.Max.Value;
-                trackBar.Value = (int)(Value * DecimalPower);
+                Value = val;
+                blockValueChange = wasBlocked;
                 // One large step is always 10 units of the model value, whatever the number of
                 // decimal places.
                 trackBar.LargeChange = (int)(10.0 * DecimalPower);
