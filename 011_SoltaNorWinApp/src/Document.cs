@@ -171,19 +171,23 @@ namespace SoltaNor.WinApp
             var result = o.ShowDialog();
             if (result == DialogResult.OK)
             {
-                // Passing true makes the chosen file the document's file. This returns true once a
-                // file is picked, even if storing then fails inside Save.
-                Save(o.FileName, true);
-                return true;
+                // Passing true makes the chosen file the document's file. This returns true only
+                // when storing succeeds.
+                return StoreGraph(o.FileName, true);
             }
             return false;
         }
 
         /// <summary>
-        /// Pass false to write a copy without renaming the document. Storage errors are only
-        /// traced, and FileName changes only after Store succeeds.
+        /// Pass false to write a copy without renaming the document. Storage errors are traced
+        /// and shown to the user, and FileName changes only after Store succeeds.
         /// </summary>
         public void Save(string file, bool updateDocFileName)
+        {
+            StoreGraph(file, updateDocFileName);
+        }
+
+        private bool StoreGraph(string file, bool updateDocFileName)
         {
             var gs = new XmlGraphStorage(Graph.Runtime, file);
             try
@@ -195,8 +199,11 @@ namespace SoltaNor.WinApp
             catch (Exception x)
             {
                 CoreTrace.Warning(0x26e, Resources.Document_Save_Error, x);
-                return;
+                MessageBox.Show(Resources.Document_Save_Error + Environment.NewLine + x.Message, Caption,
+                    MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
             }
+            return true;
         }
 
         /// <summary>
