@@ -223,13 +223,21 @@ namespace SoltaNor.WinApp {
         private void InitializeContentTree() {
             treeContent.Nodes.Clear();
             treeContent.Nodes.Add(GetCultureSpecificPath(ROOT_FILE, CurrentCulture), Resources.HelpControl_InitializeContentTree_Commons, "help");
-            TreeNode catApp = treeContent.Nodes.Add(Path.Combine(AppFolder, ROOT_FILE), Resources.HelpControl_InitializeContentTree_ApplicationHelp, "cat", "cat_sel");
-            TreeNode catCore = treeContent.Nodes.Add(Path.Combine(CoreFolder, ROOT_FILE), Resources.HelpControl_InitializeContentTree_Concepts, "cat", "cat_sel");
-            TreeNode catNodeLib = treeContent.Nodes.Add(Path.Combine(NodesFolder, ROOT_FILE), Resources.HelpControl_InitializeContentTree_NodeLibraryReference, "nref", "nref_sel");
-
-            ParseDirectory(new DirectoryInfo(AppFolder), catApp, "cat", "page");
-            ParseDirectory(new DirectoryInfo(CoreFolder), catCore, "cat", "page");
-            LoadNodesContent(catNodeLib, NodesFolder);
+            string appFolder = AppFolder;
+            string coreFolder = CoreFolder;
+            string nodesFolder = NodesFolder;
+            if (appFolder != null) {
+                TreeNode catApp = treeContent.Nodes.Add(Path.Combine(appFolder, ROOT_FILE), Resources.HelpControl_InitializeContentTree_ApplicationHelp, "cat", "cat_sel");
+                ParseDirectory(new DirectoryInfo(appFolder), catApp, "cat", "page");
+            }
+            if (coreFolder != null) {
+                TreeNode catCore = treeContent.Nodes.Add(Path.Combine(coreFolder, ROOT_FILE), Resources.HelpControl_InitializeContentTree_Concepts, "cat", "cat_sel");
+                ParseDirectory(new DirectoryInfo(coreFolder), catCore, "cat", "page");
+            }
+            if (nodesFolder != null) {
+                TreeNode catNodeLib = treeContent.Nodes.Add(Path.Combine(nodesFolder, ROOT_FILE), Resources.HelpControl_InitializeContentTree_NodeLibraryReference, "nref", "nref_sel");
+                LoadNodesContent(catNodeLib, nodesFolder);
+            }
         }
 
         private void ParseDirectory(DirectoryInfo dir, TreeNode parent, string dirImgKey, string fileImgKey) {
