@@ -147,7 +147,7 @@ namespace SoltaNor.WinApp
                     sb.Append(RTF_C_LOC);
                     sb.Append(whitespaceIndent);
                     sb.Append(" >> ");
-                    sb.Append(msg.Location);
+                    sb.Append(CorrectAndIndent(whitespaceIndent, msg.Location));
                 }
             }
 
@@ -186,6 +186,7 @@ namespace SoltaNor.WinApp
             // are added, so the markers' own backslashes are not escaped.
             String cleanString = source.Replace(NL, "\n"); ;
             cleanString = cleanString.Replace(@"\", @"\\"); // Backslach must be escaped
+            cleanString = cleanString.Replace("{", @"\{").Replace("}", @"\}");
             return cleanString.Replace("\n", RTF_NL + indent);
         }
     }
