@@ -48,7 +48,7 @@ namespace SoltaNor.WinApp.Views
             catch (Exception) {
             }
             try {
-                perfRAMSwap = new PerformanceCounter("Process", "Pagefaults", procName);
+                perfRAMSwap = new PerformanceCounter("Process", "Page File Bytes", procName);
             }
             catch (Exception) {
             }
