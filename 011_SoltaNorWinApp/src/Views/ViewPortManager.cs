@@ -162,6 +162,12 @@ namespace SoltaNor.WinApp.Views
 		{
 			ext.Visible = false;
 
+			ext.Show -= ext_Show;
+			ext.Hide -= ext_Hide;
+			ext.ViewPortControlChanged -= ext_ViewPortControlChanged;
+			ext.CaptionChanged -= ext_CaptionChanged;
+			ext.Detaching -= ext_Detaching;
+
 			if (lastControl != null)
 			{
 				Controls.Remove(lastControl);
@@ -169,6 +175,7 @@ namespace SoltaNor.WinApp.Views
 			}
 			if (Destroy != null)
 				Destroy(this, EventArgs.Empty);
+			Dispose();
 		}
 
 		void ext_CaptionChanged(object sender, EventArgs e)
@@ -199,16 +206,5 @@ namespace SoltaNor.WinApp.Views
 		}
 
 		public event EventHandler Destroy;
-
-		~NodeViewPort()
-		{
-			Close();
-
-			if (lastControl != null)
-			{
-				Controls.Remove(lastControl);
-				lastControl = null;
-			}
-		}
 	}
 }
