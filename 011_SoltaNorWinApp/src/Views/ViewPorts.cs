@@ -79,7 +79,15 @@ namespace SoltaNor.WinApp.Views
         {
             try
             {
-                pg.SelectedObject = new PropertyWrapper.NodePortWrapper(CurrentNode);
+                var newObj = new PropertyWrapper.NodePortWrapper(CurrentNode);
+                var oldObj = pg.SelectedObject as PropertyWrapper.NodePortWrapper;
+                if (oldObj != null)
+                {
+                    oldObj.PropertyChanged -= NotifyPropertyChanged;
+                    oldObj.Dispose();
+                }
+                newObj.PropertyChanged += NotifyPropertyChanged;
+                pg.SelectedObject = newObj;
             }
             catch (Exception ex)
             {
