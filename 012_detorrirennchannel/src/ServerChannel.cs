@@ -27,7 +27,7 @@ namespace de.torriren.nchannel
         {
             get
             {
-                return connections.Cast<IConnection>().ToArray();
+                lock (connections) return connections.Cast<IConnection>().ToArray();
             }
         }
 
@@ -42,10 +42,10 @@ namespace de.torriren.nchannel
         {
             if (isStarted) return;
             NCTrace.Verbose(TraceEventIds.ServerChannelStart, "ServerChannel.Start");
+            isStarted = true;
             ServerConnectionProvider.StartWaitingForStreams(
                 new StreamCreationHandler(StreamCreationHandler),
                 new WaitingForStreamFailedHandler(WaitingForStreamFailedHandler));
-            isStarted = true;
         }
 
         private void StreamCreationHandler(String name, Stream stream, object providerInfo)
@@ -58,7 +58,7 @@ namespace de.torriren.nchannel
             connection.TransmissionResult += new EventHandler<TransmissionResultEventArgs>(ConnectionTransmissionResult);
             connection.Health.HealthChanged += new EventHandler<ConnectionHealthEventArgs>(ConnectionHealthChangedHandler);
             connection.SetStream(stream, providerInfo);
-            connections.Add(connection);
+            lock (connections) connections.Add(connection);
             RaiseConnectionEstablished(connection);
         }
 
@@ -103,7 +103,7 @@ namespace de.torriren.nchannel
             connection.MessageReceived -= new EventHandler<MessageEventArgs>(ConnectionMessageReceived);
             connection.TransmissionResult -= new EventHandler<TransmissionResultEventArgs>(ConnectionTransmissionResult);
             connection.Health.HealthChanged -= new EventHandler<ConnectionHealthEventArgs>(ConnectionHealthChangedHandler);
-            connections.Remove(connection);
+            lock (connections) connections.Remove(connection);
             RaiseConnectionDestroyed(connection);
         }
 
@@ -136,7 +136,9 @@ namespace de.torriren.nchannel
                 throw new ArgumentException("The given connection was not created by this channel.", "connection");
             }
             Connection cConnection = (Connection)connection;
-            if (!connections.Contains(cConnection))
+            bool known;
+            lock (connections) known = connections.Contains(cConnection);
+            if (!known)
             {
                 NCTrace.Warning(TraceEventIds.ServerChannelInvalidSendAttempt, "ServerChannel attempt to send over unknown channel {0}.", connection);
                 RaiseTransmissionResult(connection, transmissionHandle, new TransmissionException("The connection is not active in the used channel.", null));
@@ -151,7 +153,9 @@ namespace de.torriren.nchannel
         public void CloseConnection(IConnection connection)
         {
             NCTrace.Verbose(TraceEventIds.ServerChannelCloseConnection, "ServerChannel.CloseConnection({0})", connection);
-            if (!connections.Contains(connection))
+            bool known;
+            lock (connections) known = connections.Contains(connection);
+            if (!known)
             {
                 throw new ArgumentException("Unknown connection.", "connection");
             }
@@ -162,7 +166,8 @@ namespace de.torriren.nchannel
         public void CloseAllConnections()
         {
             NCTrace.Verbose(TraceEventIds.ServerChannelCloseAllConnections, "ServerChannel.CloseAllConnections()");
-            var conns = connections.ToArray();
+            Connection[] conns;
+            lock (connections) conns = connections.ToArray();
             foreach (Connection c in conns)
             {
                 // A connection destroyed meanwhile (on another thread) is still listed until its
@@ -178,7 +183,8 @@ namespace de.torriren.nchannel
             if (isStarted)
             {
                 ServerConnectionProvider.StopWaitingForStreams();
-                var conns = connections.ToArray();
+                Connection[] conns;
+                lock (connections) conns = connections.ToArray();
                 foreach (Connection c in conns)
                 {
                     c.SendCloseCommand();
