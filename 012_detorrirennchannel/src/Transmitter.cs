@@ -214,9 +214,10 @@ namespace de.torriren.nchannel
           lock (queueLock)
           {
             currentTransmission = null;
-            queue.Dequeue();
+            if (queue.Count > 0) queue.Dequeue();
           }
           workerEvent.Set();
+          if (IsDisposed) return;
           Connection.NoticeValidTransmission();
           t.SucceededCallback(t.Handle);
         }
@@ -298,13 +299,14 @@ namespace de.torriren.nchannel
       }
       // The succeeded callback runs while this item is still current, so the worker cannot start
       // the next write during it.
+      if (IsDisposed) return;
       Connection.NoticeValidTransmission();
       currentTransmission.SucceededCallback(currentTransmission.Handle);
       t.TransmittingStream = null;
       lock (queueLock)
       {
         currentTransmission = null;
-        queue.Dequeue();
+        if (queue.Count > 0) queue.Dequeue();
       }
       workerEvent.Set();
     }
