@@ -52,6 +52,7 @@ namespace SoltaNor.Examples
                     Thread.Sleep(25);
                 }
             });
+            thd.IsBackground = true;
             thd.Start();
         }
 
