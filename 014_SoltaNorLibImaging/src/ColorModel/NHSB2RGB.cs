@@ -159,6 +159,9 @@ namespace SoltaNor.Lib.Imaging.ColorModel
         h = Math.Max(h, channel.Height);
       }
     }
+    /// <summary>Value of d at (x, y), or def when the channel is absent or smaller than (x, y).</summary>
+    private static T At<T>(bool ok, T[,] d, int x, int y, T def) =>
+      ok && x < d.GetLength(0) && y < d.GetLength(1) ? d[x, y] : def;
     #endregion overrides
 
     /// <summary>
@@ -187,7 +190,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
       Parallel.For(0, w, x =>
       {
         for (var y = 0; y < h; y++)
-          ToRgb(okH ? sD[0][x, y] : (byte) 0, okS ? sD[1][x, y] : (byte) 0, okB ? sD[2][x, y] : (byte) 0x7F,
+          ToRgb(At(okH, sD[0], x, y, (byte) 0), At(okS, sD[1], x, y, (byte) 0), At(okB, sD[2], x, y, (byte) 0x7F),
                           out rD[0][x, y], out rD[1][x, y], out rD[2][x, y]);
       });
 
@@ -285,7 +288,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
       Parallel.For(0, w, x =>
       {
         for (var y = 0; y < h; y++)
-          ToRgb(okH ? sD[0][x, y] : (ushort) 0, okS ? sD[1][x, y] : (ushort) 0, okB ? sD[2][x, y] : (ushort) 0x7FFF,
+          ToRgb(At(okH, sD[0], x, y, (ushort) 0), At(okS, sD[1], x, y, (ushort) 0), At(okB, sD[2], x, y, (ushort) 0x7FFF),
                           out rD[0][x, y], out rD[1][x, y], out rD[2][x, y]);
       });
 
@@ -378,7 +381,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
       Parallel.For(0, w, x =>
       {
         for (var y = 0; y < h; y++)
-          ToRgb(okH ? sD[0][x, y] : 0, okS ? sD[1][x, y] : 0, okB ? sD[2][x, y] : 0.5f,
+          ToRgb(At(okH, sD[0], x, y, 0f), At(okS, sD[1], x, y, 0f), At(okB, sD[2], x, y, 0.5f),
                           out rD[0][x, y], out rD[1][x, y], out rD[2][x, y]);
       });
 
