@@ -126,7 +126,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
                 {
                     int w, h;
                     // The output takes the largest width and height among the present channels.
-                    // Every present channel is then read over that whole area.
+                    // Outside a smaller channel's area the neutral mid value is used.
                     CalcMaxSize(channels, out w, out h);
                     var rgb = Transform(channels, w, h);
 
@@ -203,8 +203,8 @@ namespace SoltaNor.Lib.Imaging.ColorModel
 
 
         /// <summary>
-        /// Builds three fresh output planes of w by h. Every present input must be at least w by h,
-        /// since it is read at each (x, y).
+        /// Builds three fresh output planes of w by h. A present input smaller than w by h reads as
+        /// the missing-channel value outside its area.
         /// </summary>
         private static RGBImage Transform(Matrix<byte>[] channels, int w, int h)
         {
@@ -232,11 +232,16 @@ namespace SoltaNor.Lib.Imaging.ColorModel
                 {
                     // A missing channel reads as Byte.MaxValue / 2 = 127 by integer division.
                     // ToRgb turns that into chroma 127/255 - 0.5 ≈ -0.002, close to neutral.
-                    ToRgb(okY ? vY[x, y] : (byte)(Byte.MaxValue / 2), okU ? vU[x, y] : (byte)(Byte.MaxValue / 2), okV ? vV[x, y] : (byte)(Byte.MaxValue / 2), out mR[x, y], out mG[x, y], out mB[x, y]);
+                    ToRgb(okY ? ValueAt(vY, x, y, (byte)(Byte.MaxValue / 2)) : (byte)(Byte.MaxValue / 2), okU ? ValueAt(vU, x, y, (byte)(Byte.MaxValue / 2)) : (byte)(Byte.MaxValue / 2), okV ? ValueAt(vV, x, y, (byte)(Byte.MaxValue / 2)) : (byte)(Byte.MaxValue / 2), out mR[x, y], out mG[x, y], out mB[x, y]);
                 }
             });
 
             return new RGBImage(rgbChannels[0], rgbChannels[1], rgbChannels[2]);
+        }
+
+        private static T ValueAt<T>(T[,] values, int x, int y, T fallback)
+        {
+            return x < values.GetLength(0) && y < values.GetLength(1) ? values[x, y] : fallback;
         }
 
         /// <summary>
@@ -284,7 +289,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
             {
                 for (int y = 0; y < h; y++)
                 {
-                    ToRgb(okY ? vY[x, y] : (ushort)(UInt16.MaxValue / 2), okU ? vU[x, y] : (ushort)(UInt16.MaxValue / 2), okV ? vV[x, y] : (ushort)(UInt16.MaxValue / 2), out mR[x, y], out mG[x, y], out mB[x, y]);
+                    ToRgb(okY ? ValueAt(vY, x, y, (ushort)(UInt16.MaxValue / 2)) : (ushort)(UInt16.MaxValue / 2), okU ? ValueAt(vU, x, y, (ushort)(UInt16.MaxValue / 2)) : (ushort)(UInt16.MaxValue / 2), okV ? ValueAt(vV, x, y, (ushort)(UInt16.MaxValue / 2)) : (ushort)(UInt16.MaxValue / 2), out mR[x, y], out mG[x, y], out mB[x, y]);
                 }
             });
 
@@ -335,7 +340,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
             {
                 for (int y = 0; y < h; y++)
                 {
-                    ToRgb(okY ? vY[x, y] : 0.5f, okU ? vU[x, y] : 0.5f, okV ? vV[x, y] : 0.5f, out mR[x, y], out mG[x, y], out mB[x, y]);
+                    ToRgb(okY ? ValueAt(vY, x, y, 0.5f) : 0.5f, okU ? ValueAt(vU, x, y, 0.5f) : 0.5f, okV ? ValueAt(vV, x, y, 0.5f) : 0.5f, out mR[x, y], out mG[x, y], out mB[x, y]);
                 }
             });
 
