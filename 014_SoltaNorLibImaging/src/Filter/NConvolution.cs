@@ -190,13 +190,13 @@ namespace SoltaNor.Lib.Imaging.Filter
             // Border
             for (int iy = 0; iy < srcH; iy++)
             {
-                for (int ix = 0; ix < krnXm; ix++)
+                for (int ix = 0; ix < krnXm && ix < srcW; ix++)
                 {
                     CalcPixel(src, result, krn, srcW, srcH, krnW, krnH, krnXm, krnYm, ix, iy);
                 }
                 // This start equals maxX, so the right border columns never overlap the interior
                 // columns.
-                for (int ix = srcW - krnW + krnXm + 1; ix < srcW; ix++)
+                for (int ix = Math.Max(krnXm, srcW - krnW + krnXm + 1); ix < srcW; ix++)
                 {
                     CalcPixel(src, result, krn, srcW, srcH, krnW, krnH, krnXm, krnYm, ix, iy);
                 }
@@ -205,11 +205,11 @@ namespace SoltaNor.Lib.Imaging.Filter
             // column loops above, are not computed twice.
             for (int ix = krnXm; ix < srcW - krnW + krnXm + 1; ix++)
             {
-                for (int iy = 0; iy < krnYm; iy++)
+                for (int iy = 0; iy < krnYm && iy < srcH; iy++)
                 {
                     CalcPixel(src, result, krn, srcW, srcH, krnW, krnH, krnXm, krnYm, ix, iy);
                 }
-                for (int iy = srcH - krnH + krnYm + 1; iy < srcH; iy++)
+                for (int iy = Math.Max(krnYm, srcH - krnH + krnYm + 1); iy < srcH; iy++)
                 {
                     CalcPixel(src, result, krn, srcW, srcH, krnW, krnH, krnXm, krnYm, ix, iy);
                 }
@@ -343,22 +343,22 @@ namespace SoltaNor.Lib.Imaging.Filter
             // Border
             for (int iy = 0; iy < srcH; iy++)
             {
-                for (int ix = 0; ix < krnXm; ix++)
+                for (int ix = 0; ix < krnXm && ix < srcW; ix++)
                 {
                     CalcPixel(src, result, krn, srcW, srcH, krnW, krnH, krnXm, krnYm, ix, iy);
                 }
-                for (int ix = srcW - krnW + krnXm + 1; ix < srcW; ix++)
+                for (int ix = Math.Max(krnXm, srcW - krnW + krnXm + 1); ix < srcW; ix++)
                 {
                     CalcPixel(src, result, krn, srcW, srcH, krnW, krnH, krnXm, krnYm, ix, iy);
                 }
             }
             for (int ix = krnXm; ix < srcW - krnW + krnXm + 1; ix++)
             {
-                for (int iy = 0; iy < krnYm; iy++)
+                for (int iy = 0; iy < krnYm && iy < srcH; iy++)
                 {
                     CalcPixel(src, result, krn, srcW, srcH, krnW, krnH, krnXm, krnYm, ix, iy);
                 }
-                for (int iy = srcH - krnH + krnYm + 1; iy < srcH; iy++)
+                for (int iy = Math.Max(krnYm, srcH - krnH + krnYm + 1); iy < srcH; iy++)
                 {
                     CalcPixel(src, result, krn, srcW, srcH, krnW, krnH, krnXm, krnYm, ix, iy);
                 }
@@ -488,22 +488,22 @@ namespace SoltaNor.Lib.Imaging.Filter
             // Border
             for (int iy = 0; iy < srcH; iy++)
             {
-                for (int ix = 0; ix < krnXm; ix++)
+                for (int ix = 0; ix < krnXm && ix < srcW; ix++)
                 {
                     CalcPixel(src, res, krn, srcW, srcH, krnW, krnH, krnXm, krnYm, ix, iy);
                 }
-                for (int ix = srcW - krnW + krnXm + 1; ix < srcW; ix++)
+                for (int ix = Math.Max(krnXm, srcW - krnW + krnXm + 1); ix < srcW; ix++)
                 {
                     CalcPixel(src, res, krn, srcW, srcH, krnW, krnH, krnXm, krnYm, ix, iy);
                 }
             }
             for (int ix = krnXm; ix < srcW - krnW + krnXm + 1; ix++)
             {
-                for (int iy = 0; iy < krnYm; iy++)
+                for (int iy = 0; iy < krnYm && iy < srcH; iy++)
                 {
                     CalcPixel(src, res, krn, srcW, srcH, krnW, krnH, krnXm, krnYm, ix, iy);
                 }
-                for (int iy = srcH - krnH + krnYm + 1; iy < srcH; iy++)
+                for (int iy = Math.Max(krnYm, srcH - krnH + krnYm + 1); iy < srcH; iy++)
                 {
                     CalcPixel(src, res, krn, srcW, srcH, krnW, krnH, krnXm, krnYm, ix, iy);
                 }
