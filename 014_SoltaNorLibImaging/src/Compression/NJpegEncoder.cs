@@ -83,6 +83,7 @@ namespace SoltaNor.Lib.Imaging.Compression
                 img.Save(ms, jpegCodec, encoderParameters);
                 // The JPEG bytes keep the image token's state, stream and index.
                 opData.UpdateToken(ms.ToArray(), dt.State, dt.Stream, dt.Index);
+                if (!ReferenceEquals(img, dt.Value)) img.Dispose();
             }
             else
                 opData.UpdateTokenNotSet(dt.Stream, dt.Index);

@@ -185,6 +185,11 @@ namespace SoltaNor.Lib.Imaging.IO
                         // type.
                         TraceError(425, SoltaNor.Lib.Imaging.Properties.Resources.NFileDrain_CodecFailure + "\n" + SoltaNor.Lib.Imaging.Properties.Resources.MIMEType + ": " + GetMIME(typ));
                     }
+                    eParams.Dispose();
+                }
+                if (bmp != null)
+                {
+                    bmp.Dispose();
                 }
             }
         }
