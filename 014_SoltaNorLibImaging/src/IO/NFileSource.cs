@@ -23,6 +23,7 @@ namespace SoltaNor.Lib.Imaging.IO
         private FileInfo file;
         private Bitmap bitmap;
         private Image thumb;
+        private readonly object thumbLock = new object();
 
         private ARGBImage data;
         private int bitmapWidth;
@@ -67,11 +68,14 @@ namespace SoltaNor.Lib.Imaging.IO
                 bitmapWidth = 0;
                 bitmapHeight = 0;
 
-                if (thumb != null)
+                lock (thumbLock)
                 {
-                    thumb.Dispose();
+                    if (thumb != null)
+                    {
+                        thumb.Dispose();
+                    }
+                    thumb = null;
                 }
-                thumb = null;
 
                 data = null;
             }
@@ -155,19 +159,19 @@ namespace SoltaNor.Lib.Imaging.IO
 
         protected override void PaintCustomArea(Graphics g, RectangleF area, IPaintProperties pp)
         {
-            if (thumb != null)
+            lock (thumbLock)
             {
-                lock (thumb)
+                if (thumb != null)
                 {
                     g.DrawImage(thumb, area);
                 }
-            }
-            else
-            {
-                Pen redPen = new Pen(Color.Red, 1);
-                g.DrawLine(redPen, area.Left, area.Top, area.Right, area.Bottom);
-                g.DrawLine(redPen, area.Right, area.Top, area.Left, area.Bottom);
-                redPen.Dispose();
+                else
+                {
+                    Pen redPen = new Pen(Color.Red, 1);
+                    g.DrawLine(redPen, area.Left, area.Top, area.Right, area.Bottom);
+                    g.DrawLine(redPen, area.Right, area.Top, area.Left, area.Bottom);
+                    redPen.Dispose();
+                }
             }
         }
 
