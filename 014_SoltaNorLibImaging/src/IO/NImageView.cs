@@ -324,9 +324,11 @@ namespace SoltaNor.Lib.Imaging.IO
             // BeforeUseExtension applies them when the view is created.
             if (viewPort != null)
             {
+                view.ViewChanged -= NotifyViewChanged;
                 view.Zoom = imgZoom;
                 view.ImageOffset = imgOffset;
                 view.Rotation = imgRotation;
+                view.ViewChanged += NotifyViewChanged;
                 view.SetSelection(selP1, selP2, selState);
             }
         }

@@ -502,6 +502,8 @@ namespace SoltaNor.Lib.Imaging.IO
             // applies it when the views are built.
             if (viewPort != null)
             {
+                view1.ViewChanged -= NotifyViewChanged1;
+                view2.ViewChanged -= NotifyViewChanged2;
                 view1.ImageOffset = imgOffset1;
                 view1.Zoom = imgZoom1;
                 view1.Rotation = imgRotation1;
@@ -510,6 +512,8 @@ namespace SoltaNor.Lib.Imaging.IO
                 view2.Zoom = imgZoom2;
                 view2.Rotation = imgRotation2;
                 view2.SetSelection(sel2P1, sel2P2, selState2);
+                view1.ViewChanged += NotifyViewChanged1;
+                view2.ViewChanged += NotifyViewChanged2;
                 view2.IsBoundToMaster = view2IsBoundToMaster; 
             }
         }
