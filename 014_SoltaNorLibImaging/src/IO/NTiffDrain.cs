@@ -228,9 +228,9 @@ namespace SoltaNor.Lib.Imaging.IO
 			// The fourth sample is declared as unassociated alpha, so colour values are stored as
 			// given, not premultiplied. The file order is R, G, B, A, even though the type is
 			// named ARGB.
-			tiff.SetField(TiffTag.EXTRASAMPLES, ExtraSample.UNASSALPHA);
 			tiff.SetField(TiffTag.BITSPERSAMPLE, 8);
 			tiff.SetField(TiffTag.SAMPLESPERPIXEL, 4);
+			tiff.SetField(TiffTag.EXTRASAMPLES, 1, new short[] { (short)ExtraSample.UNASSALPHA });
 			tiff.SetField(TiffTag.SAMPLEFORMAT, SampleFormat.UINT);
 
 			byte[,] rImg = (byte[,])img.R;
@@ -356,9 +356,9 @@ namespace SoltaNor.Lib.Imaging.IO
 			tiff.SetField(TiffTag.COMPRESSION, Compression.DEFLATE);
 			tiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
 			tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.RGB);
-			tiff.SetField(TiffTag.EXTRASAMPLES, ExtraSample.UNASSALPHA);
 			tiff.SetField(TiffTag.BITSPERSAMPLE, 16);
 			tiff.SetField(TiffTag.SAMPLESPERPIXEL, 4);
+			tiff.SetField(TiffTag.EXTRASAMPLES, 1, new short[] { (short)ExtraSample.UNASSALPHA });
 			tiff.SetField(TiffTag.SAMPLEFORMAT, SampleFormat.UINT);
 
 			ushort[,] rImg = (ushort[,])img.R;
@@ -485,9 +485,9 @@ namespace SoltaNor.Lib.Imaging.IO
 			tiff.SetField(TiffTag.COMPRESSION, Compression.DEFLATE);
 			tiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
 			tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.RGB);
-			tiff.SetField(TiffTag.EXTRASAMPLES, ExtraSample.UNASSALPHA);
 			tiff.SetField(TiffTag.BITSPERSAMPLE, 32);
 			tiff.SetField(TiffTag.SAMPLESPERPIXEL, 4);
+			tiff.SetField(TiffTag.EXTRASAMPLES, 1, new short[] { (short)ExtraSample.UNASSALPHA });
 			tiff.SetField(TiffTag.SAMPLEFORMAT, SampleFormat.IEEEFP);
 
 			float[,] rImg = (float[,])img.R;
