@@ -133,8 +133,11 @@ namespace SoltaNor.Lib.Imaging.IO
             // image.
             if (thumb != null)
             {
-                thumb.Dispose();
-                thumb = null;
+                lock (thumb)
+                {
+                    thumb.Dispose();
+                    thumb = null;
+                }
             }
             argb8 = null;
             rgb8 = null;
@@ -449,12 +452,13 @@ namespace SoltaNor.Lib.Imaging.IO
                 }
             }
 
-            if (thumb == null)
-                thumb = new Bitmap(CLIENT_SIZE, CLIENT_SIZE, PixelFormat.Format32bppArgb);
-            var bd = thumb.LockBits(new Rectangle(0, 0, CLIENT_SIZE, CLIENT_SIZE), ImageLockMode.WriteOnly,
+            // The bitmap is published only when filled, so a paint never meets it locked.
+            var bmp = thumb ?? new Bitmap(CLIENT_SIZE, CLIENT_SIZE, PixelFormat.Format32bppArgb);
+            var bd = bmp.LockBits(new Rectangle(0, 0, CLIENT_SIZE, CLIENT_SIZE), ImageLockMode.WriteOnly,
                                     PixelFormat.Format32bppArgb);
             Marshal.Copy(data, 0, bd.Scan0, data.Length);
-            thumb.UnlockBits(bd);
+            bmp.UnlockBits(bd);
+            thumb = bmp;
         }
 
         /// <summary>gets the integer value of the tiff field with the given tag at first position (default)</summary>
@@ -1054,20 +1058,22 @@ namespace SoltaNor.Lib.Imaging.IO
                 r.Width = CLIENT_SIZE;
             }
 
-            if (thumb != null)
+            var bmp = thumb;
+            if (bmp != null)
             {
                 bool locked = false;
                 try
                 {
                     // The bitmap's monitor is held while drawing. The locked flag makes the exit
                     // run only if the enter succeeded.
-                    Monitor.Enter(thumb, ref locked);
-                    g.DrawImage(thumb, r);
+                    Monitor.Enter(bmp, ref locked);
+                    if (thumb == bmp)
+                        g.DrawImage(bmp, r);
                 }
                 finally
                 {
                     if (locked)
-                        Monitor.Exit(thumb);
+                        Monitor.Exit(bmp);
                 }
             }
             else
