@@ -129,8 +129,8 @@ namespace SoltaNor.Lib.Imaging
                 // and 3 this gives 1 / 1 = 1.
                 excess = (f/c)/Math.Pow(s/c, 2);
        
-                // Each cubed deviation is scaled by 1 / stdDev as it is summed.
-                double sk = 0, C = 1.0 / stdDev;
+                // Each cubed deviation is scaled by 1 / stdDev cubed as it is summed.
+                double sk = 0, C = 1.0 / Math.Pow(stdDev, 3);
                 for (int i = 0; i < d1; i++)
                 {
                     for (int j = 0; j < d2; j++)
@@ -139,7 +139,7 @@ namespace SoltaNor.Lib.Imaging
                         sk += Math.Pow(di, 3) * C;
                     }
                 }
-                obliquity = sk/(c/((c - 1.0)*(c - 2.0)));
+                obliquity = sk*(c/((c - 1.0)*(c - 2.0)));
 
                 // Folds the 65536 bins into 256 for output.
                 dist = new Vector<int>(256);
