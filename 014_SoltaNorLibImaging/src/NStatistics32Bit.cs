@@ -128,7 +128,7 @@ namespace  SoltaNor.Lib.Imaging
                 // Fourth moment over the squared second moment, both divided by c.
                 excess = (f / c) / Math.Pow(s / c, 2);
 
-                double sk = 0, C = 1.0 / stdDev;
+                double sk = 0, C = 1.0 / Math.Pow(stdDev, 3);
                 for (int i = 0; i < d1; i++)
                 {
                     for (int j = 0; j < d2; j++)
@@ -137,7 +137,7 @@ namespace  SoltaNor.Lib.Imaging
                         sk += Math.Pow(di, 3) * C;
                     }
                 }
-                obliquity = sk / (c / ((c - 1.0) * (c - 2.0)));
+                obliquity = sk * (c / ((c - 1.0) * (c - 2.0)));
 
                 // The 256-bin histogram is already final, so it is output without folding.
                 dist = d;
