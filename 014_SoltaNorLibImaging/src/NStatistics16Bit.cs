@@ -103,11 +103,11 @@ namespace SoltaNor.Lib.Imaging
                     }
                 }
 
-                span = Convert.ToUInt16(max - min); //maybe dangerous
+                span = Convert.ToUInt16(Math.Max(max - min, 0)); //maybe dangerous
                 // Convert.ToUInt16 rounds to the nearest integer, with halves going to the even
                 // one (2.5 -> 2, 3.5 -> 4). Every deviation below is measured from this rounded
                 // mean.
-                mean = Convert.ToUInt16((double)sum / count);
+                mean = Convert.ToUInt16(count == 0 ? 0.0 : (double)sum / count);
 
                 // A second pass is needed because the mean is only known after the first.
                 double s = 0, f = 0; //sum and forth power

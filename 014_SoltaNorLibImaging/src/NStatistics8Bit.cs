@@ -129,10 +129,10 @@ namespace SoltaNor.Lib.Imaging {
 					}
 				}
 
-				this.span = Convert.ToByte( this.max - this.min );
+				this.span = Convert.ToByte( Math.Max( this.max - this.min, 0 ) );
 				// Convert.ToByte rounds to nearest with halves to even: a sum of 10 over 4 pixels
 				// is 2.5 and gives a mean of 2.
-				this.mean = Convert.ToByte( this.sum / (double)this.count );
+				this.mean = Convert.ToByte( this.count == 0 ? 0.0 : this.sum / (double)this.count );
 
 				double varianceBase = 0, excessBase = 0;
 				for ( int i = 0 ; i < sourceWidth ; i++ )
@@ -160,11 +160,11 @@ namespace SoltaNor.Lib.Imaging {
 					for ( int j = 0 ; j < sourceHeight ; j++ )
 					{
 						double d = ssource[i, j] - this.mean;
-						obliquityBase += Math.Pow( d, 3 ) * stdDev;
+						obliquityBase += Math.Pow( d * stdDev, 3 );
 					}
 				}
 
-				this.obliquity = obliquityBase / ( nCount / ( ( nCount - 1.0 ) * ( nCount - 2.0 ) ) );
+				this.obliquity = obliquityBase * ( nCount / ( ( nCount - 1.0 ) * ( nCount - 2.0 ) ) );
 
 				// Must be stored before the three calls below, because they all read this.dist.
 				this.dist = localDist;
