@@ -131,16 +131,17 @@ namespace SoltaNor.Lib.Imaging.Operators
         {
             var res = new Matrix<byte>(srcA.Width, srcA.Height);
             // The overlap in A runs from (x1, y1) up to but not including (width, height). (x2,
-            // y2) is the matching corner in B, and is nonzero only when the position is negative.
+            // y2) is the matching corner in B, and is nonzero only when the position is negative
+            // or lies beyond A.
             // For example, with A 100 wide and B 30 wide, position.X = -10 gives x1 = 0, x2 = 10,
             // width = 20 and copyWidth = 20. position.X = 90 gives x1 = 90, x2 = 0, width = 100
             // and copyWidth = 10.
-            var x1 = Math.Max(0, position.X);
-            var y1 = Math.Max(0, position.Y);
+            var x1 = Math.Min(srcA.Width, Math.Max(0, position.X));
+            var y1 = Math.Min(srcA.Height, Math.Max(0, position.Y));
             var x2 = x1 - position.X;
             var y2 = y1 - position.Y;
-            var width = Math.Min(srcA.Width, position.X + srcB.Width);
-            var height = Math.Min(srcA.Height, position.Y + srcB.Height);
+            var width = Math.Max(x1, Math.Min(srcA.Width, position.X + srcB.Width));
+            var height = Math.Max(y1, Math.Min(srcA.Height, position.Y + srcB.Height));
             var copyWidth = width - x1;
             var copyHeight = height - y1;
             var matrixA = (byte[,])srcA;
@@ -371,12 +372,12 @@ namespace SoltaNor.Lib.Imaging.Operators
         private Matrix<ushort> Calc16BitCombination(Matrix<ushort> srcA, Matrix<ushort> srcB)
         {
             var res = new Matrix<ushort>(srcA.Width, srcA.Height);
-            var x1 = Math.Max(0, position.X);
-            var y1 = Math.Max(0, position.Y);
+            var x1 = Math.Min(srcA.Width, Math.Max(0, position.X));
+            var y1 = Math.Min(srcA.Height, Math.Max(0, position.Y));
             var x2 = x1 - position.X;
             var y2 = y1 - position.Y;
-            var width = Math.Min(srcA.Width, position.X + srcB.Width);
-            var height = Math.Min(srcA.Height, position.Y + srcB.Height);
+            var width = Math.Max(x1, Math.Min(srcA.Width, position.X + srcB.Width));
+            var height = Math.Max(y1, Math.Min(srcA.Height, position.Y + srcB.Height));
             var copyWidth = width - x1;
             var copyHeight = height - y1;
             var matrixA = (ushort[,])srcA;
@@ -597,12 +598,12 @@ namespace SoltaNor.Lib.Imaging.Operators
         private Matrix<float> Calc32BitCombination(Matrix<float> srcA, Matrix<float> srcB)
         {
             var res = new Matrix<float>(srcA.Width, srcA.Height);
-            var x1 = Math.Max(0, position.X);
-            var y1 = Math.Max(0, position.Y);
+            var x1 = Math.Min(srcA.Width, Math.Max(0, position.X));
+            var y1 = Math.Min(srcA.Height, Math.Max(0, position.Y));
             var x2 = x1 - position.X;
             var y2 = y1 - position.Y;
-            var width = Math.Min(srcA.Width, position.X + srcB.Width);
-            var height = Math.Min(srcA.Height, position.Y + srcB.Height);
+            var width = Math.Max(x1, Math.Min(srcA.Width, position.X + srcB.Width));
+            var height = Math.Max(y1, Math.Min(srcA.Height, position.Y + srcB.Height));
             var copyWidth = width - x1;
             var copyHeight = height - y1;
             var matrixA = (float[,])srcA;
