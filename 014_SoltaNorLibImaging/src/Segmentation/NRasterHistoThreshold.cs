@@ -90,10 +90,13 @@ namespace SoltaNor.Lib.Imaging.Segmentation {
                     rW = xRaster;
                     rH = yRaster;
 
-                    // Caps the tile grid so each tile is at least 8 pixels wide and high. For srcW
+                    // Caps the tile grid so each tile is at least 8 pixels wide and high where the
+                    // image allows, keeping at least one tile. For srcW
                     // = 20 the cap is 2, so a requested xRaster of 4 becomes 2.
                     if(rW > srcW / 8) rW = srcW / 8;
                     if(rH > srcH / 8) rH = srcH / 8;
+                    if(rW < 1) rW = 1;
+                    if(rH < 1) rH = 1;
 
                     // alloc the new threshold space
                     tVals = new byte[rH, rW];
@@ -197,16 +200,18 @@ namespace SoltaNor.Lib.Imaging.Segmentation {
                 if(yr >= rH) yr = rH - 1;
 
                 // The fraction across the tile. Near the top-left edge, x goes negative (x = 0, dx
-                // = 25 gives -12). The fraction is then -0.48, and the weights leave 0..1.
+                // = 25 gives -12). The fraction is then held at 0, so the edge tile value is kept.
                 dx = (x % this.dx) / this.dx;
                 dy = (y % this.dy) / this.dy;
+                if(dx < 0) dx = 0.0f;
+                if(dy < 0) dy = 0.0f;
 
                 val = tVals[yr, xr] * (1.0f - dx) * (1.0f - dy) +
                     tVals[yr, xr1] * dx * (1.0f - dy) +
                     tVals[yr1, xr] * (1.0f - dx) * dy +
                     tVals[yr1, xr1] * dx * dy;
 
-                // Needed because negative fractions can push the blend outside the byte range.
+                // Keeps the blend inside the byte range.
                 if(val < 0) val = 0.0f;
                 if(val > 255.0f) val = 255.0f;
                 return (byte)val;
