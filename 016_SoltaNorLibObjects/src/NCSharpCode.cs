@@ -92,8 +92,8 @@ namespace SoltaNor.SoftNode
                 Microsoft.CSharp.CSharpCodeProvider cp = new Microsoft.CSharp.CSharpCodeProvider();
                 CompilerParameters compilerParams = this.CreateDefaultCompilerParameters();
                 CompilerResults results = cp.CompileAssemblyFromSource(compilerParams, codeSource);
-                // Any entry in Errors, warnings included, makes the result an error.
-                if (results.Errors.Count > 0)
+                // Only real errors make the result an error; warnings alone do not.
+                if (results.Errors.HasErrors)
                 {
                     System.Text.StringBuilder sb = new System.Text.StringBuilder();
                     foreach (CompilerError ce in results.Errors) sb.AppendLine(ce.ToString());

@@ -91,8 +91,8 @@ End Namespace
                 Microsoft.VisualBasic.VBCodeProvider cp = new Microsoft.VisualBasic.VBCodeProvider();
                 CompilerParameters compilerParams = this.CreateDefaultCompilerParameters();
                 CompilerResults results = cp.CompileAssemblyFromSource(compilerParams, codeSource);
-                // Any entry in Errors, warnings included, makes the result an error.
-                if (results.Errors.Count > 0)
+                // Only real errors make the result an error; warnings alone do not.
+                if (results.Errors.HasErrors)
                 {
                     System.Text.StringBuilder sb = new System.Text.StringBuilder();
                     foreach (CompilerError ce in results.Errors) sb.AppendLine(ce.ToString());
