@@ -497,9 +497,9 @@ namespace SoltaNor.Lib.Shell
 
             }
             base.OnRestore(pr);
-            // A node saved without an Enabled property restores as disabled, even though the
+            // A node saved without an Enabled property restores as enabled, as the
             // constructor enables new nodes.
-            Enabled = pr.ReadPropertyAsBoolean("Enabled", false);
+            Enabled = pr.ReadPropertyAsBoolean("Enabled", true);
         }
     }
 }
