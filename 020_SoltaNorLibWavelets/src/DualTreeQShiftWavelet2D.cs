@@ -65,8 +65,7 @@ namespace SoltaNor.Lib.Wavelets
 
             var wavelet = WaveletLoader.ToWavelet(ts[waveletIP].GetValue(DEF_WAVELET));
 
-            // When the source exists but is not a float matrix, no output is updated, not even to
-            // not set.
+            // When the source exists but is not a float matrix, every output is marked not set.
             if (ts.MaxTokenState > TokenState.NotSet)
             {
                 if (sourceIP.SupportedDataType == typeof(Matrix<float>)
@@ -78,6 +77,12 @@ namespace SoltaNor.Lib.Wavelets
                     // has only that many ports.
                     for (int i = 0; i < highpass.Length; i++)
                         highOP[i].UpdateToken(highpass[i], ts.MaxTokenState, ts.StreamOfSet, ts.IndexOfSet);
+                }
+                else
+                {
+                    lowOP.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);
+                    foreach (var item in highOP)
+                        item.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);
                 }
             }
             else

@@ -65,7 +65,7 @@ namespace SoltaNor.Lib.Wavelets
 
             var wavelet = WaveletLoader.ToWavelet(ts[waveletIP].GetValue(DEF_WAVELET));
 
-            // A source that is set but not a float matrix produces no output update at all.
+            // A source that is set but not a float matrix marks every output not set.
             if (ts.MaxTokenState > TokenState.NotSet)
             {
                 if (sourceIP.SupportedDataType == typeof(Matrix<float>)
@@ -76,6 +76,12 @@ namespace SoltaNor.Lib.Wavelets
                     // Relies on Transform2 yielding at most twelve high matrices to match highOP.
                     for (int i = 0; i < highpass.Length; i++)
                         highOP[i].UpdateToken(highpass[i], ts.MaxTokenState, ts.StreamOfSet, ts.IndexOfSet);
+                }
+                else
+                {
+                    lowOP.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);
+                    foreach (var item in highOP)
+                        item.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);
                 }
             }
             else

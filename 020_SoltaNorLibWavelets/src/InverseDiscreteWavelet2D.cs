@@ -112,9 +112,11 @@ namespace SoltaNor.Lib.Wavelets
 
                     resultOP.UpdateToken(dest, ts.MaxTokenState, ts.StreamOfSet, ts.IndexOfSet);
                 }
+                else resultOP.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);
 
                 #endregion
             }
+            else resultOP.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);
         }
 
         private static Matrix<float> Process(Matrix<float> hh, Matrix<float> hg, Matrix<float> gh, Matrix<float> gg, MotherWavelet wavelet, ConvolutionModeEnum convolution)

@@ -113,7 +113,7 @@ namespace SoltaNor.Lib.Wavelets
                 return;
             }
 
-            // A source that is not a float matrix produces no output tokens at all for this
+            // A source that is not a float matrix marks every output not set for this
             // activation.
             if (sourceIP.SupportedDataType == typeof(Matrix<float>) && srcTok.Value is Matrix<float>)
             {
@@ -127,6 +127,13 @@ namespace SoltaNor.Lib.Wavelets
                 hgOP.UpdateToken(hg, ts.MaxTokenState, ts.StreamOfSet, ts.IndexOfSet);
                 ghOP.UpdateToken(gh, ts.MaxTokenState, ts.StreamOfSet, ts.IndexOfSet);
                 ggOP.UpdateToken(gg, ts.MaxTokenState, ts.StreamOfSet, ts.IndexOfSet);
+            }
+            else
+            {
+                hhOP.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);
+                hgOP.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);
+                ghOP.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);
+                ggOP.UpdateTokenNotSet(ts.StreamOfSet, ts.IndexOfSet);
             }
         }
 
