@@ -206,13 +206,14 @@ namespace de.torriren.controls
             // Read parameter
             float l = Minimum + (Maximum - Minimum) * LowLimit;   // lower limit value
             float u = Minimum + (Maximum - Minimum) * HighLimit;  // upper limit value
-            float vs = 0xff / (u - l);                            // value scaling
+            float vs = u != l ? 0xff / (u - l) : float.MaxValue;  // value scaling
 
             // Build the image
             lock (buildLock)
             {
                 Bitmap bmp = new Bitmap(w, h, PixelFormat.Format8bppIndexed);
-                bmp.SetResolution(25400 / (PhysicalWidth / w), 25400 / (PhysicalHeight / h));
+                if (PhysicalWidth > 0 && PhysicalHeight > 0)
+                    bmp.SetResolution(25.4f / (PhysicalWidth / w), 25.4f / (PhysicalHeight / h));
                 BitmapData bits = bmp.LockBits(new Rectangle(0, 0, w, h),
                                                ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
                 // Stride can be larger than w because GDI+ pads each row, so every row is
