@@ -15,6 +15,8 @@ namespace de.torriren.controls
         private readonly MatrixImage image;
 
         private DataInfoMatrix dataInfo;
+
+        private readonly object dataProcLock = new object();
         
         #region Events
 
@@ -90,23 +92,27 @@ namespace de.torriren.controls
 
         private void ProcessDataInfo()
         {
-            if (dataInfo != null)
+            lock (dataProcLock)
             {
-                image.PhysicalWidth = (float)dataInfo.PhysicalSizeX;
-                image.PhysicalHeight = (float)dataInfo.PhysicalSizeY;
-                image.Data = ArrayAccessor2D<float>.Create(
-                    dataInfo.Data,
-                    dataInfo.MatrixOrder,
-                    dataInfo.RowDirection,
-                    dataInfo.ColumnDirection);
+                var info = dataInfo;
+                if (info != null)
+                {
+                    image.PhysicalWidth = (float)info.PhysicalSizeX;
+                    image.PhysicalHeight = (float)info.PhysicalSizeY;
+                    image.Data = ArrayAccessor2D<float>.Create(
+                        info.Data,
+                        info.MatrixOrder,
+                        info.RowDirection,
+                        info.ColumnDirection);
+                }
+                else
+                {
+                    image.Data = null;
+                }
+                RecalcHistogram();
+                RecalcAutofitHistogram();
+                ShowNewData();
             }
-            else
-            {
-                image.Data = null;
-            }
-            RecalcHistogram();
-            RecalcAutofitHistogram();
-            ShowNewData();
         }
 
         private void ShowNewData()
@@ -290,9 +296,10 @@ namespace de.torriren.controls
 
         private void RecalcAutofitHistogram()
         {
-            if (Data == null || Data.Data == null) return;
+            var data = Data;
+            if (data == null || data.Data == null) return;
             if (histogram.Histogram == null) return;
-            var pixelCount = Data.Data.LongLength;
+            var pixelCount = data.Data.LongLength;
             
             if (AutofitHistogramCrop > 0)
             {
