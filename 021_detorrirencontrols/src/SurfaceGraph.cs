@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using de.torriren.controls.OpenGL;
 using OpenTK;
@@ -579,9 +580,9 @@ namespace de.torriren.controls
       indices = new uint[w*(h-1)*2];
 
       uint uw = (uint) w;
-      // Each iteration fills two rows, a left-to-right row and then a right-to-left row, so the
+      // Each iteration fills up to two rows, a left-to-right row and then a right-to-left row, so the
       // strip turns at the edges without breaks.
-      Parallel.For(0, h/2 - 1, y2 =>
+      Parallel.For(0, h/2, y2 =>
       {
         int y = y2 * 2;
         // Index block of row y starts at y*2*w; e.g. w=4, y=2 starts at 16.
@@ -595,6 +596,7 @@ namespace de.torriren.controls
           indices[i++] = v;
           v++;
         }
+        if (y + 1 >= h - 1) return;
         // Reihe korrigieren
         i = (y + 1) * w*2;
         // After the first loop v is at the start of row y+1; adding w and counting down runs that
@@ -627,8 +629,8 @@ namespace de.torriren.controls
       // Erstelle Daten-Histogramm
       for (int i = 0; i < histogramZ.Length; i++)
         histogramZ[i] = 0;
-      // If all heights are equal the divisor is zero and the factor is infinite.
-      float histFactor = (histogramZ.Length - 1)/(dataMax - dataMin);
+      // If all heights are equal the divisor is zero, so the factor is zero and all go to bin 0.
+      float histFactor = dataMax > dataMin ? (histogramZ.Length - 1)/(dataMax - dataMin) : 0f;
       var dataReader = data.Reader;
       // Parallel füllen der Datenarrays
       Parallel.For(0, h, y =>
@@ -640,7 +642,7 @@ namespace de.torriren.controls
           // Y-Werte ansteigend von hinten nach vorn
           float item = dataReader(y,x);
           // push histogram entry
-          histogramZ[(int) ((item - dataMin) * histFactor)]++;
+          Interlocked.Increment(ref histogramZ[(int) ((item - dataMin) * histFactor)]);
 
           vertices[i].position.X = x*sx;
           vertices[i].position.Y = yPt;
@@ -774,7 +776,7 @@ namespace de.torriren.controls
         colorMin = limits.Low;
         colorMax = limits.High;
 
-        float histFactor = (histogramColor.Length - 1) / (colorMax - colorMin);
+        float histFactor = colorMax > colorMin ? (histogramColor.Length - 1) / (colorMax - colorMin) : 0f;
 
         int xMax = colorData.Columns;
         int yMax = colorData.Rows;
