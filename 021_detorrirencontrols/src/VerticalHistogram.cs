@@ -46,8 +46,8 @@ namespace de.torriren.controls
             var pen = new Pen(this.ForeColor);
             var lpen = new Pen(Color.FromArgb(LOG_HIST_ALPHA, this.ForeColor));
             var step = (float)histogram.Length / (float)this.Height;
-            var k1 = (float)(this.Width - 6) / (float)histMax;
-            var k2 = (float)(this.Width - 6) / logHistMax;
+            var k1 = histMax > 0 ? (float)(this.Width - 6) / (float)histMax : 0f;
+            var k2 = logHistMax > 0 ? (float)(this.Width - 6) / logHistMax : 0f;
             for (int i = 0; i < this.Height; i++) {
                 var j = (int)Math.Floor(i * step);
                 var k = (int)Math.Floor((i + 1) * step);
