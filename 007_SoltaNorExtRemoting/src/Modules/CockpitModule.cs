@@ -16,9 +16,10 @@ namespace SoltaNor.Ext.Remoting.Modules
          this.RequiresAuthentication();
          Get["/{rID}/graph/{gID}/cockpit.html"] = p => SafeHtmlView(GetCockpitView(p));
          Get["/{rID}/graph/{gID}/cockpit/root.html"] = p => GetCockpitRoot(p);
-         // GET and POST share one handler, so a control command behaves the same whichever verb
-         // the client sends.
-         Get["/{rID}/graph/{gID}/cockpit/control/{cID}/{cmd}"] = p => ProcessCockpitCommand(p);
+         // Only the display commands that read a value answer GET; commands that change state
+         // need POST.
+         Get["/{rID}/graph/{gID}/cockpit/control/{cID}/{cmd}"] = p => (string)p.cmd == "text" || (string)p.cmd == "image"
+            ? ProcessCockpitCommand(p) : new Response { StatusCode = HttpStatusCode.NotFound };
          Post["/{rID}/graph/{gID}/cockpit/control/{cID}/{cmd}"] = p => ProcessCockpitCommand(p);
       }
 
