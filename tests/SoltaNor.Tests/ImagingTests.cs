@@ -83,6 +83,17 @@ namespace SoltaNor.Tests
             INode back = N(typeof(NTiffSource), "file", new FileInfo(tif));
             var g16 = Out<Matrix<ushort>>(back, "gray16");
             Assert.Equal(124 << 8, g16[0, 0]);
+
+            // An 8-bit ARGB image declares its alpha sample and reads back as ARGB8.
+            string tifA = Path.Combine(Path.GetTempPath(), "imagingtest_argb.tif");
+            File.Delete(tifA);
+            var argb = new ARGBImage(1, 1, 0);
+            argb.A[0, 0] = 100; argb.R[0, 0] = 200;
+            INode drainA = N(typeof(NTiffDrain), "file", new FileInfo(tifA));
+            Feed(argb, drainA, "image");
+            Out<ControlTrigger>(drainA, "triggerOut");
+            var a8 = Out<ARGBImage>(N(typeof(NTiffSource), "file", new FileInfo(tifA)), "ARGB8");
+            Assert.Equal(new byte[] { 100, 200 }, new[] { a8.A[0, 0], a8.R[0, 0] });
         }
 
         [Fact]
@@ -117,6 +128,8 @@ namespace SoltaNor.Tests
             Assert.InRange((long)Out<object>(s8, "sum"), 406L, 408L);
             Assert.Equal((byte)255, ((OutPort)s8["maximum"]).ReadCopy.Value);
             Assert.Equal(4L, ((OutPort)s8["pixelCount"]).ReadCopy.Value);
+            // Sample skewness n/((n-1)(n-2)) * sum((d/s)^3); deviations 0, 51, 102, 255 from 102 are 51 * (-2, -1, 0, 3).
+            foreach (var s in new[] { s8, s16, s32 }) Assert.Equal(1.19034, (double)((OutPort)s["obliquity"]).ReadCopy.Value, 4);
         }
 
         [Fact]
@@ -163,6 +176,13 @@ namespace SoltaNor.Tests
             var m = Out<Matrix<byte>>(mix, "result");
             var d = Out<Matrix<byte>>(diff, "result");
             Assert.Equal(new byte[] { 100, 100, 20, 50 }, new[] { m[0, 0], m[1, 0], d[0, 0], d[1, 0] });
+
+            // B placed wholly right of A does not overlap it, so the result is A.
+            INode apart = N(typeof(NCombine), "position", new Point(5, 0));
+            Feed(Gray(10, 200), apart, "source1");
+            Feed(Gray(30, 150), apart, "source2");
+            var a = Out<Matrix<byte>>(apart, "result");
+            Assert.Equal(new byte[] { 10, 200 }, new[] { a[0, 0], a[1, 0] });
         }
 
         [Fact]
@@ -182,6 +202,34 @@ namespace SoltaNor.Tests
             Feed(Gray(99, 100, 255), seg, "source");
             var res = Out<Matrix<byte>>(seg, "result");
             Assert.Equal(new byte[] { 0, 255, 255 }, new[] { res[0, 0], res[1, 0], res[2, 0] });
+        }
+
+        [Fact]
+        public void RasterHistoThresholdOnAnImageNarrowerThanATile()
+        {
+            // One tile: the empty runs 1-9, 11-29, 31-199, 201-255 give 5, 20, 115, 228, and the middle one is taken.
+            INode th = N(typeof(NRasterHistoThreshold));
+            Feed(Gray(10, 30, 200), th, "image");
+            var res = Out<Matrix<byte>>(th, "thresholds");
+            Assert.Equal(new byte[] { 115, 115, 115 }, new[] { res[0, 0], res[1, 0], res[2, 0] });
+        }
+
+        [Fact]
+        public void ConvolutionAndDynamicProjectionOnSmallFloatImages()
+        {
+            // A kernel wider than the image: only its centre tap lies inside.
+            INode conv = N(typeof(NConvolution), "autoNorm", false);
+            Feed(new Matrix<float>(5, 1, (x, y) => x + 1f), conv, "kernel");
+            Feed(new Matrix<float>(1, 1, (x, y) => 0.5f), conv, "source");
+            Assert.Equal(1.5f, Out<Matrix<float>>(conv, "result")[0, 0], 5);
+
+            // The 4x4 kernel x + y + 1 at scale 0.5 samples 1, 3, 3, 5; Dynamic maps that onto 0, 0.5, 0.5, 1.
+            INode proj = N(typeof(NDynamicProjection), "norm", KernelNormalization.Dynamic);
+            Feed(new Matrix<float>(4, 4, (x, y) => x + y + 1f), proj, "kernel");
+            Feed(new Matrix<float>(2, 2, (x, y) => 0.5f), proj, "scale");
+            Feed(new Matrix<float>(2, 2, (x, y) => x * y), proj, "source");
+            var p = Out<Matrix<float>>(proj, "result");
+            Assert.Equal(new[] { 0f, 0.5f, 1f }, new[] { p[0, 0], p[0, 1], p[1, 1] });
         }
     }
 }
