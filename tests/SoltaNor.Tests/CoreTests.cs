@@ -128,6 +128,19 @@ namespace SoltaNor.Tests
         }
 
         [Fact]
+        public void NodeOfANotYetLoadedLibraryIsRegisteredByItsPath()
+        {
+            Runtime rt = NewRuntime(false);
+            string lib = Path.Combine(Bin, "SoltaNor.Examples.dll");
+
+            rt.NodeFactory.RegisterNode(lib, "SoltaNor.Examples.NExampleAddition");
+            rt.NodeFactory.RegisterNode(lib, "SoltaNor.Examples.NTripleProduct");
+
+            Assert.NotNull(rt.NodeFactory.LoadNode("SoltaNor.Examples.NExampleAddition"));
+            Assert.NotNull(rt.NodeFactory.LoadNode("SoltaNor.Examples.NTripleProduct"));
+        }
+
+        [Fact]
         public void ActivatedGraphCarriesTokenToConnectedInPortAndTokenSet()
         {
             Runtime rt = NewRuntime(false);
@@ -173,6 +186,16 @@ namespace SoltaNor.Tests
             Assert.Equal(3, r.ReadPropertyAsInt32("threads", 0));
             Assert.Equal("a <b> & c", r.ReadPropertyAsString("name", null));
             Assert.Null(r.ReadPropertyAsString("none", "default"));
+        }
+
+        [Fact]
+        public void MessageLinesAreIndentedOnceUnderTheText()
+        {
+            var w = new StringWriter();
+            new MessageWriter(w) { WriteTimeStamp = false }.WriteMessage(new Message(TraceEventType.Information, "t", 0, "a\r\nb\nc"));
+
+            string nl = Environment.NewLine;
+            Assert.Equal("[Information] a" + nl + "              b" + nl + "              c" + nl, w.ToString());
         }
 
         [Theory]
