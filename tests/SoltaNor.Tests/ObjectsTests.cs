@@ -142,6 +142,8 @@ namespace SoltaNor.Tests
             Assert.Contains("error CS1525", new CSharp().Try("public static class C { public static int Work(int a) { return a } }").ErrorMessage);
             Assert.Equal("The compiled code holds no public static method named Work.",
                 new CSharp().Try("public static class C { public static int Other(int a) { return a; } }").ErrorMessage);
+            // A warning alone (CS0168, unused local) is no failure.
+            Assert.True(new CSharp().Try("public static class C { public static int Work(int a) { int x; return a; } }").IsSuccess);
             // Mono has no VB.NET compiler: the provider's exception becomes the message.
             CodeCompilerResult vb = new VBNet().Try();
             Assert.False(vb.IsSuccess);
@@ -239,6 +241,13 @@ namespace SoltaNor.Tests
             Assert.Equal(TokenState.Valid, triggered.Single().State);
             Assert.False(app.IsActivationRequired);
             rt.Dispose();
+            // The loop closed with that runtime is not handed to the next one.
+            Runtime next = ObjectsTests.NewRuntime(false);
+            WindowsFormsSyncContext.Register(next.ThreadManager);
+            done.Reset();
+            next.ThreadManager.RunTaskSingleThreaded("t", "winforms", () => done.Set());
+            Assert.True(done.WaitOne(10000));
+            next.Dispose();
         }
     }
 }

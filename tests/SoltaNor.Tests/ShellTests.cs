@@ -75,9 +75,14 @@ namespace SoltaNor.Tests
             string file = Path.Combine(Path.GetTempPath(), "shell-" + Guid.NewGuid().ToString("N") + ".xml");
             new XmlGraphStorage(rt, file).Store(g);
             IGraph r = new XmlGraphStorage(rt, file).Restore();
-            File.Delete(file);
             Assert.False(((NCommand)r.Children.Single()).Enabled);
             Assert.True(r.Children.Single()["input"].IsSuperPort);
+            // A file without the Enabled property restores the node enabled, as a new node is.
+            File.WriteAllText(file, File.ReadAllText(Path.Combine(Examples, "shell-command.xml")).Replace("<dn:property name=\"Enabled\">true</dn:property>", ""));
+            IGraph old = new XmlGraphStorage(rt, file).Restore();
+            Assert.True(((NCommand)old.Children.Single()).Enabled);
+            old.Dispose();
+            File.Delete(file);
 
             // The browser's factory builds through the creator the node library registers.
             INode dropped = new PSNodeFactory(new PSNodeDescriptor("Get-Date", "Get-Date", PSNodeTyp.Commandlet))

@@ -102,6 +102,9 @@ namespace SoltaNor.Tests
             WaitFor(() => Result(dwt, "HH").Width == 3);
             AssertSame(new Matrix<float>(3, 3, (x, y) => 1f), Result(dwt, "HH"), 1e-5f);
             AssertSame(new Matrix<float>(3, 3, (x, y) => 0.5f), Result(dwt, "GG"), 1e-5f);
+            // No matrix at the source: every band is marked not set instead of keeping the last one.
+            source.Give(null);
+            Assert.True(WaitFor(() => ((OutPort)dwt["HH"]).ReadCopy.State == TokenState.NotSet && ((OutPort)dwt["GG"]).ReadCopy.State == TokenState.NotSet));
             rt.Dispose();
         }
 
