@@ -64,6 +64,7 @@ namespace SoltaNor.Tests
             rt.Children.Add(g);
             INode num = Add(rt, g, "Numeric");
             INode flag = Add(rt, g, "Boolean");
+            Ext<BooleanCockpitExtension>(flag).SortIndex.Value = 1;
             var cockpit = new TestCockpit(g);
             var added = new List<View>();
             cockpit.CockpitControlAdded += (s, e) => added.Add(e.View);
@@ -72,6 +73,9 @@ namespace SoltaNor.Tests
             Assert.Equal(3, cockpit.ControlViews.Count());
             Assert.Single(added);
             Assert.IsType<TextDisplayCockpitExtension>(added[0].Extension);
+            // Views found at construction are re-sorted when their SortIndex changes.
+            Ext<NumericCockpitExtension>(num).SortIndex.Value = 2;
+            Assert.Equal(new[] { disp, flag, num }.Select(Ext<CockpitExtension>), cockpit.ControlViews.Select(v => v.Extension));
 
             var shown = new ManualResetEvent(false);
             Ext<TextDisplayCockpitExtension>(disp).NewValue += (s, e) => shown.Set();
@@ -86,6 +90,9 @@ namespace SoltaNor.Tests
             for (int i = 0; i < 50 && !Equals(((OutPort)flag["value"]).ReadCopy.Value, true); i++) Thread.Sleep(100);
             Assert.Equal(true, ((OutPort)flag["value"]).ReadCopy.Value);
             cockpit.Dispose();
+            // A disposed cockpit no longer follows the graph.
+            Add(rt, g, "Boolean");
+            Assert.Single(added);
         }
 
         [Fact]

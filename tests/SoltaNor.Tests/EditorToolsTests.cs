@@ -169,6 +169,15 @@ namespace SoltaNor.Tests
             using (var bmp = new Bitmap(8, 4))
                 imageExt.PublishNewValue(bmp);
             Assert.Equal(new Size(8, 4), Find<PictureBox>(imageCtl).Image.Size);
+
+            // A slider keeps its value when the decimal places change, and detaches without error.
+            var numExt = new NumericCockpitExtension();
+            numExt.UpdateValue(5);
+            var numCtl = Attach(new NumericControl(), numExt);
+            numExt.DecimalPlaces.Value = 1;
+            Assert.Equal(50, Find<TrackBar>(numCtl).Value);
+            Assert.Equal(5, numExt.Value);
+            numCtl.Extension = null;
         }
     }
 }

@@ -173,6 +173,16 @@ namespace SoltaNor.Tests
             server.Dispose();
         }
 
+        // A port the provider rejects at once fails the start: the channel is not started.
+        [Fact]
+        public void ServerWithInvalidPortIsNotStarted()
+        {
+            var server = new ServerChannel(new StringCodec(), new TcpServerConnectionProvider { LocalInterfaceAddress = IPAddress.Loopback, LocalPort = -1 });
+            server.Start();
+            Assert.False(server.IsStarted);
+            server.Dispose();
+        }
+
         // A server that stops announces the closing; a client that may not reconnect closed
         // connections then destroys its connection, one that may reconnects.
         [Fact]

@@ -145,6 +145,9 @@ namespace SoltaNor.Tests
                 Func<string, float> prop = n => (float)graph.GetType().GetProperty(n).GetValue(graph);
                 // The heights are scaled by max(rows, cols) / 4.
                 Assert.Equal(15, prop("PhysicalMaximum"), 3);
+                // The triangle strip reaches the last row pair (no public access to the indices).
+                var indices = (uint[])graph.GetType().GetField("indices", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(graph);
+                Assert.NotEqual(0u, indices[indices.Length - 1]);
 
                 var display = Find(plot, "display");
                 form.BringToFront();
