@@ -416,6 +416,7 @@ namespace SoltaNor.Ext.Visual
 				secondarySelectedNodes.Clear();
 				secondarySelectedNodes.AddRange(newSelection);
 
+				selectedNode = null;
 				SelectedNode = (INode)secondarySelectedNodes[0];
 			}
 		}
@@ -830,17 +831,17 @@ namespace SoltaNor.Ext.Visual
 			if(disposed) return;
 			disposed = true;
 
+			this.graph.ChildAdded -= new EventHandler<ChildEventArgs<IGraph, INode>>(NotifyNodeAdded);
+			this.graph.ChildRemoved -= new EventHandler<ChildEventArgs<IGraph, INode>>(NotifyNodeRemoved);
+			this.graph.ConnectionAffected -= new EventHandler<ConnectionEventArgs>(NotifyConnectionAffected);
+			this.graph.Disposing -= new EventHandler(NotifyGraphDisposing);
+
 			if(Disposing != null) Disposing(this, EventArgs.Empty);
 
 			SelectNothing();
 
 			// Setting Editor to null also clears the editor's reference back to this document.
 			this.Editor = null;
-		}
-
-		~GraphDocument()
-		{
-			Dispose();
 		}
 
 		private void NotifyGraphDisposing(object sender, EventArgs e)
