@@ -274,16 +274,14 @@ namespace SoltaNor.Ext.Objects
 
 		private static void BuildGenericArgumentsList(StringBuilder sb, IEnumerable<Type> arguments)
 		{
-			// isFirst starts false and becomes true after the first item, so it really means "an
-			// item was already written". The separator goes only between items, for example
-			// "Dictionary<String, Int32>".
-			bool isFirst = false;
+			// The separator goes only between items, for example "Dictionary<String, Int32>".
+			bool needsSeparator = false;
 			foreach( Type arg in arguments )
 			{
-				if( isFirst )
+				if( needsSeparator )
 					sb.Append(", ");
 				else
-					isFirst = true;
+					needsSeparator = true;
 				sb.Append(GetTypeCaption(arg));
 			}
 		}
@@ -425,13 +423,13 @@ namespace SoltaNor.Ext.Objects
 
 		private static void CreateParameterList(StringBuilder sb, IEnumerable<ParameterInfo> parameters)
 		{
-			bool isFirst = false;
+			bool needsSeparator = false;
 			foreach( ParameterInfo parameter in parameters )
 			{
-				if( isFirst )
+				if( needsSeparator )
 					sb.Append(", ");
 				else
-					isFirst = true;
+					needsSeparator = true;
 				// Out parameters also have a by-ref type, so IsOut is tested first to print "out"
 				// instead of "ref".
 				if( parameter.IsOut ) sb.Append("out ");

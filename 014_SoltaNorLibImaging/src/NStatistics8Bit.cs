@@ -154,13 +154,13 @@ namespace SoltaNor.Lib.Imaging {
 				this.excess = ( excessBase / nCount ) / Math.Pow( varianceBase / nCount, 2 );
 
 				double obliquityBase = 0;
-				double stdDev = 1.0 / this.stdDev;
+				double invStdDev = 1.0 / this.stdDev;
 				for ( int i = 0 ; i < sourceWidth ; i++ )
 				{
 					for ( int j = 0 ; j < sourceHeight ; j++ )
 					{
 						double d = ssource[i, j] - this.mean;
-						obliquityBase += Math.Pow( d * stdDev, 3 );
+						obliquityBase += Math.Pow( d * invStdDev, 3 );
 					}
 				}
 

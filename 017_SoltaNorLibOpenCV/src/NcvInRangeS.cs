@@ -54,19 +54,17 @@ namespace SoltaNor.Lib.OpenCV {
     public override void Work(TokenSet ts) {
       TokenState tokenState = ts.MinTokenState;
       Emgu.CV.IImage image = ts[iP].GetValue<Emgu.CV.IImage>(null);
-      // Despite the names, thresh holds the lower bound and threshLow holds the upper bound, and
-      // they are passed to cvInRangeS in that order.
-      double thresh = ts[lowIP].GetValue<double>(LOW_DEF);
-      double threshLow = ts[highIP].GetValue<double>(HIGH_DEF);
+      double lower = ts[lowIP].GetValue<double>(LOW_DEF);
+      double upper = ts[highIP].GetValue<double>(HIGH_DEF);
       // Unlike the AddS and AndS nodes, this node also outputs NotSet when the combined token
       // state is NotSet, even if an image is present.
       if (tokenState != TokenState.NotSet && image != null) {
-        var l = new Emgu.CV.Structure.Gray(thresh);
-        var l2 = new Emgu.CV.Structure.Gray(threshLow);
+        var lowerScalar = new Emgu.CV.Structure.Gray(lower);
+        var upperScalar = new Emgu.CV.Structure.Gray(upper);
         // The result is an 8-bit mask of the input's size.
         Emgu.CV.IImage imgResult = new Emgu.CV.Image<Emgu.CV.Structure.Gray, byte>(image.Size.Width, image.Size.Height);
 
-        Emgu.CV.CvInvoke.cvInRangeS(image.Ptr, l.MCvScalar, l2.MCvScalar, imgResult.Ptr);
+        Emgu.CV.CvInvoke.cvInRangeS(image.Ptr, lowerScalar.MCvScalar, upperScalar.MCvScalar, imgResult.Ptr);
 
         oP.UpdateToken(imgResult, tokenState, ts.StreamOfSet, ts.IndexOfSet);
       } else {

@@ -392,10 +392,10 @@ namespace SoltaNor.Lib.Shell
             var state = TokenState.Valid;
             var argList = new List<de.torriren.shell.Argument>();
 
-            // wait is true when the trigger port allows working or the pipeline input carries a
+            // shouldRun is true when the trigger port allows working or the pipeline input carries a
             // new token; a trigger parameter with a new token can also set it below. Without any
             // of these the node returns before invoking anything.
-            var wait = (triggerIP.IsWorkingAllowed || inputIP.IsCurrentTokenNew);
+            var shouldRun = (triggerIP.IsWorkingAllowed || inputIP.IsCurrentTokenNew);
 
             foreach (var parameter in parameters)
             {
@@ -403,7 +403,7 @@ namespace SoltaNor.Lib.Shell
                     continue;
                 var port = parameter.InPort;
                 if (parameter.IsTrigger && port.IsCurrentTokenNew)
-                    wait = true;
+                    shouldRun = true;
                 var token = ts[port];
                 // Only a mandatory port with an Invalid token makes the whole set Invalid. A
                 // Default token lowers a Valid state to Default but never raises an Invalid one,
@@ -417,7 +417,7 @@ namespace SoltaNor.Lib.Shell
                 if (token.State > TokenState.Invalid)
                     argList.Add(new de.torriren.shell.Argument(port.Name, token.Value));
             }
-            if (!wait) return;
+            if (!shouldRun) return;
 
             if (state > TokenState.Invalid)
             {

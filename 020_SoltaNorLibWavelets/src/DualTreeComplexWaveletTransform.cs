@@ -174,15 +174,13 @@ namespace SoltaNor.Lib.Wavelets
                 // Apply H1 (Type A) columnwise
                 () => hihi = QShiftColumnFilterB(C2Q(high[2], high[3], high[8], high[9]), wavelet.G1B, wavelet.G1A));
 
-            float[,]? hi = null, lo = null;
+            float[,]? lo = null, hi = null;
             Parallel.Invoke(
                 // Apply H0 (Type A) rowwise
-                () => hi = QShiftRowFilterB(AddMatrix(lolo!, lohi!), wavelet.G0B, wavelet.G0A),
+                () => lo = QShiftRowFilterB(AddMatrix(lolo!, lohi!), wavelet.G0B, wavelet.G0A),
                 // Apply H1 (Type A) rowwise
-                () => lo = QShiftRowFilterB(AddMatrix(hilo!, hihi!), wavelet.G1B, wavelet.G1A));
-            // Here hi holds the G0 branch and lo the G1 branch; the names are swapped against the
-            // biorthogonal overload, but the sum is the same.
-            return AddMatrix(hi!, lo!);
+                () => hi = QShiftRowFilterB(AddMatrix(hilo!, hihi!), wavelet.G1B, wavelet.G1A));
+            return AddMatrix(lo!, hi!);
         }
 
         #endregion

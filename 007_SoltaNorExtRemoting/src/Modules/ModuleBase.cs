@@ -83,9 +83,7 @@ namespace SoltaNor.Ext.Remoting.Modules
             
             // The null-conditional carries a missing runtime through as a null graph instead of
             // throwing.
-            var gID = runtime?.GetGraph(ParseId("gID", parameters));
-            
-            return gID;
+            return runtime?.GetGraph(ParseId("gID", parameters));
         }
         
         protected NodeViewModel GetNodeView(dynamic parameters) 
@@ -93,9 +91,7 @@ namespace SoltaNor.Ext.Remoting.Modules
             GraphViewModel graph = GetGraphView(parameters);
             
             // A null graph from an unknown runtime or graph id likewise becomes a null node.
-            var nID = graph?.GetNode(ParseId("nID", parameters));
-            
-            return nID;
+            return graph?.GetNode(ParseId("nID", parameters));
         }
 
         /// <summary>

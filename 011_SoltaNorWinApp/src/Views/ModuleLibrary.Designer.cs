@@ -26,7 +26,7 @@ namespace SoltaNor.WinApp.Views {
             this.splitter = new System.Windows.Forms.Splitter();
             this.toolStrip = new System.Windows.Forms.ToolStrip();
             System.Windows.Forms.ToolStripButton tsbCollappsed = new System.Windows.Forms.ToolStripButton();
-            System.Windows.Forms.ToolStripButton tslbtnCollappsed = new System.Windows.Forms.ToolStripButton();
+            System.Windows.Forms.ToolStripButton tsbExpanded = new System.Windows.Forms.ToolStripButton();
             this.toolStrip.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -38,13 +38,13 @@ namespace SoltaNor.WinApp.Views {
             tsbCollappsed.Name = "tsbCollappsed";
             tsbCollappsed.Click += new System.EventHandler(this.tsbCollappsed_Click);
             //
-            // tslbtnCollappsed
+            // tsbExpanded
             //
-            resources.ApplyResources(tslbtnCollappsed, "tsbExpanded");
-            tslbtnCollappsed.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tslbtnCollappsed.Image = global::SoltaNor.WinApp.Properties.Resources.img_Expanded;
-            tslbtnCollappsed.Name = "tsbExpanded";
-            tslbtnCollappsed.Click += new System.EventHandler(this.tsbExpanded_Click);
+            resources.ApplyResources(tsbExpanded, "tsbExpanded");
+            tsbExpanded.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+            tsbExpanded.Image = global::SoltaNor.WinApp.Properties.Resources.img_Expanded;
+            tsbExpanded.Name = "tsbExpanded";
+            tsbExpanded.Click += new System.EventHandler(this.tsbExpanded_Click);
             // 
             // treeView
             // 
@@ -85,7 +85,7 @@ namespace SoltaNor.WinApp.Views {
             this.toolStrip.GripStyle = System.Windows.Forms.ToolStripGripStyle.Hidden;
             this.toolStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             tsbCollappsed,
-            tslbtnCollappsed});
+            tsbExpanded});
             this.toolStrip.Name = "toolStrip";
             this.toolTip.SetToolTip(this.toolStrip, resources.GetString("toolStrip.ToolTip"));
             // 
