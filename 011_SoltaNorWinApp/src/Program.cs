@@ -17,7 +17,7 @@ namespace SoltaNor.WinApp
         static int Main(string[] args)
         {
             // Set only by the catch, so the exit code is 1 exactly when startup or the run threw.
-            bool excOccourd = false;
+            bool exceptionOccurred = false;
             try
             {
                 Application.EnableVisualStyles();
@@ -30,20 +30,20 @@ namespace SoltaNor.WinApp
             catch (Exception exc)
             {
                 MessageBox.Show(Properties.Resources.Program_GlobalExc_Part1 + exc + Properties.Resources.Program_GlobalExc_Part2, Properties.Resources.Program_GloablExc_Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                excOccourd = true;
+                exceptionOccurred = true;
             }
             finally
             {
                 // The message bus is disposed on both paths, before any forced exit.
                 MessageBus.DefaultInstance.Dispose();
             }
-            if (excOccourd)
+            if (exceptionOccurred)
             {
                 // Environment.Exit ends the process even if foreground threads are still running
                 // after a failure; returning alone might not.
                 Environment.Exit(1);
             }
-            return excOccourd ? 1 : 0;
+            return exceptionOccurred ? 1 : 0;
         }
     }
 

@@ -5,17 +5,17 @@ namespace SoltaNor.Lib.NChannel
 {
     class CompatibilityTools
     {
-        private static bool IsSerialzable(Type t)
+        private static bool IsSerializable(Type t)
         {
             // An array is judged by its element type, recursing through nested arrays. For
             // example, int[][] passes because int is Serializable.
-            if (t.IsArray) return IsSerialzable(t.GetElementType());
+            if (t.IsArray) return IsSerializable(t.GetElementType());
             return t.GetCustomAttributes(typeof(SerializableAttribute), false).Length > 0;
         }
 
         public static bool OutPortSerializableCompatibilityChecker(OutPort oP, out Type result)
         {
-            if (oP.SupportedType != null && IsSerialzable(oP.SupportedType))
+            if (oP.SupportedType != null && IsSerializable(oP.SupportedType))
             {
                 result = oP.SupportedType;
                 return true;

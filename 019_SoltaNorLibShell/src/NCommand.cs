@@ -289,7 +289,7 @@ namespace SoltaNor.Lib.Shell
         {
             // Existing parameter ports are disconnected and disposed before the list is rebuilt,
             // so a new command never keeps stale ports.
-            ClearParamters();
+            ClearParameters();
             if (CommandInfo == null)
                 return;
 
@@ -339,7 +339,7 @@ namespace SoltaNor.Lib.Shell
             RefreshPortVisualizations();
         }
 
-        private void ClearParamters()
+        private void ClearParameters()
         {
             foreach (var parameter in parameters)
             {

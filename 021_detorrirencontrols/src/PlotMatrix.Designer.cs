@@ -304,8 +304,8 @@ namespace de.torriren.controls
             if (AutofitHistogramCrop > 0)
             {
                 var crop = pixelCount/AutofitHistogramCrop;
-                var binTollerance = (int) (pixelCount/5000);
-                var autoLimits = DataHelper.FindLimits(crop, crop, binTollerance, histogram.Histogram);
+                var binTolerance = (int) (pixelCount/5000);
+                var autoLimits = DataHelper.FindLimits(crop, crop, binTolerance, histogram.Histogram);
                 AutoLimits = new Limits(
                     autoLimits.Low / histogram.Histogram.Length,
                     autoLimits.High / histogram.Histogram.Length);

@@ -110,7 +110,7 @@ namespace SoltaNor.Core
             {
                 foreach (string probePath in assemblyProbePaths)
                 {
-                    Assembly a = TryBindSateliteAssembly(probePath, an);
+                    Assembly a = TryBindSatelliteAssembly(probePath, an);
                     if (a != null) return a;
                 }
             }
@@ -163,7 +163,7 @@ namespace SoltaNor.Core
         /// Looks in the full culture folder first, then in the parent culture folder. For "de-CH"
         /// that is probe\de-CH, then probe\de.
         /// </summary>
-        private Assembly TryBindSateliteAssembly(string probePath, AssemblyName an)
+        private Assembly TryBindSatelliteAssembly(string probePath, AssemblyName an)
         {
             CultureInfo culture = an.CultureInfo;
 

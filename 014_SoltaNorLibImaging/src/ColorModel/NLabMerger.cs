@@ -43,15 +43,15 @@ namespace SoltaNor.Lib.Imaging.ColorModel
 
         public override void Work(TokenSet ts)
         {
-            var TOKens = new List<Token>();
+            var tokens = new List<Token>();
             var exclude = new List<string>();
             foreach (InPort colorIP in colorIPs)
             {
-                Token T = ts[colorIP];
-                TOKens.Add(T);
+                Token token = ts[colorIP];
+                tokens.Add(token);
                 // Not-set channels are excluded so they do not pull down the state of the merged
                 // token.
-                if (T.State == TokenState.NotSet) exclude.Add(colorIP.Name);
+                if (token.State == TokenState.NotSet) exclude.Add(colorIP.Name);
             }
 
             ts.ExcludeFromMinMaxCalculation(exclude.ToArray());
@@ -63,7 +63,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
             bool b = true;
             for (int i = 0; i < colorIPs.Length; i++)
             {
-                channels[i] = TOKens[i].GetValue<Matrix<float>>(null);
+                channels[i] = tokens[i].GetValue<Matrix<float>>(null);
                 if (channels[i] != null) b = false; // b == true - do not handle empty tokens!
             }
 

@@ -40,14 +40,14 @@ namespace SoltaNor.Lib.Imaging.ColorModel
 
             // The output type follows the type arriving on the Y port: byte gives RGBImage, ushort
             // gives RGBImage16 and float gives RGBImage32.
-            var mapp = new MappingOutPortDataTypeProvider(colorIPs[0], new System.Collections.Generic.Dictionary<Type, Type>
+            var rgbTypeProvider = new MappingOutPortDataTypeProvider(colorIPs[0], new System.Collections.Generic.Dictionary<Type, Type>
             {
                 {typeof(Matrix<byte>), typeof(RGBImage)}, 
                 {typeof(Matrix<ushort>), typeof(RGBImage16)}, 
                 {typeof(Matrix<float>), typeof(RGBImage32)}
             });
 
-            rgbOP = new OutPort(this, "RGB", mapp);
+            rgbOP = new OutPort(this, "RGB", rgbTypeProvider);
 
             // Starts without synchronization, but the user may switch the mode.
             IsSynchronizationModeChangeable = true;
@@ -78,7 +78,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
         /// </summary>
         public override void Work(TokenSet ts)
         {
-            var ktoks = (from cIP in colorIPs
+            var channelTokens = (from cIP in colorIPs
                       select ts[cIP]).ToArray();
 
             // Set notset as exception, while calculating min, max tokenstate.
@@ -117,7 +117,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
                 var noVValues = true;
                 for (int i = 0; i < colorIPs.Length; i++)
                 {
-                    channels[i] = ktoks[i].GetValue<Matrix<byte>>();
+                    channels[i] = channelTokens[i].GetValue<Matrix<byte>>();
                     if (channels[i] != null)
                         noVValues = false;
                 }
@@ -142,7 +142,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
                 var noVValues = true;
                 for (int i = 0; i < colorIPs.Length; i++)
                 {
-                    channels[i] = ktoks[i].GetValue<Matrix<ushort>>();
+                    channels[i] = channelTokens[i].GetValue<Matrix<ushort>>();
                     if (channels[i] != null)
                         noVValues = false;
                 }
@@ -165,7 +165,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
                 var noVValues = true;
                 for (int i = 0; i < colorIPs.Length; i++)
                 {
-                    channels[i] = ktoks[i].GetValue<Matrix<float>>();
+                    channels[i] = channelTokens[i].GetValue<Matrix<float>>();
                     if (channels[i] != null)
                         noVValues = false;
                 }

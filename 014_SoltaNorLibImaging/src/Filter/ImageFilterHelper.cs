@@ -17,7 +17,7 @@ namespace SoltaNor.Lib.Imaging.Filter
     {
         private static readonly HashSet<Type> types8Bit
             = new HashSet<Type>() { typeof(Matrix<byte>), typeof(RGBImage), typeof(ARGBImage) };
-        private static readonly HashSet<Type> tyes16Bit
+        private static readonly HashSet<Type> types16Bit
             = new HashSet<Type>() { typeof(Matrix<ushort>), typeof(RGBImage16), typeof(ARGBImage16) };
         private static readonly HashSet<Type> types32Bit
             = new HashSet<Type>() { typeof(Matrix<float>), typeof(RGBImage32), typeof(ARGBImage32), typeof(XYZImage32), typeof(LabImage32) };
@@ -37,7 +37,7 @@ namespace SoltaNor.Lib.Imaging.Filter
                 if (Filter8Bit != null)
                     types.UnionWith(types8Bit);
                 if (Filter16Bit != null)
-                    types.UnionWith(tyes16Bit);
+                    types.UnionWith(types16Bit);
                 if (Filter32Bit != null)
                     types.UnionWith(types32Bit);
                 return types.ToArray<Type>();

@@ -29,7 +29,7 @@ namespace SoltaNor.Lib.Imaging.Operators
                 if (Operator8Bit != null)
                     res.UnionWith(types8Bit);
                 if (Operator16Bit != null)
-                    res.UnionWith(tyes16Bit);
+                    res.UnionWith(types16Bit);
                 if (Operator32Bit != null)
                     res.UnionWith(types32Bit);
                 return res.ToArray();
@@ -204,7 +204,7 @@ namespace SoltaNor.Lib.Imaging.Operators
             typeof(RGBImage),
             typeof(Matrix<byte>),
         };
-        static readonly HashSet<Type> tyes16Bit = new HashSet<Type>()
+        static readonly HashSet<Type> types16Bit = new HashSet<Type>()
         {
             typeof(ARGBImage16),
             typeof(RGBImage16),

@@ -110,7 +110,7 @@ namespace SoltaNor.Lib.Imaging.Segmentation {
                             // Tile corners and sizes are truncated to whole pixels. With dx ≈
                             // 33.3, tiles start at 0, 33 and 66, each 33 wide. Column 99 then
                             // belongs to no histogram but still takes the last tile's value.
-                            tVals[i, j] = CalcTreshholdFor(inData, new Rectangle((int)(j * dx), (int)(i * dy), (int)dx, (int)dy));
+                            tVals[i, j] = CalcThresholdFor(inData, new Rectangle((int)(j * dx), (int)(i * dy), (int)dx, (int)dy));
                         }
                     }
 
@@ -134,7 +134,7 @@ namespace SoltaNor.Lib.Imaging.Segmentation {
             }
         }
 
-        private byte CalcTreshholdFor(byte[,] src, Rectangle r) {
+        private byte CalcThresholdFor(byte[,] src, Rectangle r) {
             int[] histogramm = CalcHistogramm(src, r);
             // Bins at or below the emptiest bin's count plus 1% of the tile area count as valleys.
             // A 25×25 tile allows 625/100 = 6 extra.
