@@ -256,8 +256,7 @@ namespace SoltaNor.Ext.Visual
 			{
 				if(NodeVisualization.GetFrom(node).IsMouseInside(x, y, true))
 				{
-					IPort port = NodeVisualization.GetFrom(node).GetPortByMouse(x, y);
-					return port;
+					return NodeVisualization.GetFrom(node).GetPortByMouse(x, y);
 				}
 			}
 
@@ -417,7 +416,7 @@ namespace SoltaNor.Ext.Visual
 				secondarySelectedNodes.AddRange(newSelection);
 
 				selectedNode = null;
-				SelectedNode = (INode)secondarySelectedNodes[0];
+				SelectedNode = secondarySelectedNodes[0];
 			}
 		}
 

@@ -321,8 +321,7 @@ namespace SoltaNor.Ext.Visual
         {
 			if (currentBG != null)
 			{
-				Graphics g1 = currentBG.Graphics;
-				return g1;
+				return currentBG.Graphics;
 			}
 			else
 			{

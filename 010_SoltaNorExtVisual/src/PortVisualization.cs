@@ -838,8 +838,7 @@ namespace SoltaNor.Ext.Visual
 				{
 					// Non-InPorts get a fresh empty list, so callers can enumerate without
 					// checking the port kind.
-					IList<Pin> list = new List<Pin>();
-					return list;
+					return new List<Pin>();
 				}
 				// The read-only wrapper keeps callers from editing the list. AddPin and RemovePin
 				// do mark the graph dirty.

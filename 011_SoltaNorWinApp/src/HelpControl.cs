@@ -470,8 +470,7 @@ namespace SoltaNor.WinApp {
             string group = nodeType.Namespace;
             string nodeName = nodeType.Name;
             // Yields nodes/<assembly name>/<namespace>/<type name>.xml.
-            string relativeHelpPath = Path.Combine(NODES_FOLDER, library, group, nodeName + ".xml");
-            return relativeHelpPath;
+            return Path.Combine(NODES_FOLDER, library, group, nodeName + ".xml");
         }
 
         public float Zoom {

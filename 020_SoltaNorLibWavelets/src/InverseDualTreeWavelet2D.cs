@@ -113,9 +113,7 @@ namespace SoltaNor.Lib.Wavelets
             var hightmp = high.Select(h => (float[,])h)
                 .ToArray();
 
-            var ret = (Matrix<float>)DualTreeComplexWaveletTransform.Reconstruct2(wavelet, lowtmp, hightmp);
-
-            return ret;
+            return (Matrix<float>)DualTreeComplexWaveletTransform.Reconstruct2(wavelet, lowtmp, hightmp);
         }
     }
 }

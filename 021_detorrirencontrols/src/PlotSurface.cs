@@ -328,8 +328,8 @@ namespace de.torriren.controls
             
             blockLimitScrollbars = true;
             // Weise die Limits zu
-            float low = ((float)limits.Low) / this.histogram.Histogram.Length;
-            float high = ((float)limits.High) / this.histogram.Histogram.Length;
+            float low = limits.Low / this.histogram.Histogram.Length;
+            float high = limits.High / this.histogram.Histogram.Length;
             tbLowLimit.Value = (int)(low * (tbLowLimit.Maximum - tbLowLimit.Minimum)) + tbLowLimit.Minimum;
             tbHighLimit.Value = (int)(high * (tbHighLimit.Maximum - tbHighLimit.Minimum)) + tbHighLimit.Minimum;
             // The graph gets the exact fraction, not the value rounded to the trackbar steps.

@@ -488,7 +488,7 @@ namespace SoltaNor.Core
       // Duplication goes through the persistence form, so only state written by OnStore, and not
       // the NonSerialized runtime flags, reaches the copy.
       var sn = new SerializedNode(this);
-      return (INode) sn.Instantiate(parent, false);
+      return sn.Instantiate(parent, false);
     }
 
     /// <summary>

@@ -121,7 +121,7 @@ namespace SoltaNor.WinApp.Views
 			HideOnClose = true;
 
 			this.Text = ext.Caption;
-			this.Icon = (Icon)ext.Icon;
+			this.Icon = ext.Icon;
 
 			// A control set before this port existed is attached right away.
 			if (ext.ViewPortControl != null)

@@ -77,7 +77,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
             // A branch runs only when the value's type equals the type the input port currently
             // supports. This keeps each output's matrix type equal to what the mapping provider
             // announced.
-            if (inputT.Value is ARGBImage && (Type) argbIP.SupportedDataType == typeof(ARGBImage)) {
+            if (inputT.Value is ARGBImage && argbIP.SupportedDataType == typeof(ARGBImage)) {
                 // ARGBImage -> ARGB
                 ARGBImage image = (ARGBImage) inputT.Value;
                 // Channel matrices are passed on as they are. The output order A, R, G, B follows
@@ -88,7 +88,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
                 colorOPs[3].UpdateToken(image.B, inTS, os, index);
                 return;
             }
-            if (inputT.Value is RGBImage && (Type) argbIP.SupportedDataType == typeof(RGBImage)) {
+            if (inputT.Value is RGBImage && argbIP.SupportedDataType == typeof(RGBImage)) {
                 // RGBImage -> 255RGB
                 RGBImage image = (RGBImage) inputT.Value;
                 // The synthesized alpha is opaque at every depth: 255 in 8-bit, 65535 in 16-bit
@@ -101,7 +101,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
                 colorOPs[3].UpdateToken(image.B, inTS, os, index);
                 return;
             }
-            if (inputT.Value is ARGBImage16 && (Type) argbIP.SupportedDataType == typeof(ARGBImage16)) {
+            if (inputT.Value is ARGBImage16 && argbIP.SupportedDataType == typeof(ARGBImage16)) {
                 // ARGBImage -> ARGB
                 ARGBImage16 image = (ARGBImage16) inputT.Value;
                 colorOPs[0].UpdateToken(image.A, inTS, os, index);
@@ -110,7 +110,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
                 colorOPs[3].UpdateToken(image.B, inTS, os, index);
                 return;
             }
-            if (inputT.Value is RGBImage16 && (Type) argbIP.SupportedDataType == typeof(RGBImage16)) {
+            if (inputT.Value is RGBImage16 && argbIP.SupportedDataType == typeof(RGBImage16)) {
                 // RGBImage -> 255RGB
                 RGBImage16 image = (RGBImage16) inputT.Value;
                 Matrix<ushort> alpha = new Matrix<ushort>(image.G.Width, image.R.Height, (ushort) 65535);
@@ -122,7 +122,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
                 return;
             }
 
-            if (inputT.Value is ARGBImage32 && (Type) argbIP.SupportedDataType == typeof(ARGBImage32)) {
+            if (inputT.Value is ARGBImage32 && argbIP.SupportedDataType == typeof(ARGBImage32)) {
                 // ARGBImage -> ARGB
                 ARGBImage32 image = (ARGBImage32) inputT.Value;
                 colorOPs[0].UpdateToken(image.A, inTS, os, index);
@@ -131,7 +131,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel {
                 colorOPs[3].UpdateToken(image.B, inTS, os, index);
                 return;
             }
-            if (inputT.Value is RGBImage32 && (Type) argbIP.SupportedDataType == typeof(RGBImage32)) {
+            if (inputT.Value is RGBImage32 && argbIP.SupportedDataType == typeof(RGBImage32)) {
                 // RGBImage -> 255RGB
                 RGBImage32 image = (RGBImage32) inputT.Value;
                 Matrix<float> alpha = new Matrix<float>(image.G.Width, image.R.Height, 1f);
