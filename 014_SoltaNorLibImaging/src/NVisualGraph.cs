@@ -192,7 +192,7 @@ namespace SoltaNor.Lib.Imaging {
 
 					gw.DrawLine( foreForDrawing, 0, visualHeight, length + LEFT_DISTANCE + RIGHT_DISTANCE, visualHeight );
 					// Vertical axis one pixel left of the first data column at LEFT_DISTANCE.
-					gw.DrawLine( foreForDrawing, 49, 0, 49, visualHeight + BOTTOM_DISTANCE );
+					gw.DrawLine( foreForDrawing, LEFT_DISTANCE - 1, 0, LEFT_DISTANCE - 1, visualHeight + BOTTOM_DISTANCE );
 					gw.DrawLine( foreForDrawing, LEFT_DISTANCE + length, 0, LEFT_DISTANCE + length, visualHeight + BOTTOM_DISTANCE );
 
 					gw.Dispose();
@@ -213,7 +213,7 @@ namespace SoltaNor.Lib.Imaging {
 				g.InterpolationMode = BasicDrawing.InterpolationMode.HighQualityBicubic;
 				// The source rectangle crops the margins, so the preview shows only the plot area
 				// scaled to fit, without labels or axes.
-				g.DrawImage( this.bmp, area, new BasicGraphic.RectangleF( 50, 0, this.bmp.Width - LEFT_DISTANCE -RIGHT_DISTANCE, this.bmp.Height - BOTTOM_DISTANCE ), BasicGraphic.GraphicsUnit.Pixel );
+				g.DrawImage( this.bmp, area, new BasicGraphic.RectangleF( LEFT_DISTANCE, 0, this.bmp.Width - LEFT_DISTANCE -RIGHT_DISTANCE, this.bmp.Height - BOTTOM_DISTANCE ), BasicGraphic.GraphicsUnit.Pixel );
 			} else {
 				// No bitmap yet, so a red cross fills the area.
 				BasicGraphic.Pen errorPen = new BasicGraphic.Pen( BasicGraphic.Color.Red, 1 );

@@ -55,7 +55,7 @@ namespace de.torriren.controls
         }
 
         public FadeColorSource()
-            : this(1024)
+            : this(DEF_PALETTE_SIZE)
         { }
 
         #endregion

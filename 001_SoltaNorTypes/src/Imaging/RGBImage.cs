@@ -21,7 +21,7 @@ namespace SoltaNor.Types.Imaging
 		/// </summary>
 		public const float COLOR_VALUE_FACTOR = 255.0f;
 
-		public const float INV_COLOR_VALUE_FACTOR = 1.0f / 255.0f;
+		public const float INV_COLOR_VALUE_FACTOR = 1.0f / COLOR_VALUE_FACTOR;
 
         /// <summary>
 		/// Erstellt ein leeres RGB-Bild.

@@ -259,7 +259,7 @@ namespace SoltaNor.WinApp.Views {
                 // Any version other than 2.1 is shown in the name, including 0 when the attribute
                 // is missing or unparsable. For example, a module stored as version 2.0 is listed
                 // as "Blur (ver. 2.0)".
-                if (this.Version != 2.1f)
+                if (this.Version != SoltaNor.Core.XmlGraphStorage.FORMAT_VERSION)
                     Name += string.Format(" (ver. {0:0.0})", this.Version);
             }
 

@@ -97,7 +97,7 @@ namespace SoltaNor.Lib.Imaging.IO
             // Math.Max(64, 112) is always 112. PaintCustomArea centres the 64-pixel thumbnail in
             // this width.
             nVis.ClientWidth = Math.Max(CLIENT_SIZE, 112);
-            nVis.ClientHeight = 64;
+            nVis.ClientHeight = CLIENT_SIZE;
 
             fileIP.AttachExtension(new PortVisualization(PortOrientation.LEFT, 0));
 
