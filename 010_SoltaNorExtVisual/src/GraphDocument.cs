@@ -825,8 +825,8 @@ namespace SoltaNor.Ext.Visual
 
 		public virtual void Dispose()
 		{
-			// Dispose can be reached from the graph's Disposing event, the finalizer and direct
-			// calls; the flag makes it run only once.
+			// Dispose can be reached from the graph's Disposing event and direct calls; the flag
+			// makes it run only once.
 			if(disposed) return;
 			disposed = true;
 

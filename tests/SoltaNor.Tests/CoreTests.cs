@@ -12,7 +12,7 @@ using Xunit;
 namespace SoltaNor.Tests
 {
     /// <summary>
-    /// Issue 2: the core saves and restores graphs, runs them, keeps settings and refuses graph
+    /// The core saves and restores graphs, runs them, keeps settings and refuses graph
     /// files it cannot load.
     /// </summary>
     [Collection("core-console")]

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace SoltaNor.Tests
 {
-    // Editor tools of 011 (issue 15): test bench, templates, cockpit controls.
+    // Editor tools of 011: test bench, templates, cockpit controls.
     // The control tests create WinForms controls and need DISPLAY (Xvfb).
     public class EditorToolsTests
     {

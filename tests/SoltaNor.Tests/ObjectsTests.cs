@@ -16,7 +16,7 @@ using Xunit;
 namespace SoltaNor.Tests
 {
     /// <summary>
-    /// Issue 10: the CLR object nodes of 016 on their library 006.
+    /// The CLR object nodes of 016 on their library 006.
     /// </summary>
     public class ObjectsTests
     {

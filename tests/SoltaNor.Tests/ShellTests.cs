@@ -12,7 +12,7 @@ using Xunit;
 namespace SoltaNor.Tests
 {
     /// <summary>
-    /// Issue 12: provider paths, and the NCommand node and its panel without a PowerShell engine.
+    /// Provider paths, and the NCommand node and its panel without a PowerShell engine.
     /// </summary>
     public class ShellTests
     {

@@ -147,7 +147,7 @@ namespace SoltaNor.WinApp.PropertyWrapper
         /// </summary>
         public void Dispose()
         {
-            // Repeat calls, including the one from the finalizer, do nothing.
+            // Repeat calls do nothing.
             if (disposed)
                 return;
             disposed = true;
