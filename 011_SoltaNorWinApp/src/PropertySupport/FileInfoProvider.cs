@@ -1,140 +1,133 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using System.Windows.Forms;
+using System.Globalization;
 using System.Drawing.Design;
+using System.Windows.Forms;
 
 namespace SoltaNor.WinApp.PropertySupport
 {
     /// <summary>
-    /// Supplies a converter and an open-file editor for FileInfo properties in the property grid.
+    /// Registered for FileInfo so a property grid can show FileInfo values as a path string and
+    /// edit them through a save dialog.
     /// </summary>
-    class FileInfoProvider : TypeDescriptionProvider
+    internal class FileInfoProvider : TypeDescriptionProvider
     {
-        /// <summary>
-        /// One descriptor is shared by all FileInfo instances, because it holds no per-instance
-        /// state.
-        /// </summary>
-        private static readonly Descriptor descriptor = new Descriptor();
-
-        public override ICustomTypeDescriptor GetTypeDescriptor(
-            Type objectType, object instance)
-        {            
-            if (objectType == typeof(FileInfo))
-            {
-                return descriptor;
-            }
-            return base.GetTypeDescriptor(objectType, instance); 
-        }
-
-        internal class Descriptor : System.ComponentModel.CustomTypeDescriptor
+        internal class Descriptor : CustomTypeDescriptor
         {
-            private static readonly Converter converter = new Converter();
-
             /// <summary>
-            /// The shared editor keeps one OpenFileDialog, so the previous file name persists
-            /// between edits.
+            /// One converter and one editor are shared by every FileInfo property, so the editor's
+            /// dialog keeps its last state between edits.
             /// </summary>
+            private static readonly Converter converter = new Converter();
             private static readonly Editor editor = new Editor();
 
             public override TypeConverter GetConverter()
             {
                 return converter;
-            }
+            } 
 
-            public override object GetEditor(Type editorBaseType)
+            public override Object GetEditor(Type editorBaseType)
             {
-                // Only UITypeEditor requests get the file editor; others use the default.
-                if (editorBaseType == typeof(UITypeEditor)) 
+                // Only the drop-down or modal editor request gets the file dialog; other editor
+                // kinds fall back to the default lookup.
+                if (editorBaseType == typeof(UITypeEditor))
                 {
                     return editor;
                 }
                 return base.GetEditor(editorBaseType);
             }
-
         }
 
+        /// <summary>
+        /// Uses a save dialog so that a file which does not exist yet can be picked; the checks and
+        /// the overwrite prompt are off for the same reason.
+        /// </summary>
         internal class Editor : UITypeEditor
         {
-            private readonly OpenFileDialog openFileDialog;
-
+            private readonly SaveFileDialog sfd;
             public Editor()
             {
-                openFileDialog = new OpenFileDialog();
+                sfd = new SaveFileDialog();
+                sfd.Title = "Datei wählen...";
+                sfd.CheckFileExists = false;
+                sfd.CheckPathExists = false;
+                sfd.OverwritePrompt = false;
             }
-
-            public override UITypeEditorEditStyle GetEditStyle(
-                ITypeDescriptorContext context)
+            public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
             {
-                return UITypeEditorEditStyle.Modal; 
+                return UITypeEditorEditStyle.Modal;
             }
-
-            public override System.Object EditValue(
-                ITypeDescriptorContext context,
-                IServiceProvider provider,
-                Object value)
+            public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
             {
-                FileInfo info = value as FileInfo; 
-                // A null value leaves the dialog's previous file name in place.
-                if (info != null)
+                // Any value that is not a FileInfo, null included, leaves the dialog's start
+                // folder as it was.
+                FileInfo fi = value as FileInfo;
+                if (fi != null)
                 {
-                    openFileDialog.FileName = info.FullName; 
+                    sfd.InitialDirectory = fi.Directory.FullName;
                 }
-                Stream s; 
-                // The chosen file is opened once and closed at once, so it has to be readable
-                // before it is accepted; failing or cancelling keeps the old value.
-                if (openFileDialog.ShowDialog() == DialogResult.OK
-                    && (s = openFileDialog.OpenFile()) != null)
+                if (sfd.ShowDialog() == DialogResult.OK)
                 {
-                    s.Close(); 
-                    return new FileInfo(openFileDialog.FileName); 
+                    return new FileInfo(sfd.FileName);
                 }
-                return value; 
+                // On cancel the old value is returned unchanged, so the property is not reset.
+                return value;
             }
         }
 
         internal class Converter : TypeConverter
         {
-            public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+            public override Boolean CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
             {
-                if (sourceType == typeof(string))
+                if (sourceType == typeof(String))
                 {
-                    return true; 
+                    return true;
                 }
-                return base.CanConvertFrom(context, sourceType); 
+                return base.CanConvertFrom(context, sourceType);
             }
 
-            public override object ConvertFrom(ITypeDescriptorContext context,
-                System.Globalization.CultureInfo culture, object value)
+            public override Object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, Object value)
             {
-                if (value is string)
+                if (value is String)
                 {
-                    string str = (string)value;
-                    // An empty string maps to null, so clearing the text clears the property.
-                    if (str != null && str.Length > 0)
+                    String path = (String)value;
+                    // An empty path converts to null rather than to a FileInfo, which would throw
+                    // on an empty string.
+                    if (path.Length > 0)
                     {
-                        return new FileInfo(str);
+                        return new FileInfo(path);
                     }
-                    else
-                    {
-                        return null; 
-                    }
+                    return null;
                 }
-                return base.ConvertFrom(context, culture, value); 
+                return base.ConvertFrom(context, culture, value);
             }
 
-            public override object ConvertTo(ITypeDescriptorContext context,
-                System.Globalization.CultureInfo culture, object value, Type destinationType)
+            public override Object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, Object value, Type destinationType)
             {
-                // A FileInfo is shown as its absolute path, even when it was built from a relative
-                // string.
+                // Any FileInfo becomes its full path whatever the destination type; other values
+                // go to the base converter.
                 if (value is FileInfo)
                 {
-                    return ((FileInfo)value).FullName; 
+                    return ((FileInfo)value).FullName;
                 }
-                return base.ConvertTo(context, culture, value, destinationType); 
+                return base.ConvertTo(context, culture, value, destinationType);
             }
+        }
 
+        private static readonly Descriptor descriptor = new Descriptor();
+
+        /// <summary>
+        /// Only the exact FileInfo type is customised; every other type keeps the default
+        /// description.
+        /// </summary>
+        public override ICustomTypeDescriptor GetTypeDescriptor(Type objectType, Object instance)
+        {
+            if (objectType == typeof(FileInfo))
+            {
+                return descriptor;
+            }
+            return base.GetTypeDescriptor(objectType, instance);
         }
     }
 }
