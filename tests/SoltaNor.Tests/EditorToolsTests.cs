@@ -21,7 +21,7 @@ namespace SoltaNor.Tests
         private static string RepoPath()
         {
             var d = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(EditorToolsTests).Assembly.CodeBase).LocalPath));
-            while (!Directory.Exists(Path.Combine(d.FullName, "011_SoltaNorWinApp"))) d = d.Parent;
+            while (!Directory.Exists(Path.Combine(d.FullName, "SoltaNor.WinApp"))) d = d.Parent;
             return d.FullName;
         }
 
