@@ -159,9 +159,6 @@ namespace SoltaNor.Lib.Imaging.ColorModel
         h = Math.Max(h, channel.Height);
       }
     }
-    /// <summary>Value of d at (x, y), or def when the channel is absent or smaller than (x, y).</summary>
-    private static T At<T>(bool ok, T[,] d, int x, int y, T def) =>
-      ok && x < d.GetLength(0) && y < d.GetLength(1) ? d[x, y] : def;
     #endregion overrides
 
     /// <summary>
@@ -190,7 +187,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
       Parallel.For(0, w, x =>
       {
         for (var y = 0; y < h; y++)
-          ToRgb(At(okH, sD[0], x, y, (byte) 0), At(okS, sD[1], x, y, (byte) 0), At(okB, sD[2], x, y, (byte) 0x7F),
+          ToRgb(ColorTools.ChannelValue(okH, sD[0], x, y, (byte) 0), ColorTools.ChannelValue(okS, sD[1], x, y, (byte) 0), ColorTools.ChannelValue(okB, sD[2], x, y, (byte) 0x7F),
                           out rD[0][x, y], out rD[1][x, y], out rD[2][x, y]);
       });
 
@@ -288,7 +285,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
       Parallel.For(0, w, x =>
       {
         for (var y = 0; y < h; y++)
-          ToRgb(At(okH, sD[0], x, y, (ushort) 0), At(okS, sD[1], x, y, (ushort) 0), At(okB, sD[2], x, y, (ushort) 0x7FFF),
+          ToRgb(ColorTools.ChannelValue(okH, sD[0], x, y, (ushort) 0), ColorTools.ChannelValue(okS, sD[1], x, y, (ushort) 0), ColorTools.ChannelValue(okB, sD[2], x, y, (ushort) 0x7FFF),
                           out rD[0][x, y], out rD[1][x, y], out rD[2][x, y]);
       });
 
@@ -381,7 +378,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
       Parallel.For(0, w, x =>
       {
         for (var y = 0; y < h; y++)
-          ToRgb(At(okH, sD[0], x, y, 0f), At(okS, sD[1], x, y, 0f), At(okB, sD[2], x, y, 0.5f),
+          ToRgb(ColorTools.ChannelValue(okH, sD[0], x, y, 0f), ColorTools.ChannelValue(okS, sD[1], x, y, 0f), ColorTools.ChannelValue(okB, sD[2], x, y, 0.5f),
                           out rD[0][x, y], out rD[1][x, y], out rD[2][x, y]);
       });
 

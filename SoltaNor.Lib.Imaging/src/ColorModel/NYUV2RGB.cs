@@ -232,16 +232,11 @@ namespace SoltaNor.Lib.Imaging.ColorModel
                 {
                     // A missing channel reads as Byte.MaxValue / 2 = 127 by integer division.
                     // ToRgb turns that into chroma 127/255 - 0.5 ≈ -0.002, close to neutral.
-                    ToRgb(okY ? ValueAt(vY, x, y, (byte)(Byte.MaxValue / 2)) : (byte)(Byte.MaxValue / 2), okU ? ValueAt(vU, x, y, (byte)(Byte.MaxValue / 2)) : (byte)(Byte.MaxValue / 2), okV ? ValueAt(vV, x, y, (byte)(Byte.MaxValue / 2)) : (byte)(Byte.MaxValue / 2), out mR[x, y], out mG[x, y], out mB[x, y]);
+                    ToRgb(ColorTools.ChannelValue(okY, vY, x, y, (byte)(Byte.MaxValue / 2)), ColorTools.ChannelValue(okU, vU, x, y, (byte)(Byte.MaxValue / 2)), ColorTools.ChannelValue(okV, vV, x, y, (byte)(Byte.MaxValue / 2)), out mR[x, y], out mG[x, y], out mB[x, y]);
                 }
             });
 
             return new RGBImage(rgbChannels[0], rgbChannels[1], rgbChannels[2]);
-        }
-
-        private static T ValueAt<T>(T[,] values, int x, int y, T fallback)
-        {
-            return x < values.GetLength(0) && y < values.GetLength(1) ? values[x, y] : fallback;
         }
 
         /// <summary>
@@ -289,7 +284,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
             {
                 for (int y = 0; y < h; y++)
                 {
-                    ToRgb(okY ? ValueAt(vY, x, y, (ushort)(UInt16.MaxValue / 2)) : (ushort)(UInt16.MaxValue / 2), okU ? ValueAt(vU, x, y, (ushort)(UInt16.MaxValue / 2)) : (ushort)(UInt16.MaxValue / 2), okV ? ValueAt(vV, x, y, (ushort)(UInt16.MaxValue / 2)) : (ushort)(UInt16.MaxValue / 2), out mR[x, y], out mG[x, y], out mB[x, y]);
+                    ToRgb(ColorTools.ChannelValue(okY, vY, x, y, (ushort)(UInt16.MaxValue / 2)), ColorTools.ChannelValue(okU, vU, x, y, (ushort)(UInt16.MaxValue / 2)), ColorTools.ChannelValue(okV, vV, x, y, (ushort)(UInt16.MaxValue / 2)), out mR[x, y], out mG[x, y], out mB[x, y]);
                 }
             });
 
@@ -340,7 +335,7 @@ namespace SoltaNor.Lib.Imaging.ColorModel
             {
                 for (int y = 0; y < h; y++)
                 {
-                    ToRgb(okY ? ValueAt(vY, x, y, 0.5f) : 0.5f, okU ? ValueAt(vU, x, y, 0.5f) : 0.5f, okV ? ValueAt(vV, x, y, 0.5f) : 0.5f, out mR[x, y], out mG[x, y], out mB[x, y]);
+                    ToRgb(ColorTools.ChannelValue(okY, vY, x, y, 0.5f), ColorTools.ChannelValue(okU, vU, x, y, 0.5f), ColorTools.ChannelValue(okV, vV, x, y, 0.5f), out mR[x, y], out mG[x, y], out mB[x, y]);
                 }
             });
 

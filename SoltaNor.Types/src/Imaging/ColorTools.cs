@@ -68,6 +68,14 @@ namespace SoltaNor.Types.Imaging
             }
         }
 
+        /// <summary>
+        /// The channel's value at (x, y), or missing when the channel is absent or smaller than (x, y).
+        /// </summary>
+        public static T ChannelValue<T>(bool present, T[,] channel, int x, int y, T missing)
+        {
+            return present && x < channel.GetLength(0) && y < channel.GetLength(1) ? channel[x, y] : missing;
+        }
+
         #region Filters
 
         /// <summary>
