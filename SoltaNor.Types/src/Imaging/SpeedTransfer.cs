@@ -74,9 +74,7 @@ namespace SoltaNor.Types.Imaging
 			// size + 1 entries cover both ends, so with size 4 the samples lie at 0, 0.25, 0.5,
 			// 0.75 and 1.
 			this.lookup = new double[size + 1];
-			this.step = (this.InMaximum - this.InMinimum) / size;
-			for (int i = 0; i <= size; i++)
-				lookup[i] = f(this.InMinimum + (this.step * i));
+			this.Rebuild();
 		}
 		/// <summary>
 		/// Übertragung von Werten
