@@ -185,12 +185,13 @@ namespace SoltaNor.Core
 
         /// <summary>
         /// Keyed by assembly simple name. Add throws on a duplicate name, so callers check
-        /// ContainsKey first.
+        /// ContainsKey or TryGetValue first.
         /// </summary>
-        private void AddNodeLibrary(Assembly assembly, NodeLibraryOrigin origin)
+        private NodeLibraryInfo AddNodeLibrary(Assembly assembly, NodeLibraryOrigin origin)
         {
             NodeLibraryInfo nodeLib = new NodeLibraryInfo(assembly, origin);
             assemblies.Add(nodeLib.Name, nodeLib);
+            return nodeLib;
         }
 
         #region Node Query
@@ -573,13 +574,9 @@ namespace SoltaNor.Core
             // Not-yet-known assemblies are loaded through the name as a file path (see
             // CheckNodeAssembly), so the registry's assembly value must match either a loaded
             // simple name or a loadable path.
-            if (CheckNodeAssembly(assembly))
+            NodeLibraryInfo nli = CheckNodeAssembly(assembly);
+            if (nli != null)
             {
-                NodeLibraryInfo nli;
-                if (!assemblies.TryGetValue(assembly, out nli))
-                {
-                    nli = assemblies[AssemblyName.GetAssemblyName(assembly).Name];
-                }
                 Type t = nli.Assembly.GetType(typeName, false);
                 if (t != null)
                 {
@@ -597,23 +594,22 @@ namespace SoltaNor.Core
                     assembly));
         }
 
-        private bool CheckNodeAssembly(string name)
+        /// <summary>
+        /// The library registered under the name, or the one loaded from the name as a path; a
+        /// library loaded before under its simple name is not added twice. Null when none loads.
+        /// </summary>
+        private NodeLibraryInfo CheckNodeAssembly(string name)
         {
-            bool loaded = assemblies.ContainsKey(name);
-            if (!loaded)
+            NodeLibraryInfo nli;
+            if (!assemblies.TryGetValue(name, out nli))
             {
                 // Assembly.LoadFile expects a path. A bare simple name normally fails here, gets
-                // logged, and yields false.
+                // logged, and yields null.
                 Assembly assembly = LoadAssembly(name, true, true);
-                if (assembly != null)
-                {
-                    if (!assemblies.ContainsKey(assembly.GetName().Name))
-                        AddNodeLibrary(assembly, NodeLibraryOrigin.Implicit);
-                    return true;
-                }
-                else return false;
+                if (assembly != null && !assemblies.TryGetValue(assembly.GetName().Name, out nli))
+                    nli = AddNodeLibrary(assembly, NodeLibraryOrigin.Implicit);
             }
-            else return true;
+            return nli;
         }
 
         /// <summary>
