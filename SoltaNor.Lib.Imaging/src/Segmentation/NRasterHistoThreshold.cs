@@ -91,8 +91,8 @@ namespace SoltaNor.Lib.Imaging.Segmentation {
                     rH = yRaster;
 
                     // Caps the tile grid so each tile is at least 8 pixels wide and high where the
-                    // image allows, keeping at least one tile. For srcW
-                    // = 20 the cap is 2, so a requested xRaster of 4 becomes 2.
+                    // image allows, keeping at least one tile. For srcW = 20 the cap is 2, so a
+                    // requested xRaster of 4 becomes 2.
                     if(rW > srcW / 8) rW = srcW / 8;
                     if(rH > srcH / 8) rH = srcH / 8;
                     if(rW < 1) rW = 1;
