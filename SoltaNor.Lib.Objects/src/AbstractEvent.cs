@@ -79,21 +79,19 @@ namespace SoltaNor.Lib.Objects
                 if (eventInfo == value)
                     return;
 
-                // The old stream is closed before validation, so an event that fails
-                // CheckEventInfo still leaves the node with no open stream.
-                if (stream != null)
-                {
-                    stream.NotifyEndOfStream();
-                    stream = null;
-                }
-
                 try
                 {
                     if (value != null)
                     {
-                        // An ArgumentException thrown here is caught below and leaves eventInfo
-                        // unchanged.
+                        // An ArgumentException thrown here is caught below and leaves eventInfo,
+                        // its handler and its stream unchanged.
                         CheckEventInfo(value);
+                    }
+
+                    if (stream != null)
+                    {
+                        stream.NotifyEndOfStream();
+                        stream = null;
                     }
 
                     // The previous event is kept so UpdateEventBinding can detach the handler from

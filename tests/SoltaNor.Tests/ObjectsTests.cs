@@ -117,6 +117,12 @@ namespace SoltaNor.Tests
             Assert.Equal(TokenState.Valid, trigger.Last().State);
             Assert.Equal(sender.Last().Index, trigger.Last().Index);
             Assert.Equal(TokenState.Valid, ping.Single().State);
+
+            // An instance event is refused by the static event node, which stays on Ping.
+            st.OnRestore(new Persistence.XmlPropertyReader(new Dictionary<string, Persistence.PropertyWrapper>
+                { { "event", new Persistence.PropertyWrapper("event", ClrTools.GetDescriptor(typeof(Ticker).GetEvent("Tick")), false) } }));
+            Ticker.RaisePing();
+            Assert.Equal(2, ping.Count(t => t.State == TokenState.Valid));
             g.Dispose();
         }
 
