@@ -166,6 +166,26 @@ namespace SoltaNor.Tests
         }
 
         [Fact]
+        public void MappedOutPortFollowsTheTypeItsInPortSelects()
+        {
+            var source = new Doubler();
+            var sink = new Sink();
+            var types = new InPortDataTypeProvider(typeof(object), typeof(int));
+            var ip = new InPort(sink, "m", types);
+            var mapped = new MappingOutPortDataTypeProvider(ip, new System.Collections.Generic.Dictionary<Type, Type> { { typeof(int), typeof(string) } });
+            Connect(source, "out", sink, "m");
+            Assert.Equal(typeof(object), ip.SupportedDataType);
+            Assert.Null(mapped.SupportedDataType);
+
+            // The provider drops object: the port, still connected, selects int.
+            types.RejectChanges();
+            types.DataTypeList.Remove(typeof(object));
+            types.CommitChanges();
+            Assert.Equal(typeof(int), ip.SupportedDataType);
+            Assert.Equal(typeof(string), mapped.SupportedDataType);
+        }
+
+        [Fact]
         public void SettingsGroupIsStoredAndReadBack()
         {
             string dir = NewDir();

@@ -22,6 +22,7 @@ namespace SoltaNor.Core
             // Subscribe first, then compute the current value once. Nobody can have subscribed to
             // SupportedDataTypeChanged yet, so this first update raises nothing visible.
             ip.ConnectionChange += IpConnectionChangeHandler;
+            ip.SupportedDataTypeChanged += (s, e) => IpConnectionChangeHandler(ip, ip.ConnectionCount);
             IpConnectionChangeHandler(ip, ip.ConnectionCount); // initial update
         }
 
