@@ -94,6 +94,23 @@ namespace SoltaNor.Tests
             Out<ControlTrigger>(drainA, "triggerOut");
             var a8 = Out<ARGBImage>(N(typeof(NTiffSource), "file", new FileInfo(tifA)), "ARGB8");
             Assert.Equal(new byte[] { 100, 200 }, new[] { a8.A[0, 0], a8.R[0, 0] });
+
+            // Red, green and blue stored as separate planes read back as one RGB image.
+            string tifP = Path.Combine(Path.GetTempPath(), "imagingtest_planes.tif");
+            using (var t = BitMiracle.LibTiff.Classic.Tiff.Open(tifP, "w"))
+            {
+                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.IMAGEWIDTH, 2);
+                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.IMAGELENGTH, 1);
+                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.ROWSPERSTRIP, 1);
+                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.SAMPLESPERPIXEL, 3);
+                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.BITSPERSAMPLE, 8);
+                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.PHOTOMETRIC, BitMiracle.LibTiff.Classic.Photometric.RGB);
+                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.PLANARCONFIG, BitMiracle.LibTiff.Classic.PlanarConfig.SEPARATE);
+                for (short plane = 0; plane < 3; plane++)
+                    t.WriteScanline(new byte[] { (byte)(10 * plane + 10), (byte)(10 * plane + 11) }, 0, plane);
+            }
+            var p8 = Out<RGBImage>(N(typeof(NTiffSource), "file", new FileInfo(tifP)), "RGB8");
+            Assert.Equal(new byte[] { 11, 21, 31 }, new[] { p8.R[1, 0], p8.G[1, 0], p8.B[1, 0] });
         }
 
         [Fact]

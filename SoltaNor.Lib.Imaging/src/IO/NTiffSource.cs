@@ -491,7 +491,10 @@ namespace SoltaNor.Lib.Imaging.IO
             // small or negative int. Example: 100 columns, 4 samples and 2 bytes each need 800
             // bytes, and the scanline the library reports must be at least that long, or the
             // readers below would index past the buffer.
-            long required = (long)cols * samplesPerPixel * bytesPerSample;
+            // With separate planes a scanline holds one plane, which the RGB and ARGB readers read
+            // plane by plane; the gray readers always step over all samples of a pixel.
+            bool onePlane = channels > 1 && (PlanarConfig)GetFirstIntValue(tiff, TiffTag.PLANARCONFIG) == PlanarConfig.SEPARATE;
+            long required = (long)cols * (onePlane ? 1 : samplesPerPixel) * bytesPerSample;
             return required <= int.MaxValue && tiff.ScanlineSize() >= required;
         }
 
@@ -591,17 +594,17 @@ namespace SoltaNor.Lib.Imaging.IO
                 for (int r = 0; r < rows; r++)
                 { // R
                     tiff.ReadScanline(scanline, r, 0);
-                    Read8Bit(r, cols, samplesPerPixel, scanline, (byte[,])rgb.R);
+                    Read8Bit(r, cols, 1, scanline, (byte[,])rgb.R);
                 }
                 for (int r = 0; r < rows; r++)
                 { // G
                     tiff.ReadScanline(scanline, r, 1);
-                    Read8Bit(r, cols, samplesPerPixel, scanline, (byte[,])rgb.G);
+                    Read8Bit(r, cols, 1, scanline, (byte[,])rgb.G);
                 }
                 for (int r = 0; r < rows; r++)
                 { // B
                     tiff.ReadScanline(scanline, r, 2);
-                    Read8Bit(r, cols, samplesPerPixel, scanline, (byte[,])rgb.B);
+                    Read8Bit(r, cols, 1, scanline, (byte[,])rgb.B);
                 }
             }
             else
@@ -639,17 +642,17 @@ namespace SoltaNor.Lib.Imaging.IO
                 for (int r = 0; r < rows; r++)
                 { // R
                     tiff.ReadScanline(scanline, r, 0);
-                    Read16Bit(r, cols, samplesPerPixel, scanline, (ushort[,])rgb.R);
+                    Read16Bit(r, cols, 1, scanline, (ushort[,])rgb.R);
                 }
                 for (int r = 0; r < rows; r++)
                 { // G
                     tiff.ReadScanline(scanline, r, 1);
-                    Read16Bit(r, cols, samplesPerPixel, scanline, (ushort[,])rgb.G);
+                    Read16Bit(r, cols, 1, scanline, (ushort[,])rgb.G);
                 }
                 for (int r = 0; r < rows; r++)
                 { // B
                     tiff.ReadScanline(scanline, r, 2);
-                    Read16Bit(r, cols, samplesPerPixel, scanline, (ushort[,])rgb.B);
+                    Read16Bit(r, cols, 1, scanline, (ushort[,])rgb.B);
                 }
             }
             else
@@ -685,17 +688,17 @@ namespace SoltaNor.Lib.Imaging.IO
                 for (int r = 0; r < rows; r++)
                 { // R
                     tiff.ReadScanline(scanline, r, 0);
-                    Read32Bit(r, cols, samplesPerPixel, scanline, (float[,])rgb.R);
+                    Read32Bit(r, cols, 1, scanline, (float[,])rgb.R);
                 }
                 for (int r = 0; r < rows; r++)
                 { // G
                     tiff.ReadScanline(scanline, r, 1);
-                    Read32Bit(r, cols, samplesPerPixel, scanline, (float[,])rgb.G);
+                    Read32Bit(r, cols, 1, scanline, (float[,])rgb.G);
                 }
                 for (int r = 0; r < rows; r++)
                 { // B
                     tiff.ReadScanline(scanline, r, 2);
-                    Read32Bit(r, cols, samplesPerPixel, scanline, (float[,])rgb.B);
+                    Read32Bit(r, cols, 1, scanline, (float[,])rgb.B);
                 }
             }
             else
@@ -732,22 +735,22 @@ namespace SoltaNor.Lib.Imaging.IO
                 for (int r = 0; r < rows; r++)
                 { // R
                     tiff.ReadScanline(scanline, r, 0);
-                    Read8Bit(r, cols, samplesPerPixel, scanline, (byte[,])argb.R);
+                    Read8Bit(r, cols, 1, scanline, (byte[,])argb.R);
                 }
                 for (int r = 0; r < rows; r++)
                 { // G
                     tiff.ReadScanline(scanline, r, 1);
-                    Read8Bit(r, cols, samplesPerPixel, scanline, (byte[,])argb.G);
+                    Read8Bit(r, cols, 1, scanline, (byte[,])argb.G);
                 }
                 for (int r = 0; r < rows; r++)
                 { // B
                     tiff.ReadScanline(scanline, r, 2);
-                    Read8Bit(r, cols, samplesPerPixel, scanline, (byte[,])argb.B);
+                    Read8Bit(r, cols, 1, scanline, (byte[,])argb.B);
                 }
                 for (int r = 0; r < rows; r++)
                 { // A
                     tiff.ReadScanline(scanline, r, 3);
-                    Read8Bit(r, cols, samplesPerPixel, scanline, (byte[,])argb.A);
+                    Read8Bit(r, cols, 1, scanline, (byte[,])argb.A);
                 }
             }
             else
@@ -784,22 +787,22 @@ namespace SoltaNor.Lib.Imaging.IO
                 for (int r = 0; r < rows; r++)
                 { // R
                     tiff.ReadScanline(scanline, r, 0);
-                    Read16Bit(r, cols, samplesPerPixel, scanline, (ushort[,])argb.R);
+                    Read16Bit(r, cols, 1, scanline, (ushort[,])argb.R);
                 }
                 for (int r = 0; r < rows; r++)
                 { // G
                     tiff.ReadScanline(scanline, r, 1);
-                    Read16Bit(r, cols, samplesPerPixel, scanline, (ushort[,])argb.G);
+                    Read16Bit(r, cols, 1, scanline, (ushort[,])argb.G);
                 }
                 for (int r = 0; r < rows; r++)
                 { // B
                     tiff.ReadScanline(scanline, r, 2);
-                    Read16Bit(r, cols, samplesPerPixel, scanline, (ushort[,])argb.B);
+                    Read16Bit(r, cols, 1, scanline, (ushort[,])argb.B);
                 }
                 for (int r = 0; r < rows; r++)
                 { // A
                     tiff.ReadScanline(scanline, r, 3);
-                    Read16Bit(r, cols, samplesPerPixel, scanline, (ushort[,])argb.A);
+                    Read16Bit(r, cols, 1, scanline, (ushort[,])argb.A);
                 }
             }
             else
@@ -835,22 +838,22 @@ namespace SoltaNor.Lib.Imaging.IO
                 for (int r = 0; r < rows; r++)
                 { // R
                     tiff.ReadScanline(scanline, r, 0);
-                    Read32Bit(r, cols, samplesPerPixel, scanline, (float[,])argb.R);
+                    Read32Bit(r, cols, 1, scanline, (float[,])argb.R);
                 }
                 for (int r = 0; r < rows; r++)
                 { // G
                     tiff.ReadScanline(scanline, r, 1);
-                    Read32Bit(r, cols, samplesPerPixel, scanline, (float[,])argb.G);
+                    Read32Bit(r, cols, 1, scanline, (float[,])argb.G);
                 }
                 for (int r = 0; r < rows; r++)
                 { // B
                     tiff.ReadScanline(scanline, r, 2);
-                    Read32Bit(r, cols, samplesPerPixel, scanline, (float[,])argb.B);
+                    Read32Bit(r, cols, 1, scanline, (float[,])argb.B);
                 }
                 for (int r = 0; r < rows; r++)
                 { // A
                     tiff.ReadScanline(scanline, r, 3);
-                    Read32Bit(r, cols, samplesPerPixel, scanline, (float[,])argb.A);
+                    Read32Bit(r, cols, 1, scanline, (float[,])argb.A);
                 }
             }
             else
