@@ -614,7 +614,7 @@ namespace SoltaNor.Ext.Visual
 
             float d = PaintSettings.GetDimension(ThemeDimension.PortDistance);
             PointF lastP = new PointF(iPVis.PosX, iPVis.PosY);
-            points[0] = GetDistPortPoint(iPVis, lastP, d);
+            lastP = points[0] = GetDistPortPoint(iPVis, lastP, d);
             IList<Pin> pins = iPVis.Pins;
             for (int i = 0; i < pins.Count; i++)
             {
@@ -802,11 +802,6 @@ namespace SoltaNor.Ext.Visual
             GC.SuppressFinalize(this);
         }
 
-        ~DefaultTheme()
-        {
-            Dispose();
-        }
-        
         #endregion
     }
 }

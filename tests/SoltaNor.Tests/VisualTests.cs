@@ -89,6 +89,13 @@ namespace SoltaNor.Tests
                 Color c = bmp.GetPixel((int)(r.Left - box.Left + 10 + 4), (int)(r.Bottom - box.Top + 10 - 4));
                 Assert.Equal(ps.GetColor(ThemeColor.NodeBackground).ToArgb(), c.ToArgb());
             }
+
+            // A rectangular connection leaves the in port's stub at a right angle, straight towards the out port's height.
+            ps.ConnectionStyle = ConnectionStyle.Rectangular;
+            PortVisualization iP = PortVisualization.GetFrom(rSink["value"]), oP = PortVisualization.GetFrom(restored.ToArray().First(n => n != rSink)["value"]);
+            float x = iP.PosX - ps.GetDimension(ThemeDimension.PortDistance), y = (3 * iP.PosY + oP.PosY) / 4;
+            using (Bitmap bmp = doc.Editor.Painter.CreateBitmap(1, 10, false))
+                Assert.NotEqual(0, bmp.GetPixel((int)(x - box.Left + 10), (int)(y - box.Top + 10)).A);
         }
 
         [Fact]
