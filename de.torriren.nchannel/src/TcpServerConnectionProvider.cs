@@ -89,8 +89,8 @@ namespace de.torriren.nchannel
 
             if (listenerStarted)
             {
-                AcceptNextConnection();
                 active = true;
+                AcceptNextConnection();
             }
             else
             {
