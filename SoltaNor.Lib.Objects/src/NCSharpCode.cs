@@ -11,22 +11,21 @@ namespace SoltaNor.Lib.Objects
     public class NCSharpCode : NCode
     {
         /// <summary>
-        /// Keyed by the source's hash code only, so two sources with equal hashes share one entry.
-        /// Failed compilations are cached too.
+        /// Keyed by the source text. Failed compilations are cached too.
         /// </summary>
-        private static ConcurrentDictionary<int, CodeCompilerResult> cache = new ConcurrentDictionary<int, CodeCompilerResult>();
+        private static ConcurrentDictionary<string, CodeCompilerResult> cache = new ConcurrentDictionary<string, CodeCompilerResult>();
 
         #region Cache
 
         private static CodeCompilerResult GetCachedCompilation(string source)
         {
             CodeCompilerResult cr;
-            return cache.TryGetValue(source.GetHashCode(), out cr) ? cr : null;
+            return cache.TryGetValue(source, out cr) ? cr : null;
         }
 
         private static void AddCompilationToCache(string source, CodeCompilerResult cr)
         {
-            cache[source.GetHashCode()] = cr;
+            cache[source] = cr;
         }
 
         #endregion Cache
