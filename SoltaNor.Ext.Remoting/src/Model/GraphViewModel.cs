@@ -180,6 +180,7 @@ namespace SoltaNor.Ext.Remoting.Model
         public Bitmap GetImage(ImageParameter parameter = null)
         {
             parameter = parameter ?? new ImageParameter();
+            parameter.ApplyDefaults();
             if (this.InternalGraph.IsExtensionLoaded("DNVisual:VisualGraph"))
             {
                 GraphVisualization vis = this.InternalGraph.GetLoadedExtension("DNVisual:VisualGraph") as GraphVisualization;
