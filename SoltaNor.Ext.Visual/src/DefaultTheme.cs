@@ -613,8 +613,7 @@ namespace SoltaNor.Ext.Visual
             PointF[] points = new PointF[4 + iPVis.PinCount * 3];
 
             float d = PaintSettings.GetDimension(ThemeDimension.PortDistance);
-            PointF lastP = new PointF(iPVis.PosX, iPVis.PosY);
-            lastP = points[0] = GetDistPortPoint(iPVis, lastP, d);
+            PointF lastP = points[0] = GetDistPortPoint(iPVis, GetPortPoint(iPVis), d);
             IList<Pin> pins = iPVis.Pins;
             for (int i = 0; i < pins.Count; i++)
             {

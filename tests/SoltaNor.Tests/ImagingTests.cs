@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Threading;
+using BitMiracle.LibTiff.Classic;
 using SoltaNor.Core;
 using SoltaNor.Lib.Imaging;
 using SoltaNor.Lib.Imaging.ColorModel;
@@ -97,15 +98,15 @@ namespace SoltaNor.Tests
 
             // Red, green and blue stored as separate planes read back as one RGB image.
             string tifP = Path.Combine(Path.GetTempPath(), "imagingtest_planes.tif");
-            using (var t = BitMiracle.LibTiff.Classic.Tiff.Open(tifP, "w"))
+            using (var t = Tiff.Open(tifP, "w"))
             {
-                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.IMAGEWIDTH, 2);
-                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.IMAGELENGTH, 1);
-                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.ROWSPERSTRIP, 1);
-                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.SAMPLESPERPIXEL, 3);
-                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.BITSPERSAMPLE, 8);
-                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.PHOTOMETRIC, BitMiracle.LibTiff.Classic.Photometric.RGB);
-                t.SetField(BitMiracle.LibTiff.Classic.TiffTag.PLANARCONFIG, BitMiracle.LibTiff.Classic.PlanarConfig.SEPARATE);
+                t.SetField(TiffTag.IMAGEWIDTH, 2);
+                t.SetField(TiffTag.IMAGELENGTH, 1);
+                t.SetField(TiffTag.ROWSPERSTRIP, 1);
+                t.SetField(TiffTag.SAMPLESPERPIXEL, 3);
+                t.SetField(TiffTag.BITSPERSAMPLE, 8);
+                t.SetField(TiffTag.PHOTOMETRIC, Photometric.RGB);
+                t.SetField(TiffTag.PLANARCONFIG, PlanarConfig.SEPARATE);
                 for (short plane = 0; plane < 3; plane++)
                     t.WriteScanline(new byte[] { (byte)(10 * plane + 10), (byte)(10 * plane + 11) }, 0, plane);
             }
