@@ -122,7 +122,7 @@ namespace SoltaNor.Model
 
             // The list is used directly so that BeforeAddChild does not run a second time through
             // MyCollection.Add.
-            children.list.Add(childToAdd);
+            lock (children.list) children.list.Add(childToAdd);
             OnChildAdded(childToAdd);
         }
 
@@ -290,7 +290,7 @@ namespace SoltaNor.Model
                 // checked path.
                 if (!parentObject.BeforeAddChild(item))
                     return;
-                list.Add(item);
+                lock (list) list.Add(item);
                 parentObject.OnChildAdded(item);
             }
 
@@ -305,7 +305,8 @@ namespace SoltaNor.Model
                 // A veto returns false, the same as an item that was not found.
                 if (!parentObject.BeforeRemoveChild(item))
                     return false;
-                bool res = list.Remove(item);
+                bool res;
+                lock (list) res = list.Remove(item);
                 // Removal handling runs only for an item that was actually removed.
                 if (res)
                     parentObject.OnChildRemoved(item);
@@ -315,10 +316,14 @@ namespace SoltaNor.Model
             public void Clear()
             {
                 // Clear asks BeforeRemoveChild nothing and cannot be vetoed.
-                TChild[] copy = list.ToArray();
+                TChild[] copy;
                 // The list is emptied before the callbacks, so removal handlers already see an
                 // empty collection.
-                list.Clear();
+                lock (list)
+                {
+                    copy = list.ToArray();
+                    list.Clear();
+                }
                 if (copy.Length <= 0) return;
 
                 foreach (TChild port in copy)
@@ -405,17 +410,23 @@ namespace SoltaNor.Model
             return false;
         }
 
-        public TChild[] ToArray() => children.list.ToArray();
+        /// <summary>
+        /// The copy is taken under the lock that adding and removing hold, so a worker thread
+        /// never copies a list that another thread is shifting.
+        /// </summary>
+        public TChild[] ToArray()
+        {
+            lock (children.list) return children.list.ToArray();
+        }
 
         /// <summary>
-        /// Evaluated lazily over the live list; changing the children during enumeration throws.
-        /// Subtypes of T are included.
+        /// Evaluated lazily over a copy of the list. Subtypes of T are included.
         /// </summary>
         public IEnumerable<T> GetChildrenByType<T>() where T : TChild
         {
             // A copy is enumerated: worker threads read the ports of a node while the editor or a
             // disposal adds and removes them.
-            foreach (TChild child in children.list.ToArray())
+            foreach (TChild child in ToArray())
             {
                 if (typeof(T).IsAssignableFrom(child.GetType()))
                     yield return (T)child;
